@@ -1,0 +1,18 @@
+namespace Printer.Enum
+{
+    /// <summary>
+    /// 二维码生成类型
+    /// </summary>
+    public enum QRCodeType
+    {
+        /// <summary>
+        /// 字符串
+        /// </summary>
+        STRING = 1,
+
+        /// <summary>
+        /// URL
+        /// </summary>
+        URL = 2
+    }
+}

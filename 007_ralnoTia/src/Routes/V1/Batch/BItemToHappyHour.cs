@@ -1,0 +1,71 @@
+using Newtonsoft.Json.Linq;
+using SimpleHTTP;
+using System;
+using System.Linq;
+using ralnoTia.Common;
+using ralnoTia.Entity.Menus;
+using ralnoTia.Enum;
+using ralnoTia.Models;
+
+namespace ralnoTia.Routes.V1.Batch
+{
+    public class BItemToHappyHour : BaseRoute
+    {
+        private string route;
+
+        public BItemToHappyHour()
+        {
+            route = GetRoutePath(this);
+
+            SimpleHttp.Route.Add(route, (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    using (var inputStream = myRequest.InputStream)
+                    {
+                        using (var reader = new System.IO.StreamReader(inputStream, myRequest.ContentEncoding))
+                        {
+                            var    json    = reader.ReadToEnd();
+                            JArray jLists  = JArray.Parse(json);
+                            //直接转数组，从0开始
+                            MySqlORM.DB.Transaction(() =>
+                            {
+                                foreach (var jObject in jLists)
+                                {
+                                    if (jObject["Value"].Any())
+                                    {
+                                        MySqlORM.DB.Delete<MenuItemToHappyHour>().Where(i => i.ItemId == (UInt32)jObject["ItemId"]).ExecuteAffrows();
+                                        foreach (var items in jObject["Value"])
+                                        {
+                                            var lists = new MenuItemToHappyHour();
+                                            lists.ItemId      = (UInt32)jObject["ItemId"];
+                                            lists.HappyHourId = (UInt32)items;
+
+                                            MySqlORM.DB.GetRepository<MenuItemToHappyHour>().InsertOrUpdate(lists);
+                                        }
+                                    }
+                                }
+                            });
+
+                            InitCacheList.InitMenus();
+                            InitCacheList.InitSetting();
+                            InitCacheList.InitCommon();
+
+                            myResponse.WithContentType("application/json");
+                            myResponse.WithCORS();
+                            myResponse.WithCode(System.Net.HttpStatusCode.OK);
+                            myResponse.AsText("1", "text/html");
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    myResponse.WithContentType("application/json");
+                    myResponse.WithCORS();
+                    myResponse.WithCode(System.Net.HttpStatusCode.BadRequest);
+                    GZipResponse(e.Message, myRequest, myResponse);
+                }
+            }, ApiMethods.Method.PUT.ToString());
+        }
+    }
+}

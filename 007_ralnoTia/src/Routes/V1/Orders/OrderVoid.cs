@@ -1,0 +1,226 @@
+using ralnoTia.Common;
+using MySql.Data.MySqlClient;
+using SimpleHTTP;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json;
+using ralnoTia.Common.MySqlORM;
+using FreeSql;
+using ralnoTia.Services.POSLink;
+using ralnoTia.Services.POSLink.Entity;
+using ralnoTia.Services.POSLink.POSLink;
+using ralnoTia.Services.POSLink.POSLink.BIN;
+using ralnoTia.Services.POSLink.POSLink.Beeper;
+using ralnoTia.Services.POSLink.POSLink.Device;
+using ralnoTia.Services.POSLink.POSLink.DeviceController;
+using ralnoTia.Services.POSLink.POSLink.EMV;
+using ralnoTia.Services.POSLink.POSLink.Enums;
+using ralnoTia.Services.POSLink.POSLink.File;
+using ralnoTia.Services.POSLink.POSLink.LineDisplay;
+using ralnoTia.Services.POSLink.POSLink.PIN;
+using ralnoTia.Services.POSLink.POSLink.Port_Control;
+using ralnoTia.Services.POSLink.POSLink.Printer;
+using ralnoTia.Services.POSLink.POSLink.SerialPort;
+using ralnoTia.Services.POSLink.POSLink.Setting;
+using ralnoTia.Services.POSLink.POSLink.Signature;
+using ralnoTia.Services.POSLink.POSLink.SPInProcControl;
+using ralnoTia.Services.POSLink.POSLink.Util;
+using ralnoTia.Services.POSLink.POSLink.Version;
+using ralnoTia.Enum;
+using System.Xml.Linq;
+using ralnoTia.Entity.App;
+using ralnoTia.Entity.WebSocket;
+using ralnoTia.Entity.Payment;
+using ralnoTia.Services.POSLink.Entity.Payment;
+using ralnoTia.Entity.Menu;
+using ralnoTia.Entity.Notification;
+using ralnoTia.Entity.Order;
+using ralnoTia.Entity.Table;
+using FreeSql.Internal.Model;
+using System.Collections.Specialized;
+using Newtonsoft.Json.Linq;
+using System.Web;
+using System.Linq;
+using ralnoTia.Models;
+
+namespace ralnoTia.Routes.V1.Orders
+{
+    public class OrderVoid : BaseRoute
+    {
+        string route;
+
+        public OrderVoid()
+        {
+            route = GetRoutePath(this);
+
+            // GET /Routes 
+            // return paginated items
+            SimpleHttp.Route.Add(route + "/{page}/{perpage}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    long Count;
+                    var res = DB.Select<OrderVoidLists>()
+                                .Count(out Count)
+                                .Page(int.Parse(data["page"]), int.Parse(data["perpage"]))
+                                .OrderByDescending(o => o.Id)
+                                .ToList();
+                    var output = SerializeData(res);
+                    myResponse.WithContentType("application/json");
+                    myResponse.WithCORS();
+                    myResponse.WithCode(HttpStatusCode.OK);
+                    GZipResponse(output, myRequest, myResponse);
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json");
+                    myResponse.WithCORS();
+                    myResponse.WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(ex.Message, myRequest, myResponse);
+                }
+
+            }, Enum.ApiMethods.Method.GET.ToString());
+
+            // GET /Routes/filter?query
+            SimpleHttp.Route.Add(route + "/filter?{query}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    var query = myRequest.Url.Query;
+                    query = query.Remove(0, 1);
+                    query = query.ToLower();
+                    NameValueCollection dict = HttpUtility.ParseQueryString(query);
+                    var queryDict = dict.Cast<string>().ToDictionary(k => k, v => dict[v]);
+                    var startDate = DateTime.Now.Date;
+                    var endDate = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
+                    JObject jObj = new JObject();
+                    jObj.Add("Logic", "And");
+                    var Filters = new JArray();
+
+                    foreach (var KeyVal in queryDict)
+                    {
+                        if (KeyVal.Key.ToLower() == "startDate".ToLower())
+                        {
+                            startDate = DateTime.Parse(KeyVal.Value);
+                        }
+                        else if (KeyVal.Key.ToLower() == "endDate".ToLower())
+                        {
+                            if (DateTime.Parse(KeyVal.Value).TimeOfDay == TimeSpan.Parse("00:00:00"))
+                            {
+                                endDate = DateTime.Parse(KeyVal.Value).AddDays(1).AddSeconds(-1);
+                            }
+                            else
+                            {
+                                endDate = DateTime.Parse(KeyVal.Value);
+                            }
+                        }
+                        else
+                        {
+                            JObject Filter = new JObject
+                            {
+                                { "Field", KeyVal.Key},
+                                { "Operator", "EQ"},
+                                { "Value", KeyVal.Value}
+                            };
+                            Filters.Add(Filter);
+                        }
+                    }
+                    jObj.Add("Filters", Filters);
+                    var _filter = JsonConvert.DeserializeObject<DynamicFilterInfo>(jObj.ToString());
+                    var select = DB.Select<OrderVoidLists>();
+                    select.OrderByDescending(o => o.Id);
+                    select.Where(d => d.CreatedAt.Between(startDate, endDate));
+                    if (_filter.Filters.Count > 0)
+                    {
+                        select.WhereDynamicFilter(_filter);
+                    }
+                    var res = select.ToList();
+                    var output = SerializeData(res);
+                    myResponse.WithContentType("application/json");
+                    myResponse.WithCORS();
+                    myResponse.WithCode(HttpStatusCode.OK);
+                    GZipResponse(output, myRequest, myResponse);
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json");
+                    myResponse.WithCORS();
+                    myResponse.WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(ex.Message, myRequest, myResponse);
+                }
+            }, Enum.ApiMethods.Method.GET.ToString());
+
+            // GET /Routes/{id}
+            SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    var res = DB.Select<OrderVoidLists>().Where(ul => ul.Id == ulong.Parse(data["id"])).ToOne();
+                    var output = SerializeData(res);
+                    myResponse.WithCORS();
+                    myResponse.WithCode(HttpStatusCode.OK);
+                    GZipResponse(output, myRequest, myResponse);
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json");
+                    myResponse.WithCORS();
+                    myResponse.WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(ex.Message, myRequest, myResponse);
+                }
+            }, Enum.ApiMethods.Method.GET.ToString());
+
+            // POST /Routes
+            SimpleHttp.Route.Add(route, (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    using (Stream receiveStream = myRequest.InputStream)
+                    {
+                        using (StreamReader readStream = new StreamReader(receiveStream, myRequest.ContentEncoding))
+                        {
+                            string token = myRequest.Headers.Get("Authorization");
+                            var id = Common.JWT_Token.GetToken(token);
+                            var input = readStream.ReadToEnd();
+                            var order = JsonConvert.DeserializeObject<OrderVoidLists>(input);
+                            order.OperatorId = uint.Parse(id);
+
+                            OrderVoidLists myEntity = null;
+                            DB.Transaction(() =>
+                            {
+                                myEntity = DB.GetGuidRepository<OrderVoidLists>().InsertOrUpdate(order);
+                                if (order.ItemId == 0)
+                                {
+                                    DB.Update<OrderLists>(order.OrderId).Set(a => a.Status == -1).ExecuteAffrows();
+                                    DB.Update<OrderItems>()
+                                        .Set(a => a.Status == -1)
+                                        .Where(item => item.OrderId == order.OrderId).ExecuteAffrows();
+                                        
+                                    DB.Update<OrderItemAdditionals>()
+                                        .Set(a => a.Status == -1)
+                                        .Where(item => item.OrderId == order.OrderId).ExecuteAffrows();
+                                }
+                            });
+
+                            var output = SerializeData(myEntity);
+                            myResponse.WithContentType("application/json");
+                            myResponse.WithCORS();
+                            myResponse.WithCode(HttpStatusCode.OK);
+                            GZipResponse(output, myRequest, myResponse);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json");
+                    myResponse.WithCORS();
+                    myResponse.WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(ex.Message, myRequest, myResponse);
+                }
+            }, Enum.ApiMethods.Method.POST.ToString());
+        }
+    }
+}

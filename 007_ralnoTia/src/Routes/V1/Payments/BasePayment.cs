@@ -1,0 +1,5 @@
+namespace ralnoTia.Routes.V1.Payments { 
+    public class BasePayment : BaseRoute {
+        public BasePayment()  { }
+    }
+}

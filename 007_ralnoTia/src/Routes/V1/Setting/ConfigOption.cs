@@ -1,0 +1,135 @@
+using Newtonsoft.Json;
+using SimpleHttp;
+using System;
+using System.Collections.Generic;
+using System.Net;
+using ralnoTia.Common;
+using ralnoTia.Common.CurrentApp;
+using ralnoTia.Entity.Setting;
+using ralnoTia.Enum;
+using static ralnoTia.Common.MySqlORM;
+
+namespace ralnoTia.Routes.V1.Setting
+{
+    public class ConfigOption : BaseRoute
+    {
+        private string route;
+
+        public ConfigOption()
+        {
+            route = GetRoutePath(this);
+            Route.Add(route, (myRequest, myResponse, data) => {
+                try
+                {
+                    var conifgs = DB.Select<SettingConfigOptions>().ToList();
+
+                    var response = SerializeData(conifgs);
+                    myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                catch (Exception e)
+                {
+                    myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(e.Message, myRequest, myResponse);
+                }
+             }, ApiMethods.Method.GET.ToString());
+
+            Route.Add(route + "/{id}", (myRequest, myResponse, data) => {
+                try
+                {
+                    var conifgs = DB.Select<SettingConfigOptions>().Where(ul => ul.ParentId == ulong.Parse(data["id"])).ToList();
+                    var response = SerializeData(conifgs);
+                    myResponse.WithCORS().WithCode(HttpStatusCode.OK);
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                catch (Exception e)
+                {
+                    myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(e.Message, myRequest, myResponse);
+                }
+            }, ApiMethods.Method.GET.ToString());
+
+            Route.Add(route, (myRequest, myResponse, data) => {
+
+                try
+                {
+                    using (var body = myRequest.InputStream) // here we have data
+                    {
+                        using (var reader = new System.IO.StreamReader(body, myRequest.ContentEncoding))
+                        {
+                            var json = reader.ReadToEnd();
+                            var body_data = JsonConvert.DeserializeObject<List<SettingConfigOptions>>(json);
+                            var results = new List<SettingConfigOptions>();
+                            foreach (var i in body_data)
+                            {
+                                var insertedrecord = DB.GetGuidRepository<SettingConfigOptions>().InsertOrUpdate(i);
+                                results.Add(insertedrecord);
+                            }
+                            var response = SerializeData(results);
+                            InitCacheList.InitSetting();
+                            myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
+                            GZipResponse(response, myRequest, myResponse);
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(e.Message, myRequest, myResponse);
+                }
+            }, ApiMethods.Method.POST.ToString());
+
+            Route.Add(route + "/{id}", (myRequest, myResponse, data) => {
+
+                try
+                {
+                    using (var body = myRequest.InputStream) // here we have data
+                    {
+                        using (var reader = new System.IO.StreamReader(body, myRequest.ContentEncoding))
+                        {
+                            var json = reader.ReadToEnd();
+                            var body_data = JsonConvert.DeserializeObject<SettingConfigOptions>(json);
+                            var insertedrecord = DB.GetGuidRepository<SettingConfigOptions>().InsertOrUpdate(body_data);
+                            var response = SerializeData(insertedrecord);
+                            InitCacheList.InitSetting();
+                            myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
+                            GZipResponse(response, myRequest, myResponse);
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(e.Message, myRequest, myResponse);
+                }
+                
+            }, ApiMethods.Method.PUT.ToString());
+
+            Route.Add(route + "/{id}", (myRequest, myResponse, data) => {
+                try
+                {
+                    using (var body = myRequest.InputStream) // here we have data
+                    {
+                        using (var reader = new System.IO.StreamReader(body, myRequest.ContentEncoding))
+                        {
+                            var id = new SettingConfigOptions();
+                            id.Id = UInt32.Parse(data["id"]);
+                            var insertedrecord = DB.Delete<SettingConfigOptions>().Where(id).ExecuteAffrows();
+                            var response = SerializeData(insertedrecord);
+                            InitCacheList.InitSetting();
+                            myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
+                            GZipResponse(response, myRequest, myResponse);
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(e.Message, myRequest, myResponse);
+                }
+
+            }, ApiMethods.Method.DELETE.ToString());
+        }
+    }
+
+}

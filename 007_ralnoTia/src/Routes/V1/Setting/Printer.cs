@@ -1,0 +1,180 @@
+using Newtonsoft.Json;
+using SimpleHTTP;
+using SocketEntity;
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using ralnoTia.Common;
+using ralnoTia.Entity;
+using ralnoTia.Entity.Menus;
+using ralnoTia.Entity.Setting;
+using ralnoTia.Enum;
+
+namespace ralnoTia.Routes.V1.Setting
+{
+    public class Printer : BaseRoute
+    {
+        private string route;
+        public Printer()
+        {
+            route = GetRoutePath(this);
+
+            SimpleHttp.Route.Add(route, (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    var result = MySqlORM.DB.Select<SettingPrinterLists>().ToList();
+                    var response = SerializeData(result);
+
+                    myResponse.WithContentType("application/json")
+                        .WithCORS()
+                        .WithCode(HttpStatusCode.OK);
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                        .WithCORS()
+                        .WithCode(HttpStatusCode.BadRequest);
+
+                    var response = ex.Message;
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                finally
+                {
+                }
+            }, ApiMethods.Method.GET.ToString());
+
+            SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    var result = MySqlORM.DB.Select<SettingPrinterLists>().Where(ul => ul.Id == ulong.Parse(data["id"])).ToOne();
+                    var response = SerializeData(result);
+
+                    myResponse
+                        .WithCORS()
+                        .WithCode(HttpStatusCode.OK);
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                        .WithCORS()
+                        .WithCode(HttpStatusCode.BadRequest);
+
+                    var response = ex.Message;
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                finally
+                {
+                }
+            }, ApiMethods.Method.GET.ToString());
+
+            //POST INSERT
+            SimpleHttp.Route.Add(route, (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    using (var inputStream = myRequest.InputStream)
+                    using (var streamReader = new StreamReader(inputStream, myRequest.ContentEncoding))
+                    {
+                        string jsonBody = streamReader.ReadToEnd();
+                        var items = JsonConvert.DeserializeObject<SettingPrinterLists>(jsonBody);
+
+                        var result = MySqlORM.DB.GetGuidRepository<SettingPrinterLists>().InsertOrUpdate(items);
+                        var response = SerializeData(result);
+
+                        InitCacheList.InitSetting();
+                        myResponse.WithContentType("application/json")
+                            .WithCORS()
+                            .WithCode(HttpStatusCode.OK);
+                        GZipResponse(response, myRequest, myResponse);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                        .WithCORS()
+                        .WithCode(HttpStatusCode.BadRequest);
+
+                    var response = ex.Message;
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                finally
+                {
+                }
+            }, ApiMethods.Method.POST.ToString());
+
+            //PUT UPDATE
+            SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    using (var inputStream = myRequest.InputStream)
+                    using (var streamReader = new StreamReader(inputStream, myRequest.ContentEncoding))
+                    {
+                        string jsonBody = streamReader.ReadToEnd();
+                        var items = JsonConvert.DeserializeObject<SettingPrinterLists>(jsonBody);
+
+                        var result = MySqlORM.DB.GetGuidRepository<SettingPrinterLists>().InsertOrUpdate(items);
+                        var response = SerializeData(result);
+
+                        InitCacheList.InitSetting();
+                        myResponse.WithContentType("application/json")
+                            .WithCORS()
+                            .WithCode(HttpStatusCode.OK);
+                        GZipResponse(response, myRequest, myResponse);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                        .WithCORS()
+                        .WithCode(HttpStatusCode.BadRequest);
+
+                    var response = ex.Message;
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                finally
+                {
+                }
+
+            }, ApiMethods.Method.PUT.ToString());
+
+            SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    using (var inputStream = myRequest.InputStream)
+                    using (var streamReader = new StreamReader(inputStream, myRequest.ContentEncoding))
+                    {
+                        var items = new SettingPrinterLists { Id = uint.Parse(data["id"]) };
+                        var result = MySqlORM.DB.Delete<SettingPrinterLists>().Where(items).ExecuteAffrows();
+                        var response = SerializeData(result);
+
+                        InitCacheList.InitSetting();
+                        myResponse.WithContentType("application/json")
+                            .WithCORS()
+                            .WithCode(HttpStatusCode.OK);
+                        GZipResponse(response, myRequest, myResponse);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                        .WithCORS()
+                        .WithCode(HttpStatusCode.BadRequest);
+
+                    var response = ex.Message;
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                finally
+                {
+
+                }
+            }, ApiMethods.Method.DELETE.ToString());
+        }
+    }
+}

@@ -1,0 +1,160 @@
+using Newtonsoft.Json;
+using SimpleHTTP;
+using SimpleHTTP.HttpEnum;
+using System;
+using System.IO;
+using System.Net;
+using ralnoTia.Common;
+using ralnoTia.Entity.SystemSetting;
+using ralnoTia.Enum;
+
+namespace ralnoTia.Routes.V1.SystemSetting
+{
+    public class VoidNotes : BaseRoute
+    {
+        string route;
+        public VoidNotes()
+        {
+            route = GetRoutePath(this);
+
+            SimpleHttp.Route.Add(route, (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    var resultData = MySqlORM.DB.Select<SystemVoidNotes>().ToList();
+                    var response = SerializeData(resultData);
+                    myResponse.WithContentType("application/json")
+                              .WithCORS()
+                              .WithCode(HttpStatusCode.OK);
+
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                              .WithCORS()
+                              .WithCode(HttpStatusCode.BadRequest);
+                    // 返回错误信息
+                    GZipResponse(ex.Message, myRequest, myResponse);
+                }
+            }, ApiMethods.Method.GET.ToString());
+
+            SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    var resultData = MySqlORM.DB.Select<SystemVoidNotes>().Where(ul => ul.Id == ulong.Parse(data["id"])).ToOne();
+                    var response = SerializeData(resultData);
+                    myResponse.WithCORS()
+                              .WithCode(HttpStatusCode.OK);
+
+                    GZipResponse(response, myRequest, myResponse);
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                              .WithCORS()
+                              .WithCode(HttpStatusCode.BadRequest);
+                    // 返回错误信息
+                    GZipResponse(ex.Message, myRequest, myResponse);
+                }
+            }, ApiMethods.Method.GET.ToString());
+
+            SimpleHttp.Route.Add(route, (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    using (Stream inputStream = myRequest.InputStream)
+                    {
+                        using (StreamReader reader = new StreamReader(inputStream, myRequest.ContentEncoding))
+                        {
+                            string sourceData = reader.ReadToEnd();
+                            SystemVoidNotes _content = JsonConvert.DeserializeObject<SystemVoidNotes>(sourceData);
+                            var resultData = MySqlORM.DB.GetGuidRepository<SystemVoidNotes>().InsertOrUpdate(_content);
+                            InitCacheList.InitSetting();
+                            var response = SerializeData(resultData);
+                            myResponse.WithContentType("application/json")
+                                      .WithCORS()
+                                      .WithCode(HttpStatusCode.OK);
+
+                            GZipResponse(response, myRequest, myResponse);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                              .WithCORS()
+                              .WithCode(HttpStatusCode.BadRequest);
+                    // 返回错误信息
+                    GZipResponse(ex.Message, myRequest, myResponse);
+                }
+            }, ApiMethods.Method.POST.ToString());
+
+            SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    using (Stream inputStream = myRequest.InputStream)
+                    {
+                        using (StreamReader reader = new StreamReader(inputStream, myRequest.ContentEncoding))
+                        {
+                            string sourceData = reader.ReadToEnd();
+                            SystemVoidNotes _content = JsonConvert.DeserializeObject<SystemVoidNotes>(sourceData);
+                            var resultData = MySqlORM.DB.GetGuidRepository<SystemVoidNotes>().InsertOrUpdate(_content);
+                            InitCacheList.InitSetting();
+                            var response = SerializeData(resultData);
+
+                            myResponse.WithContentType("application/json")
+                                      .WithCORS()
+                                      .WithCode(HttpStatusCode.OK);
+
+                            GZipResponse(response, myRequest, myResponse);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                              .WithCORS()
+                              .WithCode(HttpStatusCode.BadRequest);
+                    // 返回错误信息
+                    GZipResponse(ex.Message, myRequest, myResponse);
+                }
+
+            }, ApiMethods.Method.PUT.ToString());
+
+            SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    using (Stream inputStream = myRequest.InputStream)
+                    {
+                        using (StreamReader reader = new StreamReader(inputStream, myRequest.ContentEncoding))
+                        {
+                            SystemVoidNotes _where = new SystemVoidNotes();
+                            _where.Id = uint.Parse(data["id"]);
+                            var resultData = MySqlORM.DB.Delete<SystemVoidNotes>().Where(_where).ExecuteAffrows();
+                            var response = SerializeData(resultData);
+                            InitCacheList.InitSetting();
+                            myResponse.WithContentType("application/json")
+                                      .WithCORS()
+                                      .WithCode(HttpStatusCode.OK);
+
+                            GZipResponse(response, myRequest, myResponse);
+                        }
+                    }
+
+                }
+                catch (Exception ex)
+                {
+                    myResponse.WithContentType("application/json")
+                              .WithCORS()
+                              .WithCode(HttpStatusCode.BadRequest);
+                    // 返回错误信息
+                    GZipResponse(ex.Message, myRequest, myResponse);
+                }
+            }, ApiMethods.Method.DELETE.ToString());
+        }
+    }
+}
