@@ -4,9 +4,7 @@ using System;
 using Yuansfer_SDK.src.client;
 using Yuansfer_SDK.src.config;
 using Yuansfer_SDK.src.enums;
-using Yuansfer_SDK.request.offline;
 using Yuansfer_SDK.src.request.transaction;
-using Yuansfer_SDK.src.response.offline;
 using Yuansfer_SDK.src.response.transaction;
 
 namespace ThirdPartyPayments.YuansferPayment

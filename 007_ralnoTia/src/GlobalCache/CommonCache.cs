@@ -6,11 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
-using ralnoTia.Entity.Items;
-using ralnoTia.Entity.Orders;
 using ralnoTia.Entity.Promotions;
-using ralnoTia.Entity.Store;
-using ralnoTia.Entity.Table;
 using ralnoTia.Service;
 using static ralnoTia.Entity.Common.LanguageSystemKeys;
 

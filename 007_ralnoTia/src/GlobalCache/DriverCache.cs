@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
-using ralnoTia.Entity.Items;
-using ralnoTia.Entity.Orders;
 using ralnoTia.Entity.Promotions;
-using ralnoTia.Entity.Store;
-using ralnoTia.Entity.Table;
 using ralnoTia.Entity.User;
 using static ralnoTia.Entity.Common.LanguageSystemKeys;
 

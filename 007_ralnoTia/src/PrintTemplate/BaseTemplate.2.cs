@@ -3,7 +3,6 @@ using System;
 
 // WPF
 using System.Windows;
-using System.Windows.Controls;
 
 // Data
 using System.Data.SqlClient;

@@ -5,11 +5,8 @@ using System.Drawing;
 using System.Linq;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Printer;
-using ralnoTia.Entity.Product;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Extensions;
-using ralnoTia.Services;
 using ralnoTia.GlobalCache;
 using System.Configuration;
 

@@ -7,7 +7,6 @@ using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum;
 using ralnoTia.Extensions;
-using ralnoTia.SocketManager;
 
 namespace ralnoTia.PrintTemplate
 {

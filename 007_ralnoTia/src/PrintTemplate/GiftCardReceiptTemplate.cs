@@ -3,7 +3,6 @@ using Printer.Model;
 using System;
 using System.Drawing;
 using ralnoTia.Entity.Common;
-using ralnoTia.Entity.Printer;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Extensions;
 using ralnoTia.GlobalCache;

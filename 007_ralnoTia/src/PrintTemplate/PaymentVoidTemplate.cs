@@ -1,4 +1,3 @@
-using Printer.Ultility;
 using System;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;

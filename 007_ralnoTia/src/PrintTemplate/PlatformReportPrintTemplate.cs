@@ -5,11 +5,9 @@ using System.Diagnostics;
 using System.Drawing;
 using ralnoTia.Entity;
 using ralnoTia.Entity.Setting;
-using ralnoTia.Entity.TaxRate;
 using ralnoTia.Entity.User;
 using ralnoTia.Enum;
 using ralnoTia.Extensions;
-using ralnoTia.SocketManager;
 
 namespace ralnoTia.PrintTemplate
 {

@@ -5,7 +5,6 @@ using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum;
 using ralnoTia.Extensions;
-using ralnoTia.SocketManager;
 
 namespace ralnoTia.PrintTemplate
 {

@@ -5,14 +5,11 @@ using System.Data;
 using System.Linq;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
-using ralnoTia.Entity.Table;
 using ralnoTia.Entity.User;
 using ralnoTia.Enum;
 using ralnoTia.Extensions;
 using ralnoTia.GlobalCache;
-using ralnoTia.Handlers;
 using ralnoTia.Models;
-using ralnoTia.SocketManager;
 
 namespace ralnoTia.PrintTemplate
 {

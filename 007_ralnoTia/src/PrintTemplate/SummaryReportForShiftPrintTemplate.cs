@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Drawing;
 using System.Linq;
-using selmeRia.Models.Report;
+using ralnoTia.Models.Report;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Models;

@@ -1,7 +1,6 @@
 using Printer;
 using Printer.Enum;
 using Printer.Model;
-using ThirdPartyPayments.Common;
 using ralnoTia.Enum;
 using ralnoTia.Entity.Common;
 using ralnoTia.Common;

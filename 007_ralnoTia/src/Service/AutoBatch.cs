@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Printer;
-using Printer.ModelUti;
 using ralnoTia.Common;
 using System;
 using System.Configuration;
@@ -10,7 +9,6 @@ using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
-using ralnoTia.Models.Response;
 using Payment.Models;
 using System.Threading;
 using System.Threading.Tasks;

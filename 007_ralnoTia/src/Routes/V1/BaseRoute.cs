@@ -1,5 +1,4 @@
 using SimpleHttp;
-using SimpleHttp.Models;
 using SocketLibrary;
 using System;
 using System.Collections.Generic;
@@ -18,7 +17,6 @@ using ralnoTia.Enum;
 using ralnoTia.Models;
 using ralnoTia.Service;
 using Retail.Entity;
-using Retail.Enums;
 using Newtonsoft.Json;
 
 namespace ralnoTia.Routes.V1

@@ -1,9 +1,8 @@
 using Newtonsoft.Json.Linq;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Linq;
 using ralnoTia.Common;
-using ralnoTia.Entity.MarketCategories;
 using ralnoTia.Enum;
 using ralnoTia.Models;
 

@@ -1,12 +1,12 @@
 using FreeSql;
 using Newtonsoft.Json;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using ralnoTia.Common;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;

@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Linq;
 using ralnoTia.Common;

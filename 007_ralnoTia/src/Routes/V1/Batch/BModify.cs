@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +7,7 @@ using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;
-using ralnoTia.Enum.ApiMethods;
+using static ralnoTia.Enum.ApiMethods;
 
 namespace ralnoTia.Routes.V1.Batch
 {

@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using ralnoTia.Common;
 using ralnoTia.Entity.Menus;

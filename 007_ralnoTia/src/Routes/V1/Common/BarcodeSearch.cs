@@ -7,7 +7,6 @@ using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Enum;
-using ralnoTia.Services;
 
 namespace ralnoTia.Routes.V1.Common
 {

@@ -1,4 +1,3 @@
-using FreeSql.Extensions.JsonMap;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SimpleHttp;
@@ -11,11 +10,8 @@ using ralnoTia.Common;
 using ralnoTia.Entity.User;
 using ralnoTia.Enum;
 using ralnoTia.Models;
-using static ralnoTia.Common.DataConvert;
-using static ralnoTia.Common.GlobalVariable;
 using static ralnoTia.Common.MySqlORM;
 using static SimpleHttp.ResponseExtensions;
-using static ralnoTia.Utility.ZipTool;
 using ralnoTia.Entity.Common;
 using System.Web;
 using ralnoTia.Helper;

@@ -3,10 +3,8 @@ using Newtonsoft.Json;
 using System.Linq;
 using SimpleHttp;
 using ralnoTia.Common;
-using ralnoTia.Entity.V1.Common;
 using Fleck;
 using ralnoTia.GlobalCache;
-using ralnoTia.Entity.Payment;
 
 namespace ralnoTia.Routes.V1.Common
 {

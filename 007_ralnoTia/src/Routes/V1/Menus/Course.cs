@@ -80,9 +80,9 @@ namespace ralnoTia.Routes.V1.Menus
 
                         ralnoTia.Common.MySqlORM.DB.Delete<MenuCourse>(delCourseIds).ExecuteAffrows();
 
-                        Common.InitCacheList.InitMenus();
-                        Common.InitCacheList.InitSetting();
-                        Common.InitCacheList.InitCommon();
+                        ralnoTia.Common.InitCacheList.InitMenus();
+                        ralnoTia.Common.InitCacheList.InitSetting();
+                        ralnoTia.Common.InitCacheList.InitCommon();
 
                         var res = SerializeData(list);
                         myResponse
@@ -111,9 +111,9 @@ namespace ralnoTia.Routes.V1.Menus
                         MenuCourse menuCourse = new MenuCourse() { Id = uint.Parse(data["id"]) };
                         int affectrows = ralnoTia.Common.MySqlORM.DB.Delete<MenuCourse>().Where(menuCourse).ExecuteAffrows();
 
-                        Common.InitCacheList.InitMenus();
-                        Common.InitCacheList.InitSetting();
-                        Common.InitCacheList.InitCommon();
+                        ralnoTia.Common.InitCacheList.InitMenus();
+                        ralnoTia.Common.InitCacheList.InitSetting();
+                        ralnoTia.Common.InitCacheList.InitCommon();
 
                         var res = SerializeData(affectrows);
                         myResponse

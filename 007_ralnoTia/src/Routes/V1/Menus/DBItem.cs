@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;
-using uServeRetail.Models;
 using ralnoTia.Common;
 using ralnoTia.Enum;
 

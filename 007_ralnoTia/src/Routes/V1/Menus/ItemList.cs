@@ -1,12 +1,11 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using uServeRetail.Models;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;

@@ -1,6 +1,6 @@
 using FreeSql;
 using Newtonsoft.Json;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using ralnoTia.Common;
-using ralnoTia.Controllers;
 using ralnoTia.Entity.Order;
 using ralnoTia.Models;
 

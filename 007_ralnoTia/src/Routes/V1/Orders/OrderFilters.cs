@@ -2,7 +2,7 @@ using FreeSql;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,6 @@ using System.Net;
 using System.Web;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Product;
 using static ralnoTia.Enum.ApiMethods;
 
 namespace ralnoTia.Routes.V1.Orders

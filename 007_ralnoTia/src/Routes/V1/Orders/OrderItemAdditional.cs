@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.IO;
 using System.Net;

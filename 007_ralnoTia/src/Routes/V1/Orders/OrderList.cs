@@ -5,7 +5,7 @@ using System.Timers;
 using System.Linq;
 using ralnoTia.Enum;
 using ralnoTia.Entity;
-using SimpleHTTP;
+using SimpleHttp;
 using System.Data.SqlClient;
 using ralnoTia.Common;
 using Newtonsoft.Json;
@@ -13,16 +13,10 @@ using ralnoTia.Models;
 using System.Collections.Generic;
 using FreeSql;
 using FreeSql.Internal;
-using ralnoTia.UI.Security;
-using ralnoTia.Common.Mail;
-using ralnoTia.Common.Http;
-using ralnoTia.Common.WebSocket;
-using ralnoTia.Entity.Member;
 using ralnoTia.Entity.Setting;
 using System.Collections.Specialized;
 using ralnoTia.Entity.Order;
 using System.Printing;
-using ralnoTia.Entity.Product;
 
 namespace ralnoTia.Routes.V1.Orders
 {

@@ -1,4 +1,3 @@
-using Cuture.Http;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -11,7 +10,6 @@ using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Enum;
 using ralnoTia.Entity.Order;
-using melraViaRegister;
 
 namespace ralnoTia.Routes.V1.Orders
 {

@@ -8,10 +8,9 @@ using SimpleHttp;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
-using ralnoTia.Enum.ApiMethods;
+using static ralnoTia.Enum.ApiMethods;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
-using ralnoTia.WebSocket;
 
 namespace ralnoTia.Routes.V1.Orders
 {

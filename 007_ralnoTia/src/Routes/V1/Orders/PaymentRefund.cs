@@ -1,12 +1,12 @@
 using ralnoTia.Common;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using Newtonsoft.Json;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using FreeSql;
 using ralnoTia.Enum;
 using FreeSql.Internal.Model;

@@ -1,11 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using Cuture.Http;
 using Newtonsoft.Json;
 using SimpleHttp;
 using ralnoTia.Common;
-using ralnoTia.Entity.Employees;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum;

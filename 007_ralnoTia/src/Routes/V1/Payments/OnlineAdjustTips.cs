@@ -12,7 +12,6 @@ using ralnoTia.Enum;
 using System.Linq;
 using SimpleHttp;
 using Newtonsoft.Json;
-using Payment.Enum;
 using FreeSql;
 
 namespace ralnoTia.Routes.V1.Payments

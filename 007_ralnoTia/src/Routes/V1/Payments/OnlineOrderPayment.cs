@@ -1,6 +1,5 @@
 using Payment;
 using Payment.Common.Pax;
-using Payment.Enum;
 using Payment.Models;
 using System;
 using System.IO;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using SimpleHTTP;
+using SimpleHttp;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Enum;

@@ -11,7 +11,7 @@ using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
-using ralnoTia.Enum.ApiMethods;
+using static ralnoTia.Enum.ApiMethods;
 
 namespace ralnoTia.Routes.V1.Payments
 {

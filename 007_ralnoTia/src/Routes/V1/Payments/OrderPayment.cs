@@ -13,7 +13,7 @@ using ralnoTia.Common;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
-using ralnoTia.Enum.ApiMethods;
+using static ralnoTia.Enum.ApiMethods;
 
 namespace ralnoTia.Routes.V1.Payments
 {

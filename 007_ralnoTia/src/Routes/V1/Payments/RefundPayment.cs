@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 using Newtonsoft.Json;
 
-using SimpleHTTP;
+using SimpleHttp;
 
 using ralnoTia.Common;
 using ralnoTia.Enum;
@@ -16,7 +16,6 @@ using ralnoTia.Entity.Setting;
 using Payment;
 using Payment.Models;
 using Payment.Enum.Pax;
-using Payment.Common;
 using Payment.Common.Pax;
 
 using FreeSql;

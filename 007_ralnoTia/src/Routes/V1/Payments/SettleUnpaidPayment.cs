@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 using Newtonsoft.Json;
 
-using SimpleHTTP;
+using SimpleHttp;
 
 using ralnoTia.Common;
 using ralnoTia.Enum;

@@ -1,9 +1,6 @@
-using FreeSql.Extensions.LinqExpressionVisitor;
 using Newtonsoft.Json;
-using Payment.Common;
 using Payment.Common.Pax;
 using Payment.Models;
-using Payment.Models.Response;
 using SimpleHttp;
 using System;
 using System.IO;
@@ -53,7 +50,7 @@ namespace ralnoTia.Routes.V1.Payments
                             }
                             else
                             {
-                                stationlists = Common.MySqlORM.DB.Select<Entity.Setting.SettingStationLists>().Where(s => s.Id == uint.Parse(stationID)).ToOne();
+                                stationlists = ralnoTia.Common.MySqlORM.DB.Select<Entity.Setting.SettingStationLists>().Where(s => s.Id == uint.Parse(stationID)).ToOne();
                             }
                             
                             var orderPayment = new OrderPayments();
@@ -161,14 +158,14 @@ namespace ralnoTia.Routes.V1.Payments
                 orderPayment.Tips = PaxHelper.commaAmount(tip);
             }
 
-            Common.MySqlORM.DB.Transaction(() =>
+            ralnoTia.Common.MySqlORM.DB.Transaction(() =>
             {
 
-                var orderPaymentItems = Common.MySqlORM.DB.GetGuidRepository<OrderPayments>().Insert(orderPayment);
+                var orderPaymentItems = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<OrderPayments>().Insert(orderPayment);
 
                 if (orderPayment.Tips > 0)
                 {
-                    int pay_ret = Common.MySqlORM.DB.Update<OrderLists>(myEntity.OrderId)
+                    int pay_ret = ralnoTia.Common.MySqlORM.DB.Update<OrderLists>(myEntity.OrderId)
                         .Set(p => p.Tips + orderPayment.Tips)
                         .ExecuteAffrows();
                 }
@@ -176,19 +173,19 @@ namespace ralnoTia.Routes.V1.Payments
 
                 if (orderPayment.SplitId != 0)
                 {
-                    var splitLists = Common.MySqlORM.DB.Select<OrderSplitLists>(orderPayment.SplitId).ToOne();
+                    var splitLists = ralnoTia.Common.MySqlORM.DB.Select<OrderSplitLists>(orderPayment.SplitId).ToOne();
 
                     var SplitTotal = splitLists.Amount;
 
-                    var split_RemainTotal = Common.MySqlORM.DB.Select<OrderPayments>().Where(o => o.OrderId == orderPayment.OrderId).Where(o => o.SplitId == orderPayment.SplitId).Sum(o => o.ApprovedAmount);
+                    var split_RemainTotal = ralnoTia.Common.MySqlORM.DB.Select<OrderPayments>().Where(o => o.OrderId == orderPayment.OrderId).Where(o => o.SplitId == orderPayment.SplitId).Sum(o => o.ApprovedAmount);
 
                     if (split_RemainTotal >= SplitTotal)
                     {
-                        Common.MySqlORM.DB.Update<OrderSplitLists>().Set(o => o.Status == 1).Where(o => o.Id == orderPayment.SplitId).ExecuteAffrows();
+                        ralnoTia.Common.MySqlORM.DB.Update<OrderSplitLists>().Set(o => o.Status == 1).Where(o => o.Id == orderPayment.SplitId).ExecuteAffrows();
                     }
 
 
-                    int operator_ret = Common.MySqlORM.DB.Update<OrderSplitLists>().Where(s => s.Id == orderPayment.SplitId)
+                    int operator_ret = ralnoTia.Common.MySqlORM.DB.Update<OrderSplitLists>().Where(s => s.Id == orderPayment.SplitId)
                         .Set(o => o.Tips + orderPayment.Tips)
                         .ExecuteAffrows();
 

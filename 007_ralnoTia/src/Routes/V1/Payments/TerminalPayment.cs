@@ -1,5 +1,5 @@
 using ralnoTia.Entity.Order;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Configuration;
 using System.IO;
@@ -11,7 +11,6 @@ using Payment.Models;
 using Payment.Common.Pax;
 using System.Diagnostics;
 using Payment.Enum.Pax;
-using Payment.Common;
 
 namespace ralnoTia.Routes.V1.Payments
 {
@@ -24,7 +23,7 @@ namespace ralnoTia.Routes.V1.Payments
         {
             route = GetRoutePath(this);
 
-            SimpleHTTP.SimpleHttp.Route.Add(route, (System.Net.HttpListenerRequest myRequest, System.Net.HttpListenerResponse myResponse, System.Collections.Generic.Dictionary<string, string> data) =>
+            SimpleHttp.Route.Add(route, (System.Net.HttpListenerRequest myRequest, System.Net.HttpListenerResponse myResponse, System.Collections.Generic.Dictionary<string, string> data) =>
             {
                 try
                 {
@@ -34,9 +33,9 @@ namespace ralnoTia.Routes.V1.Payments
                     if (stationID == null)
                         throw new System.InvalidOperationException("No Station Selected!");
 
-                    myStation = Common.MySqlORM.DB.Select<Entity.Setting.SettingStationLists>().Where(s => s.Id == Convert.ToUInt32(stationID)).ToOne();
+                    myStation = ralnoTia.Common.MySqlORM.DB.Select<Entity.Setting.SettingStationLists>().Where(s => s.Id == Convert.ToUInt32(stationID)).ToOne();
 
-                    terminal = Common.MySqlORM.DB.Select<Entity.Setting.SettingTerminalLists>()
+                    terminal = ralnoTia.Common.MySqlORM.DB.Select<Entity.Setting.SettingTerminalLists>()
                         .Where(t => t.Id == myStation.Terminal).ToOne();
 
                     if (terminal == null)
@@ -64,7 +63,7 @@ namespace ralnoTia.Routes.V1.Payments
                         string[] tMids = tMid.Split('-');
                         if (tMids[0] == "1")
                         {
-                            if (tMids[1] != Common.Encrypt.StringDecrypt(terminal.MID))
+                            if (tMids[1] != ralnoTia.Common.Encrypt.StringDecrypt(terminal.MID))
                                 throw new System.InvalidOperationException("MID ERROR!");
                         }
                         else if (tMids[0] == "0")
@@ -85,7 +84,7 @@ namespace ralnoTia.Routes.V1.Payments
             }, Enum.ApiMethods.Method.GET.ToString());
 
 
-            SimpleHTTP.SimpleHttp.Route.Add(route + "/{station}", (System.Net.HttpListenerRequest myRequest, System.Net.HttpListenerResponse myResponse, System.Collections.Generic.Dictionary<string, string> data) =>
+            SimpleHttp.Route.Add(route + "/{station}", (System.Net.HttpListenerRequest myRequest, System.Net.HttpListenerResponse myResponse, System.Collections.Generic.Dictionary<string, string> data) =>
             {
                 try
                 {
@@ -102,7 +101,7 @@ namespace ralnoTia.Routes.V1.Payments
                             uint OperatorID = myRequest.Headers.Get("OperatorID") == null ? 0 : Convert.ToUInt32(myRequest.Headers.Get("OperatorID"));
 
                             string token = myRequest.Headers.Get("Authorization");
-                            string id = Common.JWT_Token.GetToken(token);
+                            string id = ralnoTia.Common.JWT_Token.GetToken(token);
 
                             string stationID = data["station"];
                             Entity.Setting.SettingStationLists myStationProfile = null;
@@ -110,9 +109,9 @@ namespace ralnoTia.Routes.V1.Payments
                             if (stationID == null)
                                 throw new System.InvalidOperationException("No Station Selected!");
 
-                            myStationProfile = Common.MySqlORM.DB.Select<Entity.Setting.SettingStationLists>().Where(s => s.Id == Convert.ToUInt32(stationID)).ToOne();
+                            myStationProfile = ralnoTia.Common.MySqlORM.DB.Select<Entity.Setting.SettingStationLists>().Where(s => s.Id == Convert.ToUInt32(stationID)).ToOne();
 
-                            terminal = Common.MySqlORM.DB.Select<Entity.Setting.SettingTerminalLists>()
+                            terminal = ralnoTia.Common.MySqlORM.DB.Select<Entity.Setting.SettingTerminalLists>()
                                 .Where(t => t.Id == myStationProfile.Terminal).ToOne();
 
                             if (terminal.Manufacturer == null || terminal.Manufacturer == string.Empty)
@@ -153,7 +152,7 @@ namespace ralnoTia.Routes.V1.Payments
                                     config.PinpadSignature = terminal.PinpadSignature;
                                     myEntity.ExtData += "<SignatureCapture>1</SignatureCapture><GetSign>1</GetSign>";
                                     string savePath = System.AppDomain.CurrentDomain.BaseDirectory + "\\" + SavePath;
-                                    Common.HelperFunctions.CheckDir(savePath);
+                                    ralnoTia.Common.HelperFunctions.CheckDir(savePath);
                                     myEntity.SigSavePath = savePath;
                                 }
 
@@ -217,7 +216,7 @@ namespace ralnoTia.Routes.V1.Payments
                                 bool logs = bool.Parse(ConfigurationManager.AppSettings["logs"].ToString());
                                 if (logs)
                                 {
-                                    Common.LogRecorder.WriteLog(JsonConvert.SerializeObject(myEntity));
+                                    ralnoTia.Common.LogRecorder.WriteLog(JsonConvert.SerializeObject(myEntity));
                                 }
                             });
 
@@ -248,7 +247,7 @@ namespace ralnoTia.Routes.V1.Payments
                             }
 
                             string responseBody = SerializeData(responseModel);
-                            Common.PaymentFunction.CheckPayment(orderPayment);
+                            ralnoTia.Common.PaymentFunction.CheckPayment(orderPayment);
                             if (paymentDetails.OrderId != 0)
                             {
                                 NotifyClient(paymentDetails.OrderId, paymentDetails.TableId, OperatorID, 1);
@@ -327,20 +326,20 @@ namespace ralnoTia.Routes.V1.Payments
                 }
 
                 
-                Common.MySqlORM.DB.Transaction(() =>
+                ralnoTia.Common.MySqlORM.DB.Transaction(() =>
                 {
 
-                    OrderPayments detail = Common.MySqlORM.DB.GetGuidRepository<OrderPayments>().Insert(orderPayment);
+                    OrderPayments detail = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<OrderPayments>().Insert(orderPayment);
                     if (orderPayment.EBT == PaxEnums.EdcType.EBT_FOOD.ToString())
                     {
-                        Common.MySqlORM.DB.Update<Entity.Order.OrderLists>(myEntity.OrderId) //update order paidEBTfood
+                        ralnoTia.Common.MySqlORM.DB.Update<Entity.Order.OrderLists>(myEntity.OrderId) //update order paidEBTfood
                         .Set(p => p.AdjustFee == p.AdjustFee + orderPayment.AdjustFee)
                         .ExecuteAffrows();
                     }
 
                     if (orderPayment.Tips > 0)
                     {
-                        Common.MySqlORM.DB.Update<Entity.Order.OrderLists>(myEntity.OrderId)
+                        ralnoTia.Common.MySqlORM.DB.Update<Entity.Order.OrderLists>(myEntity.OrderId)
                         .Set(p => p.Tips + orderPayment.Tips)
                         .ExecuteAffrows();
                     }
@@ -348,17 +347,17 @@ namespace ralnoTia.Routes.V1.Payments
 
                     if (orderPayment.SplitId != 0)
                     {
-                        var split = Common.MySqlORM.DB.Select<OrderSplitLists>((uint)orderPayment.SplitId).ToOne();
+                        var split = ralnoTia.Common.MySqlORM.DB.Select<OrderSplitLists>((uint)orderPayment.SplitId).ToOne();
                         decimal total = split.Amount;
-                        decimal paid = Common.MySqlORM.DB.Select<OrderPayments>().Where(o => o.OrderId == orderPayment.OrderId)
+                        decimal paid = ralnoTia.Common.MySqlORM.DB.Select<OrderPayments>().Where(o => o.OrderId == orderPayment.OrderId)
                             .Where(o => o.SplitId == orderPayment.SplitId).Sum(o => o.ApprovedAmount);
 
                         if (paid >= total)
                         {
-                            Common.MySqlORM.DB.Update<OrderSplitLists>().Set(o => o.Status == 1).Where(o => o.Id == orderPayment.SplitId).ExecuteAffrows();
+                            ralnoTia.Common.MySqlORM.DB.Update<OrderSplitLists>().Set(o => o.Status == 1).Where(o => o.Id == orderPayment.SplitId).ExecuteAffrows();
                         }
 
-                        Common.MySqlORM.DB.Update<OrderSplitLists>().Where(s => s.Id == orderPayment.SplitId)
+                        ralnoTia.Common.MySqlORM.DB.Update<OrderSplitLists>().Where(s => s.Id == orderPayment.SplitId)
                             .Set(o => o.Tips + orderPayment.Tips)
                             .ExecuteAffrows();
                     }

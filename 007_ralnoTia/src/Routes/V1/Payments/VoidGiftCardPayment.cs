@@ -6,14 +6,12 @@ using System;
 using System.Linq;
 using System.Net;
 using ralnoTia.Common;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum;
 using ralnoTia.Models;
-using ralnoTia.Repository;
-using ralnoTia.Services;
 
 namespace ralnoTia.Routes.V1.Payments
 {

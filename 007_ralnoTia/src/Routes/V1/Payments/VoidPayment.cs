@@ -11,7 +11,7 @@ using Payment;
 using Payment.Enum.Pax;
 using Payment.Models;
 using static Payment.Common.Pax.PaxHelper;
-using SimpleHTTP;
+using SimpleHttp;
 using System.Data;
 using ralnoTia.Entity.Common;
 using ralnoTia.ThirdPartyPayments;

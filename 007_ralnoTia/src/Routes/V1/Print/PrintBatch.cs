@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.Common;
 using ralnoTia.Models;
-using ralnoTia.Services;
 using ralnoTia.BLL;
 
 namespace ralnoTia.Routes.V1.Print

@@ -11,13 +11,12 @@ using ralnoTia.Models;
 using ralnoTia.Enum.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.PrintTemplate;
-using SimpleHTTP;
+using SimpleHttp;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Printing;
 using System.Threading.Tasks;
-using PaymentService.Entity.Common;
 using ralnoTia.Entity.User;
 
 namespace ralnoTia.Routes.V1.Print

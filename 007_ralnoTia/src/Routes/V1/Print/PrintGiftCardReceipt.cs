@@ -15,10 +15,8 @@ using System.Threading.Tasks;
 using ralnoTia.Entity.Common;
 using ralnoTia.PrintTemplate;
 using ralnoTia.Models;
-using ralnoTia.Services;
 using System.Linq;
 using ralnoTia.BLL;
-using ralnoTia.JWT;
 using Newtonsoft.Json.Linq;
 
 namespace ralnoTia.Routes.V1.Print

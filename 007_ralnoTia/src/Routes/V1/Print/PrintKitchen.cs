@@ -7,23 +7,17 @@ using System.Net;
 using System.Printing;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using SimpleHTTP;
+using SimpleHttp;
 using ralnoTia.Enum;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Setting;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using System.Web.UI;
 using ralnoTia.Models;
-using FreeSql.Extensions.JsonMap;
 using ralnoTia.Entity.Order;
-using ralnoTia.Models.Device;
 using ralnoTia.PrintTemplate;
-using ralnoTia.Models.Order;
 using ralnoTia.GlobalCache;
-using uServeRegister;
-using uServeRegister.Helper;
-using SimpleHTTP.Force;
 
 namespace ralnoTia.Routes.V1.Print
 {

@@ -16,10 +16,8 @@ using ralnoTia.Entity.Common;
 using ralnoTia.PrintTemplate;
 using ralnoTia.Models;
 using System.Collections.Generic;
-using ralnoTia.Services;
 using System.Linq;
 using ralnoTia.BLL;
-using ralnoTia.JWT;
 using Newtonsoft.Json.Linq;
 
 namespace ralnoTia.Routes.V1.Print

@@ -1,7 +1,7 @@
 using FreeSql;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Collections.Generic;
 using System.Linq;

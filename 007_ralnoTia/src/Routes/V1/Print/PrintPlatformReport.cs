@@ -11,7 +11,7 @@ using ralnoTia.Models;
 using ralnoTia.Enum.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.PrintTemplate;
-using SimpleHTTP;
+using SimpleHttp;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -8,16 +8,14 @@ using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.User;
-using ralnoTia.Enum.Order;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using ralnoTia.PrintTemplate;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using SimpleHTTP;
+using SimpleHttp;
 using System.Printing;
 using System.Threading.Tasks;
-using PaymentService.Entity.Common;
 
 namespace ralnoTia.Routes.V1.Print
 {

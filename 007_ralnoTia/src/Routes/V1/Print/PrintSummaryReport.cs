@@ -9,7 +9,7 @@ using ralnoTia.GlobalCache;
 using ralnoTia.Models.Report;
 using ralnoTia.PrintTemplate;
 using Newtonsoft.Json.Linq;
-using SimpleHTTP;
+using SimpleHttp;
 using ralnoTia.Service.Reports;
 using System.Threading.Tasks;
 using System.Printing;

@@ -13,9 +13,7 @@ using System.Threading.Tasks;
 using ralnoTia.Entity.Common;
 using ralnoTia.PrintTemplate;
 using ralnoTia.Models;
-using ralnoTia.Services;
 using ralnoTia.BLL;
-using ralnoTia.JWT;
 using System.Web;
 
 namespace ralnoTia.Routes.V1.Print

@@ -81,7 +81,7 @@ namespace ralnoTia.Routes.V1.Promotions
                             string returnMessage = SerializeData(HappyHoursInserted);
                             // Settings are reloaded after the write so cached promotions match the
                             // table.
-                            Common.InitCacheList.InitSetting();
+                            ralnoTia.Common.InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(HttpStatusCode.OK);
@@ -114,7 +114,7 @@ namespace ralnoTia.Routes.V1.Promotions
                             // unknown may create a row.
                             var HappyHoursInserted = DB.GetGuidRepository<PromotionHappyHour>().InsertOrUpdate(HappyHours);
                             string returnMessage = SerializeData(HappyHoursInserted);
-                            Common.InitCacheList.InitSetting();
+                            ralnoTia.Common.InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(HttpStatusCode.OK);
@@ -150,7 +150,7 @@ namespace ralnoTia.Routes.V1.Promotions
                             int affectedRows = DB.Delete<PromotionHappyHour>().Where(HappyHours).ExecuteAffrows();
                             string returnMessage = SerializeData(affectedRows);
                             // Settings are refreshed even when no row was deleted.
-                            Common.InitCacheList.InitSetting();
+                            ralnoTia.Common.InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(HttpStatusCode.OK);

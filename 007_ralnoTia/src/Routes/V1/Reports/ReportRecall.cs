@@ -1,29 +1,13 @@
-using SimpleHTTP;
+using SimpleHttp;
 using System;
-using ralnoTia.Common.DotNetWebConfig;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Order;
 using ralnoTia.Enum;
 using ralnoTia.GlobalCache;
 using Newtonsoft.Json.Linq;
-using ralnoTia.Common.Functions;
-using FreeSql.DatabaseModel;
-using ralnoTia.Common.Log;
-using Cuture.Http;
 using ThirdPartyPayments;
-using PayService.Models;
-using ralnoTia.Common.Print;
 using Newtonsoft.Json;
-using ralnoTia.Entity.Authorization;
-using ralnoTia.Entity.Chamber;
-using ralnoTia.Entity.Employee;
-using ralnoTia.Entity.Menu;
 using ralnoTia.Entity.Setting;
-using ralnoTia.Entity.Shop;
-using SocketIOClient;
-using ralnoTia.Common.Check;
-using ralnoTia.Common.Socket;
-using ralnoTia.Version.SerialPort;
 using System.Web.Hosting;
 
 namespace ralnoTia.Routes.V1.Reports

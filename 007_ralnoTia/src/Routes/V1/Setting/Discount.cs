@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Net;
 using ralnoTia.Common;
-using ralnoTia.Common.CurrentApp;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum;
 using static ralnoTia.Common.MySqlORM;

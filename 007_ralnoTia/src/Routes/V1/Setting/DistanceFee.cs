@@ -3,7 +3,6 @@ using SimpleHttp;
 using System;
 using System.Net;
 using ralnoTia.Common;
-using ralnoTia.Common.CurrentApp;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum;
 using static ralnoTia.Common.MySqlORM;

@@ -2,20 +2,15 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
-using FreeSql.Extensions.JsonMap;
 using System.Linq;
 using System.Net;
 using System.Web;
 using SimpleHttp;
 using ralnoTia.Common;
-using ralnoTia.Common.Extension;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity;
-using ralnoTia.Entity.Models;
 using ralnoTia.Entity.Setting;
-using ralnoTia.Entity.Sysetem;
 using ralnoTia.Enum;
-using ralnoTia.Routes.V1.Sysetem.User;
 using FreeSql.Internal.Model;
 namespace ralnoTia.Routes.V1.Setting
 {

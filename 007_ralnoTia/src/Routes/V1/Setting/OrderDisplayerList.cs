@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using Newtonsoft.Json;
-using SimpleHTTP;
+using SimpleHttp;
 using ralnoTia.Common;
 using ralnoTia.Entity;
 using ralnoTia.Entity.Setting;

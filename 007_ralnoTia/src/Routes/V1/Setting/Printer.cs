@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
-using SimpleHTTP;
-using SocketEntity;
+using SimpleHttp;
 using System;
 using System.IO;
 using System.Linq;

@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using ralnoTia.Common;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum;
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using Newtonsoft.Json;
-using SimpleHTTP;
+using SimpleHttp;
 using ralnoTia.Common;
 using ralnoTia.Entity;
 using ralnoTia.Entity.Setting;

@@ -1,12 +1,11 @@
 using Newtonsoft.Json;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.IO;
 using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum;
-using static FreeSql.Internal.GlobalFilter;
 
 namespace ralnoTia.Routes.V1.Setting
 {

@@ -1,7 +1,6 @@
-using FreeSql.DatabaseModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SimpleHTTP;
+using SimpleHttp;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -39,7 +39,7 @@ namespace ralnoTia.Routes.V1.Sort
                             });
                             // Menus are reloaded only after the transaction returns without an
                             // exception.
-                            Common.InitCacheList.InitMenus();
+                            ralnoTia.Common.InitCacheList.InitMenus();
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(HttpStatusCode.OK);

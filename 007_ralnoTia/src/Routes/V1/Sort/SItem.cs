@@ -51,7 +51,7 @@ namespace ralnoTia.Routes.V1.Sort
                             });
                             // The cache is rebuilt after the commit, so readers see the committed
                             // order.
-                            Common.InitCacheList.InitMenus();
+                            ralnoTia.Common.InitCacheList.InitMenus();
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(HttpStatusCode.OK);

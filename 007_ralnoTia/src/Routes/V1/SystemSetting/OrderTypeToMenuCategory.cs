@@ -1,4 +1,3 @@
-using FreeSql.Extensions.JsonMap;
 using Newtonsoft.Json;
 using SimpleHttp;
 using System;
@@ -10,9 +9,7 @@ using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity.SystemSetting;
 using ralnoTia.Enum;
-using ralnoTia.Extension;
 using ralnoTia.Models;
-using ralnoTia.Utils;
 using Method = ralnoTia.Enum.ApiMethods.Method;
 
 namespace ralnoTia.Routes.V1.SystemSetting

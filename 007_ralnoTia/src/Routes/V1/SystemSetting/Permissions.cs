@@ -8,8 +8,6 @@ using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity.SystemSetting;
 using ralnoTia.Enum;
-using ralnoTia.Extension;
-using ralnoTia.Utils;
 using Method = ralnoTia.Enum.ApiMethods.Method;
 
 namespace ralnoTia.Routes.V1.SystemSetting

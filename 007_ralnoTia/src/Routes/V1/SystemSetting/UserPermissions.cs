@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
-using SimpleHTTP;
-using SimpleHTTP.HttpEnum;
+using SimpleHttp;
 using System;
 using System.IO;
 using System.Net;

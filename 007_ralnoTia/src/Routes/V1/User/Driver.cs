@@ -121,13 +121,13 @@ namespace ralnoTia.Routes.V1.User
 
                             var drive = new DriverList
                             {
-                                Salt = Common.Encrypt.CreateSalt(),
+                                Salt = ralnoTia.Common.Encrypt.CreateSalt(),
 
                                 Name = items.Name,
                                 Phone = items.Phone,
                                 Email = items.Email
                             };
-                            drive.Password = Common.Encrypt.EncryptPwd(items.Password, drive.Salt);
+                            drive.Password = ralnoTia.Common.Encrypt.EncryptPwd(items.Password, drive.Salt);
                             var drives = MySqlORM.DB.GetGuidRepository<DriverList>().Insert(drive);
                             string jsonStr = SerializeData(drives);
 
@@ -160,7 +160,7 @@ namespace ralnoTia.Routes.V1.User
                             var drive = new DriverList
                             {
                                 Id = ulong.Parse(data["id"]),
-                                Salt = Common.Encrypt.CreateSalt(),
+                                Salt = ralnoTia.Common.Encrypt.CreateSalt(),
                                 Name = items.Name,
                                 Email = items.Email,
                                 Phone = items.Phone,
@@ -170,7 +170,7 @@ namespace ralnoTia.Routes.V1.User
 
                             if (!string.IsNullOrEmpty(items.Password))
                             {
-                                drive.Password = Common.Encrypt.EncryptPwd(items.Password, drive.Salt);
+                                drive.Password = ralnoTia.Common.Encrypt.EncryptPwd(items.Password, drive.Salt);
                             }
 
                             var drives = MySqlORM.DB.GetGuidRepository<DriverList>().InsertOrUpdate(drive);

@@ -1,4 +1,3 @@
-using FreeSql.Extensions;
 using Newtonsoft.Json;
 using SimpleHttp;
 using System;
@@ -6,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using ralnoTia.Common;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using selmeRia.Models;
 using ralnoTia.Common;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Enum;
