@@ -229,6 +229,14 @@ namespace Printer.Enum
         /// <summary>
         /// 40
         /// </summary>
-        fontsize_40 = 40
+        fontsize_40 = 40,
+
+        // Names the templates use. Xnn and FontTypenn are fontsize_nn; the word names keep the
+        // sizes above (micro 4, Small 6, Normal 10, Large 14, Huge 16), with Smaller 5 and Medium 12.
+        X10 = 10, X14 = 14, X20 = 20,
+        FontType8 = 8, FontType9 = 9, FontType10 = 10, FontType11 = 11, FontType16 = 16, FontType20 = 20,
+        Smaller = 5, Medium = 12,
+        SmallFont = Small, NormalFont = Normal, MediumFont = Medium, LargeFont = Large, ExtraLargeFont = Huge,
+        FONTSIZE_TINY = micro, FONTSIZE_SMALL = Small, FONTSIZE_MEDIUM = Medium, FONTSIZE_LARGE = Large
     }
 }

@@ -13,6 +13,11 @@ namespace Printer.Enum
         /// <summary>
         /// URL
         /// </summary>
-        URL = 2
+        URL = 2,
+
+        /// <summary>
+        /// QR Model 2 (the symbol QRCoder makes for every type)
+        /// </summary>
+        Model2 = 3
     }
 }
