@@ -3,7 +3,7 @@ using System;
 namespace ralnoTia.Enum
 {
     /// <summary>
-    /// Values are set explicitly from 1 to 9, so stored numbers stay valid if the order changes.
+    /// Values are set explicitly from 1 to 10, so stored numbers stay valid if the order changes.
     /// </summary>
     public static class FormSlug
     {
@@ -30,6 +30,8 @@ namespace ralnoTia.Enum
             Section = 8,
             // 9
             Course = 9,
+            // 10: translation of an order additional's tag method (RefId = tag_method); no writer in the code fixes it
+            ModifierTag = 10,
         }
     }
 }

@@ -14,5 +14,8 @@ namespace ralnoTia.Enum
             // Cashier
             Cashier = 2
         }
+        // Compared with online_order_payments.type, which takes the order_payments.type codes:
+        // 1 is a sale (PaymentType.PAYMENT), the rows an online payment receipt lists
+        public const int OnlineOrder = PaymentType.PAYMENT;
     }
 }

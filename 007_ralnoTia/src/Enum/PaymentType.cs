@@ -20,5 +20,8 @@ namespace ralnoTia.Enum
             // EBT Value = 8
             EBT = 8
         }
+        // Flat names of the summary report (payment methods, as in Types) and PAYMENT, the
+        // order_payments.type of a sale (2 is a gift card deposit, SummaryReportPrintTemplate)
+        public const int Cash = (int)Types.Cash, CreditCard = (int)Types.Credit_Card, GiftCard = (int)Types.Gift_Card, PAYMENT = 1;
     }
 }

@@ -118,7 +118,7 @@ namespace ralnoTia.Routes.V1.Batch
                                     // Translations are matched by RefId and limited to the
                                     // CATEGORY form slug, so a group or item translation that
                                     // shares the same RefId number is not deleted.
-                                    DB.Delete<LanguageList>().Where(a => resultId.Contains(a.RefId)).Where(l => l.FormSlug == Enums.FormSlug.CATEGORY).ExecuteAffrows();
+                                    DB.Delete<LanguageList>().Where(a => resultId.Contains(a.RefId)).Where(l => l.FormSlug == (byte)FormSlug.Types.Category).ExecuteAffrows();
                                 });
 
                                 // The caches are reloaded only after the commit, so they never

@@ -22,7 +22,7 @@ namespace ralnoTia.Routes.V1.Menus {
                     var list = new List<MenuAddons>();
                     var menuAddons = MenuListCache.MenuAddons.ToList();
                     foreach (var item in menuAddons) {
-                        item.Language = CommonCache.LanguageList.Where(c => c.RefId == item.Id).Where(c => c.FormSlug == (int)Language.TranslationType.Addons).ToList();
+                        item.Language = CommonCache.LanguageList.Where(c => c.RefId == item.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Addon).ToList();
                         list.Add(item);
                     }
                     var json = SerializeData(list);
@@ -39,7 +39,7 @@ namespace ralnoTia.Routes.V1.Menus {
                 try {
                     var getOne = MenuListCache.MenuAddons.Find(s => s.Id == ulong.Parse(data["id"]) && s.Status == (int)GlobalEnums.Status.Active);
 
-                    getOne.Language = CommonCache.LanguageList.Where(c => c.RefId == getOne.Id).Where(c => c.FormSlug == (int)Language.TranslationType.Addons).ToList();
+                    getOne.Language = CommonCache.LanguageList.Where(c => c.RefId == getOne.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Addon).ToList();
                     var json = SerializeData(getOne);
                     myResponse.WithCORS().WithCode(HttpStatusCode.OK);
                     GZipResponse(json, myRequest, myResponse);
@@ -144,7 +144,7 @@ namespace ralnoTia.Routes.V1.Menus {
                             order.Id = uint.Parse(data["id"]);
                             var myEntity = MySqlORM.DB.Delete<MenuAddons>().Where(order).ExecuteAffrows();
 
-                            MySqlORM.DB.Delete<LanguageList>().Where(l => l.RefId == order.Id).Where(l => l.FormSlug == (int)Language.TranslationType.Addons).ExecuteAffrows();
+                            MySqlORM.DB.Delete<LanguageList>().Where(l => l.RefId == order.Id).Where(l => l.FormSlug == (int)FormSlug.Types.Addon).ExecuteAffrows();
                             var str = SerializeData(myEntity);
 
                             InitCacheList.InitMenus();

@@ -190,7 +190,7 @@ namespace ralnoTia.Routes.V1.Menus
                                 myEntity = MySqlORM.DB.Delete<MenuSections>().Where(mySecion).ExecuteAffrows();
                                 MySqlORM.DB.Delete<LanguageList>()
                                     .Where(l => l.RefId == mySecion.Id)
-                                    .Where(l => l.FormSlug == (int)LanguageForm.MenuSections).ExecuteAffrows();
+                                    .Where(l => l.FormSlug == (int)FormSlug.Types.Section).ExecuteAffrows();
                                 //删除关联菜品选项
                                 MySqlORM.DB.Delete<MenuItemToSections>()
                                     .Where(s => s.SectionId == mySecion.Id)

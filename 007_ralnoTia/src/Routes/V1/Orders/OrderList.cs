@@ -184,7 +184,7 @@ namespace ralnoTia.Routes.V1.Orders
                     {
                         List<OrderItemAdditionals> addItems = new List<OrderItemAdditionals>();
                         
-                        var itemLanguageList = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == item.ItemId).Where(c => c.FormSlug == (byte)FormSlugEnum.FormSlug.ItemList).ToList();
+                        var itemLanguageList = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == item.ItemId).Where(c => c.FormSlug == (byte)FormSlug.Types.Item).ToList();
                         item.Language = itemLanguageList;
 
                         var additionals = MySqlORM.DB.Select<OrderItemAdditionals>().Where(additonal => additonal.ParentId == item.Id).ToList();
@@ -194,7 +194,7 @@ namespace ralnoTia.Routes.V1.Orders
                                 .Where(c => c.FormSlug == ((int?)(sbyte?)orderItemAdditional.ItemProperty)).ToList();
                             orderItemAdditional.Language = addLanguageList;
                             var addTagLanguageList = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == (ulong?)(sbyte?)orderItemAdditional.TagMethod)
-                                .Where(c => c.FormSlug == ((int?)(byte)FormSlugEnum.FormSlug.TagMethod)).ToList();
+                                .Where(c => c.FormSlug == ((int?)(byte)FormSlug.Types.ModifierTag)).ToList();
                             orderItemAdditional.TagLanguage = addTagLanguageList;
                             addItems.Add(orderItemAdditional);
                         }

@@ -43,13 +43,13 @@ namespace ralnoTia.Routes.V1.Orders
                     if (!itemIds.Contains(item.Id))
                         continue;
                     List<OrderItemAdditionals> myAdditionals = new List<OrderItemAdditionals>();
-                    item.Language = CommonCache.LanguageList.Where(c => c.RefId == item.ItemId).Where(c => c.FormSlug == (byte)FormSlug.ServingItem).ToList();
+                    item.Language = CommonCache.LanguageList.Where(c => c.RefId == item.ItemId).Where(c => c.FormSlug == (byte)ralnoTia.Enum.FormSlug.Types.Item).ToList();
                     List<OrderItemAdditionals> orderItemAdditionals = MySqlORM.DB.Select<OrderItemAdditionals>().Where(additonal => additonal.ParentId == item.Id).ToList();
 
                     foreach (OrderItemAdditionals orderItemAdditional in orderItemAdditionals)
                     {
                         orderItemAdditional.Language = CommonCache.LanguageList.Where(c => c.RefId == orderItemAdditional.ItemId).Where(c => c.FormSlug == orderItemAdditional.ItemProperty).ToList();
-                        orderItemAdditional.TagLanguage = CommonCache.LanguageList.Where(c => (long)c.RefId == orderItemAdditional.TagMethod).Where(c => c.FormSlug == (byte)FormSlug.ModifierTag).ToList();
+                        orderItemAdditional.TagLanguage = CommonCache.LanguageList.Where(c => (long)c.RefId == orderItemAdditional.TagMethod).Where(c => c.FormSlug == (byte)ralnoTia.Enum.FormSlug.Types.ModifierTag).ToList();
                         myAdditionals.Add(orderItemAdditional);
                     }
                     item.Additionals = myAdditionals;

@@ -98,10 +98,10 @@ namespace ralnoTia.Routes.V1.Print
                 var myParam = HelperFunctions.GetDynamicFilterParameters(dynamicFilterInfo);
 
                 short[] paymentMethod = new short[0];
-                if (myParam.ContainsKey(nameof(GuestCharges.PaymentMethod)))
+                if (myParam.ContainsKey(nameof(OrderPayments.PaymentMethod)))
                 {
-                    paymentMethod = myParam[nameof(GuestCharges.PaymentMethod)].Split(',').Select(n => short.Parse(n)).ToArray();
-                    myParam.Remove(nameof(GuestCharges.PaymentMethod));
+                    paymentMethod = myParam[nameof(OrderPayments.PaymentMethod)].Split(',').Select(n => short.Parse(n)).ToArray();
+                    myParam.Remove(nameof(OrderPayments.PaymentMethod));
                 }
 
                 List<uint> operatorId = new List<uint>();
@@ -120,7 +120,7 @@ namespace ralnoTia.Routes.V1.Print
                     details = details.Where(p => operatorId.Contains((uint)p.OperatorId));
                 }
 
-                var operatorList = UserListCache.UserLists.FindAll(p => operatorId.Contains(p.Id)).Select(n => n.Name).ToList();
+                var operatorList = OperatorCache.Operator.FindAll(p => operatorId.Contains(p.Id)).Select(n => n.Name).ToList();
 
                 SettingPrinterLists receiptPrinter = SettingListCache.SettingPrinterLists.Find(p => p.Id == myStation.ReceiptPrinter && p.Type == (uint)PrinterTypes.Receipt);
                 if (receiptPrinter != null)
@@ -143,7 +143,7 @@ namespace ralnoTia.Routes.V1.Print
                     throw new InvalidOperationException("No Printer!");
                 }
 
-                Tax[] taxes = MySqlORM.DB.Select<Tax>().ToArray();
+                SettingTaxLists[] taxes = MySqlORM.DB.Select<SettingTaxLists>().ToArray();
                 var result = new { PaymentModel = details, TaxConfig = taxes };
 
                 myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);

@@ -49,7 +49,7 @@ namespace ralnoTia.Routes.V1.Print
                         string request = reader.ReadToEnd();
                         JObject jsonBody = JObject.Parse(request);
 
-                        short[] paymentMethod = jsonBody.GetValue(nameof(GuestCharges.PaymentMethod))
+                        short[] paymentMethod = jsonBody.GetValue(nameof(Entity.Order.OrderPayments.PaymentMethod))
                                         .ToString().Split(',').Select(n => short.Parse(n)).ToArray();
                         List<uint> operatorId = jsonBody.GetValue("OperatorId").ToString().Split(',').Select(n => uint.Parse(n)).ToList();
                         ReportSummaryModel reportSummaryModel = new ReportSummaryModel()
@@ -84,7 +84,7 @@ namespace ralnoTia.Routes.V1.Print
 
                         ReportSummaryDataModel reportData = SummaryReport.Get(reportSummaryModel, typeFilter);
 
-                        var operators = UserListCache.UserLists.FindAll(p => operatorId.Contains(p.Id)).Select(n => n.Name).ToList();
+                        var operators = OperatorCache.Operator.FindAll(p => operatorId.Contains(p.Id)).Select(n => n.Name).ToList();
 
                         SettingPrinterLists receiptPrinter = SettingListCache.SettingPrinterLists.Find(p => p.Id == myStation.ReceiptPrinter && p.Type == (uint)PrinterTypes.Receipt);
                         if (receiptPrinter != null)

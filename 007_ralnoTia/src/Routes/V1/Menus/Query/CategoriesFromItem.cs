@@ -47,7 +47,7 @@ namespace ralnoTia.Routes.V1.Menus.Query
                                 itm.ItemId = myItem.ItemId;
                                 itm.CategoryId = myCategories.Id;
                                 itm.CategoryName = myCategories.Name;
-                                itm.CategoryLanguage = CommonCache.LanguageList.Where(c => c.RefId == myItem.CategoryId).Where(c => c.FormSlug == (int)FormType.Category).ToList();
+                                itm.CategoryLanguage = CommonCache.LanguageList.Where(c => c.RefId == myItem.CategoryId).Where(c => c.FormSlug == (int)FormSlug.Types.Category).ToList();
                                 availableItemList.Add(itm);
                             }
                         }
