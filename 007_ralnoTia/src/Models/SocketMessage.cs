@@ -6,6 +6,11 @@ namespace ralnoTia.Models
     public class SocketMessage
     {
         /// <summary>
+        /// Codes sent straight to the websocket clients
+        /// </summary>
+        public enum SocketEvent { InitAll = 10 }
+
+        /// <summary>
         /// 状态码
         /// </summary>
         public int Code { get; set; }

@@ -1,3 +1,4 @@
+using Printer;
 using Printer.Enum;
 using Printer.Model;
 using System;

@@ -41,7 +41,7 @@ namespace ralnoTia.Service
 
                     // The printer must be the master station's receipt printer with Type 1; if
                     // none matches, batches still close but nothing prints.
-                    var myPrinter = SettingListCache.SettingPrinterLists.Find(p => p.Id == myStation.ReceiptPrinter && p.Type == 1);
+                    var myPrinter = SettingListCache.SettingPrinterLists.Find(p => p.Id == myStation?.ReceiptPrinter && p.Type == 1);
 
                     while (true)
                     {

@@ -133,13 +133,13 @@ namespace ralnoTia.ThirdPartyPayments
                         {
                             // GetTips reads the result of the TransactionQuery call just above, so
                             // these updates must follow it with no other query in between.
-                            MySqlORM.DB.Update<OrderPayments>().Set(p => p.Tips, GetTips()).Where(p => p.Id == payment.Id).ExecuteAffrows();
+                            MySqlORM.DB.Update<OrderPayments>().Set(p => p.Tips, GetTips()).Where(p => p.Id == payment.PaymentId).ExecuteAffrows();
                             MySqlORM.DB.Update<OrderLists>().Set(p => p.Tips + GetTips()).Where(p => p.Id == payment.OrderId).ExecuteAffrows();
                             // Marking the row Success takes it out of the pending set, so later
                             // passes do not apply the tips again.
                             MySqlORM.DB.Update<OrderThirdpartyPayments>().Set(p => p.Status, (int)PayStatus.Success).Where(p => p.Id == payment.Id).ExecuteAffrows();
 
-                            OrderPayments orderPayment = MySqlORM.DB.Select<OrderPayments>().Where(p => p.Id == payment.Id).ToOne();
+                            OrderPayments orderPayment = MySqlORM.DB.Select<OrderPayments>().Where(p => p.Id == payment.PaymentId).ToOne();
                             if (orderPayment != null)
                             {
                                 PaymentFunction.CheckPayment(orderPayment);

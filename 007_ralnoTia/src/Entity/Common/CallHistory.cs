@@ -544,6 +544,9 @@ namespace ralnoTia.Entity.Common
     [Table(Name = "gift_card_history")]
     public class GiftCardHistories
     {
+        public enum StatusCode { SUCCESS = 1 }
+        public enum TypeCode { Charge = 1, News = 2, Add = 3 }
+
         /// <summary>
         /// id
         /// </summary>

@@ -142,6 +142,12 @@ namespace ralnoTia.Entity.Order
         /// </summary>
         [JsonProperty, Column(Name = "locked", DbType = "varchar(20)")]
         public string Locked { get; set; } = "0";
+
+        [JsonProperty, Column(Name = "payment_method", DbType = "smallint")]
+        public short PaymentMethod { get; set; } = 0;
+
+        [JsonProperty, Column(Name = "card_number", DbType = "varchar(45)")]
+        public string? CardNumber { get; set; }
     
         /// <summary>
         /// OrderPayment and Payments both navigate on OrderPayments.OrderId, so they describe the

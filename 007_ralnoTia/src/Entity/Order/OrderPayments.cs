@@ -131,5 +131,10 @@ namespace ralnoTia.Entity.Order
         public List<OrderThirdpartyPayments> ThirdpartyPayments { get; set; }
         [JsonProperty, Navigate(nameof(PaymentVoidLists.PaymentId))]
         public List<PaymentVoidLists> VoidLists { get; set; }
+        /// <summary>
+        /// The order of this payment, through OrderId; not serialized.
+        /// </summary>
+        [Navigate(nameof(OrderId))]
+        public OrderLists Order { get; set; }
     }
 }

@@ -108,6 +108,15 @@ namespace ralnoTia.Entity.Setting
         public uint? Sort { get; set; }
 
         /// <summary>
+        /// Business day start and end as "HH:mm:ss" (TimeSpan.Parse), used by the driver report
+        /// </summary>
+        [JsonProperty, Column(Name = "day_start", DbType = "varchar(20)")]
+        public string DayStart { get; set; } = "00:00:00";
+
+        [JsonProperty, Column(Name = "day_end", DbType = "varchar(20)")]
+        public string DayEnd { get; set; } = "23:59:59";
+
+        /// <summary>
         /// 创建时间
         /// </summary>
         [JsonProperty, Column(Name = "created_at", DbType = "timestamp", ServerTime = DateTimeKind.Local, CanUpdate = false)]

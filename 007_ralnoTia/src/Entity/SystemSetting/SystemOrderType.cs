@@ -13,6 +13,8 @@ namespace ralnoTia.Entity.SystemSetting
   [FreeSql.DataAnnotations.Table(Name = "system_order_type")]
   public class SystemOrderType
   {
+    public enum StatusCode { Active = 1 }
+
     [JsonProperty]
     [Column(Name = "id", DbType = "int unsigned", IsPrimary = true, IsIdentity = true)]
     public uint Id { get; set; }

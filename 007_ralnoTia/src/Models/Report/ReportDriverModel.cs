@@ -5,18 +5,21 @@ using ralnoTia.Entity.Order;
 namespace ralnoTia.Models.Report
 {
     /// <summary>
-    /// Driver report filters, all as strings except stationId.
+    /// Driver report filters, all as strings except StationId and PaymentMethodType (true filters on
+    /// PaymentType1, false on PaymentType2). PaymentMethod and OperatorId are ';'-separated lists.
     /// </summary>
     public class ReportDriverModel
     {
 
-        public string startDate;
-        public string endDate;
+        public string StartDate;
+        public string EndDate;
         public string startTime;
         public string endTime;
         public string DriverId;
-        public string paymentMethod;
-        public int stationId;
+        public string PaymentMethod;
+        public string OperatorId;
+        public bool PaymentMethodType;
+        public int StationId;
 
     }
 

@@ -176,6 +176,10 @@ namespace ralnoTia.Routes.V1
         {
             return obj.GetType().FullName.Replace(".", "/").Replace("ralnoTia/Routes", "").ToLower();
         }
+        protected System.Collections.Specialized.NameValueCollection GetQueryString(HttpListenerRequest myRequest)
+        {
+            return System.Web.HttpUtility.ParseQueryString(myRequest.Url.Query);
+        }
         protected void GZipResponse(string json, HttpListenerRequest myRequest, HttpListenerResponse myResponse)
         {
             Task.Run(() =>
@@ -221,7 +225,7 @@ namespace ralnoTia.Routes.V1
             foreach (MenuCategories category in Categories)
             {
                 if (category == null || category.Status == 0) continue;
-                category.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == category.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Category).ToList();
+                category.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == category.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Category).ToList();
 
                 _category = HelperFunctions.MapperCopy(category);
                 CTIs = GlobalCache.MenuListCache.MenuCategoriesToItems.FindAll(cti => cti.CategoryId == _category.Id);
@@ -261,7 +265,7 @@ namespace ralnoTia.Routes.V1
                     
                     if (modify.Language == null)
                     {
-                        modify.Language = GlobalCache.CommonCache.LanguageList.Where(l => l.RefId == modify.Id).Where(l => l.FormSlug == (int)LangGroupType.Menu_Modify).ToList();
+                        modify.Language = GlobalCache.CommonCache.LanguageList.Where(l => l.RefId == modify.Id).Where(l => l.FormSlug == (int)FormSlug.Types.Modify).ToList();
                     }
                     ModifyLists.Add(modify);
                 }
@@ -288,7 +292,7 @@ namespace ralnoTia.Routes.V1
                     }
                 }
                 category.Items = null;
-                category.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == category.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Category).ToList();
+                category.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == category.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Category).ToList();
                 CategoryLists.Add(category);
             }
 
@@ -324,7 +328,7 @@ namespace ralnoTia.Routes.V1
             {
                 MyItem.VariantLists = variants;
             }
-            MyItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == MyItem.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+            MyItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == MyItem.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
             return MyItem;
         }
 
@@ -336,7 +340,7 @@ namespace ralnoTia.Routes.V1
                 MenuItems _Item = GlobalCache.MenuListCache.MenuItems.Find(i => i.Id == _item.Id);
                 if (_Item == null) continue;
                 _Item = GetHappHour(_Item);
-                _Item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _Item.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                _Item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _Item.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
                 MenuItems MyItem = HelperFunctions.MapperCopy(_Item);
                 List<MenuCategoriesToItems> cti = GetItemCategory(MyItem);
                 if (cti.Any())
@@ -366,7 +370,7 @@ namespace ralnoTia.Routes.V1
                 {
                     MyItem.VariantLists = variants;
                 }
-                MyItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == MyItem.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                MyItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == MyItem.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
                 MenuItems.Add(MyItem);
             }
             return MenuItems;
@@ -380,7 +384,7 @@ namespace ralnoTia.Routes.V1
                 MenuItems Item = GlobalCache.MenuListCache.MenuItems.Find(i => i.Id == cti.ItemId);
                 if (Item == null) continue;
                 Item = GetHappHour(Item);
-                Item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == Item.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                Item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == Item.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
                 MenuItems MyItem = HelperFunctions.MapperCopy(Item);
                 List<MenuItemToPrinters> printers = GetItemPrinter(MyItem);
                 if (printers.Any())
@@ -403,7 +407,7 @@ namespace ralnoTia.Routes.V1
                 {
                     MyItem.VariantLists = variants;
                 }
-                MyItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == MyItem.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                MyItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == MyItem.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
                 MenuItems.Add(MyItem);
             }
 
@@ -416,7 +420,7 @@ namespace ralnoTia.Routes.V1
             var v_item = new List<MenuItemVariants>();
             foreach (MenuItemVariants item in variantList)
             {
-                item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == item.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Variant).ToList();
+                item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == item.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Variants).ToList();
                 v_item.Add(item);
             }
 
@@ -444,7 +448,7 @@ namespace ralnoTia.Routes.V1
             {
                 ModifyItems modify = GlobalCache.MenuListCache.ModifyItems.Find(m => m.Id == itm.ModifyId);
                 if (modify == null) continue;
-                modify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == modify.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Modify).ToList();
+                modify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == modify.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Modify).ToList();
                 ModifyItems MyModify = new ModifyItems();
                 MyModify = HelperFunctions.MapperCopy(modify);
                 MyModify.Selected = itm.Selected;
@@ -473,7 +477,7 @@ namespace ralnoTia.Routes.V1
             {
                 ModifyItems modify = GlobalCache.MenuListCache.ModifyItems.Find(m => m.Id == itm.Id);
                 if (modify == null) continue;
-                modify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == modify.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Modify).ToList();
+                modify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == modify.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Modify).ToList();
                 ModifyItems MyModify = new ModifyItems();
                 MyModify = HelperFunctions.MapperCopy(modify);
                 List<ModifyItemToPrinters> modprinter = GlobalCache.MenuListCache.ModifyItemToPrinters.FindAll(p => p.ItemId == MyModify.Id);
@@ -501,7 +505,7 @@ namespace ralnoTia.Routes.V1
             {
                 ModifyCategories MyCategory = new ModifyCategories();
                 if (category == null) continue;
-                category.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == category.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_ModifyCategory).ToList();
+                category.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == category.Id).Where(c => c.FormSlug == (int)FormSlug.Types.ModifyCategory).ToList();
                 MyCategory = category;
                 List<ModifyItems> MyModify = GlobalCache.MenuListCache.ModifyItems.FindAll(m => m.CategoryId == MyCategory.Id);
                 List<ModifyItems> MyModifies = GetModifyItems(MyModify);
@@ -525,7 +529,7 @@ namespace ralnoTia.Routes.V1
                 if (section == null) continue;
 
                 MenuSections MySection = new MenuSections();
-                section.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == section.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Section).ToList();
+                section.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == section.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Section).ToList();
                 if (section != null)
                 {
                     MySection = section;
@@ -539,7 +543,7 @@ namespace ralnoTia.Routes.V1
                         {
                             MenuItems _myItem = GlobalCache.MenuListCache.MenuItems.Find(si => si.Id == item.ItemId);
                             if (_myItem == null) continue;
-                            _myItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                            _myItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
                             MenuItems myItem = HelperFunctions.MapperCopy(_myItem);
 
                             MenuSectionItems MyItemSection = new MenuSectionItems();
@@ -575,7 +579,7 @@ namespace ralnoTia.Routes.V1
                         {
                             ModifyItems _myModify = GlobalCache.MenuListCache.ModifyItems.Find(sm => sm.Id == modify.ItemId);
                             if (_myModify == null) continue;
-                            _myModify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Modify).ToList();
+                            _myModify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Modify).ToList();
                             ModifyItems myModify = HelperFunctions.MapperCopy(_myModify);
 
 
@@ -620,7 +624,7 @@ namespace ralnoTia.Routes.V1
                 MenuSections _section = GlobalCache.MenuListCache.MenuSections.Find(m => m.Id == its.SectionId);
 
                 if (_section == null) continue;
-                _section.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _section.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Section).ToList();
+                _section.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _section.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Section).ToList();
 
                 MenuSections section = HelperFunctions.MapperCopy(_section);
                 section.ITS = its;
@@ -633,7 +637,7 @@ namespace ralnoTia.Routes.V1
                         if (item == null) continue;
                         MenuItems _myItem = GlobalCache.MenuListCache.MenuItems.Find(si => si.Id == item.ItemId);
                         if (_myItem == null) continue;
-                        _myItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                        _myItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
                         MenuItems MyItem = HelperFunctions.MapperCopy(_myItem);
                         MenuSectionItems MyItemSection = new MenuSectionItems();
                         MyItemSection = HelperFunctions.MapperCopy(item);
@@ -668,7 +672,7 @@ namespace ralnoTia.Routes.V1
                         if (modify == null) continue;
                         ModifyItems _myModify = GlobalCache.MenuListCache.ModifyItems.Find(sm => sm.Id == modify.ItemId);
                         if (_myModify == null) continue;
-                        _myModify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Modify).ToList();
+                        _myModify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Modify).ToList();
                         ModifyItems MyModify = HelperFunctions.MapperCopy(_myModify);
                         MenuSectionModifies MyModifySection = HelperFunctions.MapperCopy(modify);
                         if (modify.PriceActive == 0)
@@ -709,7 +713,7 @@ namespace ralnoTia.Routes.V1
                 if (Item == null) continue;
                 if (!Item.SupplierId.HasValue)
                     Item.Supplier=MySqlORM.DB.Select<BoardSuppliers>(Item.Supplier).ToOne();
-                Item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == Item.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                Item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == Item.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
 
 
                 Item = GetHappHour(Item);
@@ -755,7 +759,7 @@ namespace ralnoTia.Routes.V1
             {
                 MenuItems Item = MySqlORM.DB.Select<MenuItems>().Where(i => i.Id == cti.ItemId).ToOne();
                 if (Item == null) continue;
-                Item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == Item.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                Item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == Item.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
 
                 Item = GetHappHour(Item);
                 MenuItems MyItem = HelperFunctions.MapperCopy(Item);
@@ -790,7 +794,7 @@ namespace ralnoTia.Routes.V1
             var v_item = new List<MenuItemVariants>();           
             foreach (MenuItemVariants variant in variantList)
             {
-                variant.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == variant.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Variant).ToList();
+                variant.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == variant.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Variants).ToList();
                 v_item.Add(variant);
             }
             return v_item;
@@ -816,7 +820,7 @@ namespace ralnoTia.Routes.V1
                 ModifyItems modify = MySqlORM.DB.Select<ModifyItems>().Where(m => m.Id == itm.ModifyId).ToOne();
                 if (modify == null) continue;
 
-                modify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == modify.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Modify).ToList();
+                modify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == modify.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Modify).ToList();
                 ModifyItems MyModify = new ModifyItems();
                 MyModify = HelperFunctions.MapperCopy(modify);
                 MyModify.Selected = itm.Selected;
@@ -848,7 +852,7 @@ namespace ralnoTia.Routes.V1
                 ModifyItems modify = MySqlORM.DB.Select<ModifyItems>().Where(m => m.Id == itm.Id).ToOne();
                 if (modify == null) continue;
 
-                modify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == modify.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Modify).ToList();
+                modify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == modify.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Modify).ToList();
                 ModifyItems MyModify = new ModifyItems();
                 MyModify = HelperFunctions.MapperCopy(modify);
 
@@ -878,7 +882,7 @@ namespace ralnoTia.Routes.V1
                 ModifyCategories MyCategory = new ModifyCategories();                
                 if (category == null) continue;
 
-                category.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == category.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_ModifyCategory).ToList();
+                category.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == category.Id).Where(c => c.FormSlug == (int)FormSlug.Types.ModifyCategory).ToList();
                 MyCategory = category;
                 List<ModifyItems> MyModify = MySqlORM.DB.Select<ModifyItems>().Where(m => m.CategoryId == MyCategory.Id).ToList();
                 List<ModifyItems> MyModifies = GetModifyItems(MyModify);
@@ -917,7 +921,7 @@ namespace ralnoTia.Routes.V1
                             MenuItems _myItem = MySqlORM.DB.Select<MenuItems>().Where(si => si.Id == item.ItemId).ToOne();
                             if (_myItem == null) continue;
 
-                            _myItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                            _myItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
                             MenuItems myItem = HelperFunctions.MapperCopy(_myItem);
 
                             MenuSectionItems MyItemSection = new MenuSectionItems();
@@ -952,7 +956,7 @@ namespace ralnoTia.Routes.V1
                             ModifyItems _myModify = MySqlORM.DB.Select<ModifyItems>().Where(sm => sm.Id == modify.ItemId).ToOne();  
                             if (_myModify == null) continue;
 
-                            _myModify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Modify).ToList();
+                            _myModify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Modify).ToList();
                             ModifyItems myModify = HelperFunctions.MapperCopy(_myModify);
                             MenuSectionModifies MyModifySection = new MenuSectionModifies();
                             MyModifySection = HelperFunctions.MapperCopy(modify);
@@ -995,7 +999,7 @@ namespace ralnoTia.Routes.V1
                 MenuSections _section = MySqlORM.DB.Select<MenuSections>().Where(m => m.Id == its.SectionId).ToOne();
 
                 if (_section == null) continue;
-                _section.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _section.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Section).ToList();
+                _section.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _section.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Section).ToList();
 
                 MenuSections section = HelperFunctions.MapperCopy(_section);
                 section.ITS = its;
@@ -1009,7 +1013,7 @@ namespace ralnoTia.Routes.V1
                         MenuItems _myItem = MySqlORM.DB.Select<MenuItems>().Where(si => si.Id == item.ItemId).ToOne();
                         if (_myItem == null) continue;
                         
-                        _myItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Item).ToList();
+                        _myItem.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
                         MenuItems MyItem = HelperFunctions.MapperCopy(_myItem);
 
                         MenuSectionItems MyItemSection = new MenuSectionItems();
@@ -1047,7 +1051,7 @@ namespace ralnoTia.Routes.V1
                         ModifyItems _myModify = MySqlORM.DB.Select<ModifyItems>().Where(sm => sm.Id == modify.ItemId).ToOne();
                         if (_myModify == null) continue;
 
-                        _myModify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id).Where(c => c.FormSlug == (int)LangGroupType.Menu_Modify).ToList();
+                        _myModify.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Modify).ToList();
                         ModifyItems MyModify = HelperFunctions.MapperCopy(_myModify);
                         MenuSectionModifies MyModifySection = HelperFunctions.MapperCopy(modify);
                         if (modify.PriceActive == 0)

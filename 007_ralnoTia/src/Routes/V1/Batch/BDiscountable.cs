@@ -3,6 +3,7 @@ using SimpleHttp;
 using System;
 using System.Linq;
 using ralnoTia.Common;
+using ralnoTia.Entity.MarketCategories;
 using ralnoTia.Enum;
 using ralnoTia.Models;
 

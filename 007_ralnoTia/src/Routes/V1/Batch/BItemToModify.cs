@@ -35,14 +35,14 @@ namespace ralnoTia.Routes.V1.Batch
                                 {
                                     if (jObject["Value"].Any())
                                     {
-                                        MySqlORM.DB.Delete<MenuItemToModify>().Where(i => i.ItemId == (UInt32)jObject["ItemId"]).ExecuteAffrows();
+                                        MySqlORM.DB.Delete<MenuItemToModifies>().Where(i => i.ItemId == (UInt32)jObject["ItemId"]).ExecuteAffrows();
                                         foreach (var items in jObject["Value"])
                                         {
-                                            var lists = new MenuItemToModify();
+                                            var lists = new MenuItemToModifies();
                                             lists.ItemId   = (UInt32)jObject["ItemId"];
                                             lists.ModifyId = (UInt32)items;
 
-                                            MySqlORM.DB.GetRepository<MenuItemToModify>().InsertOrUpdate(lists);
+                                            MySqlORM.DB.GetRepository<MenuItemToModifies>().InsertOrUpdate(lists);
                                         }
                                     }
                                 }

@@ -31,7 +31,7 @@ namespace ralnoTia.Routes.V1.Batch
 
                             MySqlORM.DB.Transaction(() =>
                             {
-                                FreeSql.IBaseRepository<MenuItemToPrinter> mobj = MySqlORM.DB.GetRepository<MenuItemToPrinter>();
+                                FreeSql.IBaseRepository<MenuItemToPrinters> mobj = MySqlORM.DB.GetRepository<MenuItemToPrinters>();
                                 foreach (var jObject in jLists)
                                 {
                                     if (jObject["Value"].Any())
@@ -39,7 +39,7 @@ namespace ralnoTia.Routes.V1.Batch
                                         mobj.Delete(p => p.ItemId == (uint)jObject["ItemId"]);
                                         foreach (var items in jObject["Value"])
                                         {
-                                            MenuItemToPrinter lists = new MenuItemToPrinter();
+                                            MenuItemToPrinters lists = new MenuItemToPrinters();
                                             lists.ItemId    = (uint)jObject["ItemId"];
                                             lists.PrinterId = (uint)items;
                                             mobj.InsertOrUpdate(lists);

@@ -30,7 +30,7 @@ namespace ralnoTia.Routes.V1.Batch
                             //直接转数组，从0开始
                             MySqlORM.DB.Transaction(() =>
                             {
-                                FreeSql.IBaseRepository<MenuItemToSection> mobj = MySqlORM.DB.GetRepository<MenuItemToSection>();
+                                FreeSql.IBaseRepository<MenuItemToSections> mobj = MySqlORM.DB.GetRepository<MenuItemToSections>();
                                 foreach (var jObject in jLists)
                                 {
                                     if (jObject["Value"].Any())
@@ -38,7 +38,7 @@ namespace ralnoTia.Routes.V1.Batch
                                         mobj.Delete(p => p.ItemId == (uint)jObject["ItemId"]);
                                         foreach (var items in jObject["Value"])
                                         {
-                                            MenuItemToSection lists = new MenuItemToSection();
+                                            MenuItemToSections lists = new MenuItemToSections();
                                             lists.ItemId    = (uint)jObject["ItemId"];
                                             lists.SectionId = (uint)items;
                                             mobj.InsertOrUpdate(lists);

@@ -33,10 +33,10 @@ namespace ralnoTia.Routes.V1.Batch
                                     foreach (var jObject in jLists)
                                     {
                                         //得到少掉的id
-                                        var Ids = MenuTypes.GetCache().Except(jLists.Select(p => (UInt32)p)).ToList();
+                                        var Ids = GlobalCache.SettingListCache.SettingMenuType.Select(m => m.Id).Except(jLists.Select(p => (UInt32)p)).ToList();
                                         foreach (var id in Ids)
                                         {
-                                            MySqlORM.DB.Delete<MenuTypes>().Where(c => c.Id == id).ExecuteAffrows();
+                                            MySqlORM.DB.Delete<Entity.Setting.SettingMenuType>().Where(c => c.Id == id).ExecuteAffrows();
                                         }
                                     }
                             });

@@ -75,7 +75,7 @@ namespace ralnoTia.Routes.V1.Batch
                                     var printerId = MySqlORM.DB.Select<ModifyItemToPrinters>().Where(m => m.ItemId == myItem.Id).ToList(e => e.Id);
                                     var printerIdNew = new List<uint>();
                                     var modifyItemLists = new List<ModifyItemToPrinters>();
-                                    foreach (dynamic printer in myItem.ItemToPrinter)
+                                    foreach (dynamic printer in (dynamic)myItem.ItemToPrinter)
                                     {
                                         var printerToModifyItem = new ModifyItemToPrinters();
                                         if (printer["Id"] != null && (uint)printer["Id"] != 0)
@@ -120,7 +120,7 @@ namespace ralnoTia.Routes.V1.Batch
                     myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.BadRequest);
                     GZipResponse(e.Message, myRequest, myResponse);
                 }
-            }, ApiMethods.Method.POST.ToString());
+            }, Method.POST.ToString());
         }
     }
 }

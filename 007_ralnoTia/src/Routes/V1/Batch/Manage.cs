@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Entity.Tables;
 using MySql.Data.MySqlClient;
+using SimpleHttp;
 
 namespace ralnoTia.Routes.V1.Batch
 {

@@ -7,6 +7,7 @@ using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Common;
 using ralnoTia.Enum;
+using ralnoTia.Models;
 
 namespace ralnoTia.Routes.V1.Menus
 {

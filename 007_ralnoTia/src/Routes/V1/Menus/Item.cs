@@ -109,7 +109,7 @@ namespace ralnoTia.Routes.V1.Menus
 
                             var items = Newtonsoft.Json.JsonConvert.DeserializeObject<ItemModel>(jsonStr);
 
-                            List<MenuItemVariants> Variants = items.Variants.ToObject<List<MenuItemVariants>>();
+                            List<MenuItemVariants> Variants = (items.Variants as Newtonsoft.Json.Linq.JToken)?.ToObject<List<MenuItemVariants>>();
 
                             var itemModel = new ItemModel();
 
@@ -282,7 +282,7 @@ namespace ralnoTia.Routes.V1.Menus
 
                                                 //insert language
                                                 var Result = MySqlORM.DB.GetGuidRepository<MenuItemVariants>().InsertOrUpdate(myEntityRes);
-                                                List<LanguageList> LanguageList = new List<LanguageList>();
+                                                List<LanguageList> LanguageLists = new List<LanguageList>();
                                                 if (it.Language != null)
                                                 {
                                                     foreach (var lang in it.Language)
@@ -294,9 +294,9 @@ namespace ralnoTia.Routes.V1.Menus
                                                         }
 
                                                         var LangList = MySqlORM.DB.GetGuidRepository<LanguageList>().InsertOrUpdate(lang);
-                                                        LanguageList.Add(LangList);
+                                                        LanguageLists.Add(LangList);
                                                     }
-                                                    Result.Language = LanguageList;
+                                                    Result.Language = LanguageLists;
                                                 }
 
                                                 MenuListVariantsToItems.Add(Result);

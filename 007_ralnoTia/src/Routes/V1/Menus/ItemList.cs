@@ -124,7 +124,7 @@ namespace ralnoTia.Routes.V1.Menus
                         {
                             string myContent = reader.ReadToEnd();
                             var items = JsonConvert.DeserializeObject<ItemModel>(myContent);
-                            List<MenuItemVariants> Variants = items.Variants.ToObject<List<MenuItemVariants>>();
+                            List<MenuItemVariants> Variants = (items.Variants as Newtonsoft.Json.Linq.JToken)?.ToObject<List<MenuItemVariants>>();
 
                             ItemModel itemModel = new ItemModel();
                             lock (postLock)

@@ -27,7 +27,7 @@ namespace ralnoTia.Routes.V1.Orders
         {
             route = GetRoutePath(this);
             SimpleHttp.Route.Add(route + "/{page}/{perpage}", orderRoute, ApiMethods.Method.GET.ToString());
-            SimpleHttp.Route.Add(route + "/filter?{query}", filterOrderRoute, ApiMethods.Method.GET.ToString());
+            SimpleHttp.Route.Add(route + "/{page}/{perpage}/filter?{query}", filterOrderRoute, ApiMethods.Method.GET.ToString());
             SimpleHttp.Route.Add(route + "/{id}", orderByIdRoute, ApiMethods.Method.GET.ToString());
             SimpleHttp.Route.Add(route, postRoute, ApiMethods.Method.POST.ToString());
             SimpleHttp.Route.Add(route + "/{id}", deleteRoute, ApiMethods.Method.DELETE.ToString());

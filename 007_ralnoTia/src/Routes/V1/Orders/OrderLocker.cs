@@ -1,3 +1,4 @@
+using FreeSql;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -50,7 +50,7 @@ namespace ralnoTia.Routes.V1.Payments {
                     myTerminal.config = terminalConfig;
                     myTerminal.ECRRefNum = "1";
 
-                    TerminalPayment terminalMethod = new TerminalPayment(myTerminal, myTerminalProfile.Manufacturer, myTerminalProfile.Model);
+                    Payment.TerminalPayment terminalMethod = new Payment.TerminalPayment(myTerminal, myTerminalProfile.Manufacturer, myTerminalProfile.Model);
                     dynamic terminalConnection = terminalMethod.getTerminal("batch");
 
                     // CloseBatch

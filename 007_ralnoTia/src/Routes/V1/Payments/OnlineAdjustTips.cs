@@ -16,7 +16,7 @@ using FreeSql;
 
 namespace ralnoTia.Routes.V1.Payments
 {
-    public class OnlineAdjustTips : Routes.BaseRoute
+    public class OnlineAdjustTips : BaseRoute
     {
         private string route;
         public OnlineAdjustTips()
@@ -85,7 +85,7 @@ namespace ralnoTia.Routes.V1.Payments
                                 paymentModel.ECRRefNum = "1";
                                 paymentModel.OrigRefNum = old_op_item.RefNum.ToString();
 
-                                TerminalPayment payment = new TerminalPayment(paymentModel, terminalConfig.Manufacturer, "");
+                                Payment.TerminalPayment payment = new Payment.TerminalPayment(paymentModel, terminalConfig.Manufacturer, "");
                                 dynamic terminalAuto = payment.getTerminal("payment");
                                 if(terminalAuto != null)
                                 {

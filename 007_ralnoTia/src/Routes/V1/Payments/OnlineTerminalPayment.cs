@@ -72,7 +72,7 @@ namespace ralnoTia.Routes.V1.Payments
                     paras.config = config;
                     paras.ECRRefNum = "1";
 
-                    TerminalPayment myPayment = new TerminalPayment(paras, myTerminal.Manufacturer, myTerminal.Model);
+                    Payment.TerminalPayment myPayment = new Payment.TerminalPayment(paras, myTerminal.Manufacturer, myTerminal.Model);
 
 
                     dynamic terminal = myPayment.getTerminal("payment");
@@ -232,7 +232,7 @@ namespace ralnoTia.Routes.V1.Payments
 
                             // No model is passed here, unlike the GET route, so the terminal is
                             // chosen by manufacturer alone.
-                            TerminalPayment myPayment = new TerminalPayment(paras, config.Manufacturer, "");
+                            Payment.TerminalPayment myPayment = new Payment.TerminalPayment(paras, config.Manufacturer, "");
 
                             dynamic terminal = myPayment.getTerminal("payment");
 

@@ -75,7 +75,7 @@ namespace ralnoTia.Routes.V1.Payments
                                 mypayment.OrigRefNum = myEntity.RefNum;
                                 mypayment.ECRRefNum = "1";
 
-                                TerminalPayment payment = new TerminalPayment(mypayment, myTerminalConfigModel.Manufacturer, "");
+                                Payment.TerminalPayment payment = new Payment.TerminalPayment(mypayment, myTerminalConfigModel.Manufacturer, "");
 
                                 dynamic req_data = payment.getTerminal("payment");
                                 if (req_data != null)

@@ -101,7 +101,7 @@ namespace ralnoTia.Routes.V1.Payments
                             myModel.OrigRefNum = myPayment.RefNum.ToString();
 
                             // Payment
-                            TerminalPayment paxTerminal = new TerminalPayment(myModel, config.Manufacturer, "");
+                            Payment.TerminalPayment paxTerminal = new Payment.TerminalPayment(myModel, config.Manufacturer, "");
                             dynamic paymentTerminal = paxTerminal.getTerminal("payment");
 
                             if (paymentTerminal != null)

@@ -306,7 +306,7 @@ namespace ralnoTia.Routes.V1.Payments
                     {
                         balance = myEntity.ResponseData.RemainingBalance.commaAmount();
                     }
-                    orderPayment.Balance = balance;
+                    orderPayment.Balance = balance.Value;
                 }
                 catch (System.Exception ex)
                 {

@@ -12,6 +12,7 @@ using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum;
 using ralnoTia.Models;
+using SimpleHttp;
 
 namespace ralnoTia.Routes.V1.Payments
 {

@@ -93,7 +93,7 @@ namespace ralnoTia.Routes.V1.Payments
                                 #endregion
 
                                 //initialize payment terminal object
-                                var paymentObj = new TerminalPayment(pObj, tObj.Manufacturer, "");
+                                var paymentObj = new Payment.TerminalPayment(pObj, tObj.Manufacturer, "");
                                 //get terminal setting
                                 dynamic param = paymentObj.getTerminal("payment");
                                 //can't connect terminal

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using SimpleHttp;
 using ralnoTia.Enum;
+using ralnoTia.Common;
 using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Setting;
 using Newtonsoft.Json.Linq;

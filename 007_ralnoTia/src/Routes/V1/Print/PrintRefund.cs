@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Printing;
 using System.Threading.Tasks;
+using SimpleHttp;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;

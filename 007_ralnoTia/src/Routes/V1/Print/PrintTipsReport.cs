@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Printing;
 using System.Threading.Tasks;
+using SimpleHttp;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
@@ -71,13 +72,13 @@ namespace ralnoTia.Routes.V1.Print
                         // with a start time of 08:30 gives D 08:30. Both bounds are inclusive.
                         List<OrderPayments> tipsList = MySqlORM.DB.Select<OrderPayments>()
                             .Where(p => paymentMethod.Contains(p.PaymentMethod))
-                            .Where(p => p.CreatedBy == operatorId)
-                            .Where(p => p.PaidAt >= startDate.Add(startTime) && p.PaidAt <= endDate.Add(endTime))
-                            .IncludeMany(p => p.Order)
+                            .Where(p => p.OperatorId == operatorId)
+                            .Where(p => p.CreatedAt >= startDate.Add(startTime) && p.CreatedAt <= endDate.Add(endTime))
+                            .Include(p => p.Order)
                             .ToList();
-                        // Only the operator's nickname is read, for the report header; it is null
+                        // Only the operator's name is read, for the report header; it is null
                         // if no user has that id.
-                        string operators = MySqlORM.DB.Select<UserList>().Where(p => p.Id == operatorId).ToOne(p => p.NickName);
+                        string operators = MySqlORM.DB.Select<UserList>().Where(p => p.Id == operatorId).ToOne(p => p.Name);
 
                         // The queries above run before the response is sent, but printing runs in
                         // the background, so print errors are not reported to the caller.

@@ -11,6 +11,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Printing;
 using System.Threading.Tasks;
+using SimpleHttp;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
@@ -134,7 +135,7 @@ namespace ralnoTia.Routes.V1.Print
                     myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.BadRequest);
                     GZipResponse(e.Message, myRequest, myResponse);
                 }
-            }, ApiMethods.Method.POST.ToString());
+            }, ralnoTia.Enum.ApiMethods.Method.POST.ToString());
         }
     }
 }

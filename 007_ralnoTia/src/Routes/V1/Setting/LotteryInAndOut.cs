@@ -16,8 +16,6 @@ namespace ralnoTia.Routes.V1.Setting
     /// <summary>
     /// 彩票進出紀錄路由
     /// </summary>
-    [API(WebApiEnum.POST | WebApiEnum.GET | WebApiEnum.PUT | WebApiEnum.DELETE)]
-    [ApiExplorerSettings(IgnoreApi = true)]
     public class LotteryInAndOut : BaseRoute
     {
         /// <summary>

@@ -15,8 +15,6 @@ namespace ralnoTia.Routes.V1.Setting
     /// <summary>
     /// 訂單顯示器列表路由
     /// </summary>
-    [API(WebApiEnum.POST | WebApiEnum.GET | WebApiEnum.PUT | WebApiEnum.DELETE)]
-    [ApiExplorerSettings(IgnoreApi = true)]
     public class OrderDisplayerList : BaseRoute
     {
         /// <summary>

@@ -16,8 +16,6 @@ namespace ralnoTia.Routes.V1.Setting
     /// <summary>
     /// 站點對應菜單類別
     /// </summary>
-    [API(WebApiEnum.POST | WebApiEnum.GET | WebApiEnum.PUT | WebApiEnum.DELETE)]
-    [ApiExplorerSettings(IgnoreApi = true)]
     public class StationToMenuCategory : BaseRoute
     {
         /// <summary>

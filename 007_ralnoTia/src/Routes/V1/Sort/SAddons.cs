@@ -35,6 +35,10 @@ namespace ralnoTia.Routes.V1.Sort
                             {
                                 foreach (JObject jList in jLists)
                                 {
+                                    DB.Update<Entity.Menus.MenuAddons>()
+                                        .Set(page => page.Sort, Convert.ToUInt32(jList.GetValue("SortOrder")))
+                                        .Where(page => page.Id == ulong.Parse(jList.GetValue("Id").ToString()))
+                                        .ExecuteAffrows();
                                 }
                             });
                             // Menus are reloaded only after the transaction returns without an

@@ -3,7 +3,7 @@ using SimpleHttp;
 using System;
 using System.IO;
 using System.Net;
-using ralnoTia.Entity;
+using ralnoTia.Entity.Menus;
 using static ralnoTia.Common.MySqlORM;
 
 namespace ralnoTia.Routes.V1.Sort
@@ -36,16 +36,16 @@ namespace ralnoTia.Routes.V1.Sort
                             {
                                 foreach (JObject jList in jLists)
                                 {
-                                    var categoryMenu = Enum.CreateInstance<MenuCategory>();
+                                    var categoryMenu = Activator.CreateInstance<MenuCategories>();
                                     // A missing, negative or non-numeric SortOrder throws here and
                                     // aborts the whole batch.
-                                    categoryMenu.SortOrder = Convert.ToUInt32(jList.GetValue("SortOrder"));
+                                    categoryMenu.Sort = (int)Convert.ToUInt32(jList.GetValue("SortOrder"));
                                     // Only SortOrder is written, and the language collection is
                                     // excluded from the update. An Id that matches no row updates
                                     // nothing.
-                                    DB.Update<MenuCategory>()
-                                        .Set(page => page.SortOrder, categoryMenu.SortOrder)
-                                        .IgnoreColumns(page => page.MenuCategoryLanguages)
+                                    DB.Update<MenuCategories>()
+                                        .Set(page => page.Sort, categoryMenu.Sort)
+                                        .IgnoreColumns(page => page.Language)
                                         .Where(page => page.Id == ulong.Parse(jList.GetValue("Id").ToString()))
                                         .ExecuteAffrows();
                                 }

@@ -3,7 +3,7 @@ using SimpleHttp;
 using System;
 using System.IO;
 using System.Net;
-using ralnoTia.Entity;
+using ralnoTia.Entity.Menus;
 using static ralnoTia.Common.MySqlORM;
 
 namespace ralnoTia.Routes.V1.Sort
@@ -36,15 +36,15 @@ namespace ralnoTia.Routes.V1.Sort
                             {
                                 foreach (JObject jList in jLists)
                                 {
-                                    var modifierItems = Enum.CreateInstance<MenuSectionCategoryItem>();
+                                    var modifierItems = Activator.CreateInstance<MenuSectionItems>();
                                     // A missing, negative or non-numeric SortOrder throws here and
                                     // aborts the whole batch.
-                                    modifierItems.SortOrder = Convert.ToUInt32(jList.GetValue("SortOrder"));
+                                    modifierItems.Sort = (int)Convert.ToUInt32(jList.GetValue("SortOrder"));
                                     // Only SortOrder is written. An Id that matches no row updates
                                     // nothing.
-                                    DB.Update<MenuSectionCategoryItem>()
-                                        .Set(page => page.SortOrder, modifierItems.SortOrder)
-                                        .IgnoreColumns(page => page.SectionCategoryItemLanguages)
+                                    DB.Update<MenuSectionItems>()
+                                        .Set(page => page.Sort, modifierItems.Sort)
+                                        .IgnoreColumns(page => page.Language)
                                         .Where(page => page.Id == ulong.Parse(jList.GetValue("Id").ToString()))
                                         .ExecuteAffrows();
                                 }

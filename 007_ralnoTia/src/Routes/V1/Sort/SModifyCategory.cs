@@ -3,7 +3,7 @@ using SimpleHttp;
 using System;
 using System.IO;
 using System.Net;
-using ralnoTia.Entity;
+using ralnoTia.Entity.Menus;
 using static ralnoTia.Common.MySqlORM;
 
 namespace ralnoTia.Routes.V1.Sort
@@ -36,17 +36,17 @@ namespace ralnoTia.Routes.V1.Sort
                             {
                                 foreach (JObject jList in jLists)
                                 {
-                                    var modifierCategory = Enum.CreateInstance<ModifierCategory>();
+                                    var modifierCategory = Activator.CreateInstance<ModifyCategories>();
                                     // A missing, negative or non-numeric SortOrder throws here and
                                     // aborts the whole batch.
-                                    modifierCategory.SortOrder = Convert.ToUInt32(jList.GetValue("SortOrder"));
+                                    modifierCategory.Sort = (int)Convert.ToUInt32(jList.GetValue("SortOrder"));
                                     // Only SortOrder is written, and the language and item
                                     // collections are excluded from the update. An Id that matches
                                     // no row updates nothing.
-                                    DB.Update<ModifierCategory>()
-                                        .Set(page => page.SortOrder, modifierCategory.SortOrder)
-                                        .IgnoreColumns(page => page.ModifierLanguages)
-                                        .IgnoreColumns(page => page.ModifierItems)
+                                    DB.Update<ModifyCategories>()
+                                        .Set(page => page.Sort, modifierCategory.Sort)
+                                        .IgnoreColumns(page => page.Language)
+                                        .IgnoreColumns(page => page.ModifyItemLists)
                                         .Where(page => page.Id == ulong.Parse(jList.GetValue("Id").ToString()))
                                         .ExecuteAffrows();
                                 }

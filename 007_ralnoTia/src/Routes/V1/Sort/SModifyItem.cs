@@ -3,7 +3,7 @@ using SimpleHttp;
 using System;
 using System.IO;
 using System.Net;
-using ralnoTia.Entity;
+using ralnoTia.Entity.Menus;
 using static ralnoTia.Common.MySqlORM;
 
 namespace ralnoTia.Routes.V1.Sort
@@ -36,18 +36,18 @@ namespace ralnoTia.Routes.V1.Sort
                             {
                                 foreach (JObject jList in jLists)
                                 {
-                                    var modifierItem = Enum.CreateInstance<ModifierItem>();
+                                    var modifierItem = Activator.CreateInstance<ModifyItems>();
                                     // A missing, negative or non-numeric SortOrder throws here and
                                     // aborts the whole batch.
-                                    modifierItem.SortOrder = Convert.ToUInt32(jList.GetValue("SortOrder"));
-                                    // Only SortOrder is written, and the children, menu item and
+                                    modifierItem.Sort = Convert.ToUInt32(jList.GetValue("SortOrder"));
+                                    // Only SortOrder is written, and the printer, printer link and
                                     // language collections are excluded from the update. An Id
                                     // that matches no row updates nothing.
-                                    DB.Update<ModifierItem>()
-                                        .Set(page => page.SortOrder, modifierItem.SortOrder)
-                                        .IgnoreColumns(page => page.ModifierChildren)
-                                        .IgnoreColumns(page => page.ModifierMenuItems)
-                                        .IgnoreColumns(page => page.ModifierLanguages)
+                                    DB.Update<ModifyItems>()
+                                        .Set(page => page.Sort, modifierItem.Sort)
+                                        .IgnoreColumns(page => page.Printers)
+                                        .IgnoreColumns(page => page.ITP)
+                                        .IgnoreColumns(page => page.Language)
                                         .Where(page => page.Id == ulong.Parse(jList.GetValue("Id").ToString()))
                                         .ExecuteAffrows();
                                 }

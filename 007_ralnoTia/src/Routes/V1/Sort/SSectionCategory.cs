@@ -3,7 +3,7 @@ using SimpleHttp;
 using System;
 using System.IO;
 using System.Net;
-using ralnoTia.Entity;
+using ralnoTia.Entity.Menus;
 using static ralnoTia.Common.MySqlORM;
 
 namespace ralnoTia.Routes.V1.Sort
@@ -36,16 +36,16 @@ namespace ralnoTia.Routes.V1.Sort
                             {
                                 foreach (JObject jList in jLists)
                                 {
-                                    var sectionCategory = Enum.CreateInstance<MenuSectionCategory>();
+                                    var sectionCategory = Activator.CreateInstance<MenuSections>();
                                     // A missing, negative or non-numeric SortOrder throws here and
                                     // aborts the whole batch.
-                                    sectionCategory.SortOrder = Convert.ToUInt32(jList.GetValue("SortOrder"));
+                                    sectionCategory.Sort = (int)Convert.ToUInt32(jList.GetValue("SortOrder"));
                                     // Only SortOrder is written, and both navigation collections
                                     // are excluded from the update. An unknown Id updates nothing.
-                                    DB.Update<MenuSectionCategory>()
-                                        .Set(page => page.SortOrder, sectionCategory.SortOrder)
-                                        .IgnoreColumns(page => page.MenuSectionCategoryItems)
-                                        .IgnoreColumns(page => page.SectionCategoryLanguages)
+                                    DB.Update<MenuSections>()
+                                        .Set(page => page.Sort, sectionCategory.Sort)
+                                        .IgnoreColumns(page => page.SectionItemLists)
+                                        .IgnoreColumns(page => page.Language)
                                         .Where(page => page.Id == ulong.Parse(jList.GetValue("Id").ToString()))
                                         .ExecuteAffrows();
                                 }

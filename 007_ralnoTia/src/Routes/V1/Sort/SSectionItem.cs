@@ -3,7 +3,7 @@ using SimpleHttp;
 using System;
 using System.IO;
 using System.Net;
-using ralnoTia.Entity;
+using ralnoTia.Entity.Menus;
 using static ralnoTia.Common.MySqlORM;
 
 namespace ralnoTia.Routes.V1.Sort
@@ -36,15 +36,15 @@ namespace ralnoTia.Routes.V1.Sort
                             {
                                 foreach (JObject jList in jLists)
                                 {
-                                    var sectionCategory = Enum.CreateInstance<MenuSectionCategoryItem>();
+                                    var sectionCategory = Activator.CreateInstance<MenuSectionItems>();
                                     // A missing, negative or non-numeric SortOrder throws here and
                                     // aborts the whole batch.
-                                    sectionCategory.SortOrder = Convert.ToUInt32(jList.GetValue("SortOrder"));
+                                    sectionCategory.Sort = (int)Convert.ToUInt32(jList.GetValue("SortOrder"));
                                     // Only SortOrder is written. An Id that matches no row updates
                                     // nothing and raises no error.
-                                    DB.Update<MenuSectionCategoryItem>()
-                                        .Set(page => page.SortOrder, sectionCategory.SortOrder)
-                                        .IgnoreColumns(page => page.SectionCategoryItemLanguages)
+                                    DB.Update<MenuSectionItems>()
+                                        .Set(page => page.Sort, sectionCategory.Sort)
+                                        .IgnoreColumns(page => page.Language)
                                         .Where(page => page.Id == ulong.Parse(jList.GetValue("Id").ToString()))
                                         .ExecuteAffrows();
                                 }

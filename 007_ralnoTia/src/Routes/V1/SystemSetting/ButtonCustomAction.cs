@@ -25,7 +25,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
             {
                 try
                 {
-                    var _result = DB.Select<SystemButtonCustomOperationLists>().ToList();
+                    var _result = DB.Select<SystemButtonCustomActionLists>().ToList();
                     String __result = SerializeData(_result);
                     myResponse
                         .WithContentType("application/json")
@@ -49,7 +49,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
             {
                 try
                 {
-                    var req = DB.Select<SystemButtonCustomOperationLists>().Where(ul => ul.Id == ulong.Parse(data["id"])).ToOne();
+                    var req = DB.Select<SystemButtonCustomActionLists>().Where(ul => ul.Id == ulong.Parse(data["id"])).ToOne();
                     String output = SerializeData(req);
                     myResponse
                        .WithCORS()
@@ -80,11 +80,11 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         string s = reader.ReadToEnd();
 
 
-                        var _found = JsonConvert.DeserializeObject<List<SystemButtonCustomOperationLists>>(s);
-                        var _list = new List<SystemButtonCustomOperationLists>();
+                        var _found = JsonConvert.DeserializeObject<List<SystemButtonCustomActionLists>>(s);
+                        var _list = new List<SystemButtonCustomActionLists>();
                         foreach (var j in _found)
                         {
-                            var _s = DB.GetGuidRepository<SystemButtonCustomOperationLists>().InsertOrUpdate(j);
+                            var _s = DB.GetGuidRepository<SystemButtonCustomActionLists>().InsertOrUpdate(j);
                             _list.Add(_s);
                         }
 
@@ -118,8 +118,8 @@ namespace ralnoTia.Routes.V1.SystemSetting
                     {
                         string s = reader.ReadToEnd();
 
-                        var _found = JsonConvert.DeserializeObject<SystemButtonCustomOperationLists>(s);
-                        var _update = DB.GetGuidRepository<SystemButtonCustomOperationLists>().InsertOrUpdate(_found);
+                        var _found = JsonConvert.DeserializeObject<SystemButtonCustomActionLists>(s);
+                        var _update = DB.GetGuidRepository<SystemButtonCustomActionLists>().InsertOrUpdate(_found);
                         var _append = SerializeData(_update);
                         myResponse.WithContentType("application/json")
                           .WithCORS()
@@ -148,11 +148,11 @@ namespace ralnoTia.Routes.V1.SystemSetting
                     using (var input = myRequest.InputStream)
                     using (var reader = new StreamReader(input, myRequest.ContentEncoding))
                     {
-                        var _id = new SystemButtonCustomOperationLists();
+                        var _id = new SystemButtonCustomActionLists();
                         _id.Id =  uint.Parse(data["id"]);
 
 
-                        var _s  = DB.Delete<SystemButtonCustomOperationLists>().Where(_id).ExecuteAffrows();
+                        var _s  = DB.Delete<SystemButtonCustomActionLists>().Where(_id).ExecuteAffrows();
 
                         var _append = SerializeData(_s);
                         

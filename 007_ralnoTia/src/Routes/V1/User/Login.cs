@@ -31,7 +31,7 @@ namespace ralnoTia.Routes.V1.User
                 try
                 {
                     var userid = ulong.Parse(data["id"]);
-                    var signOut = MySqlORM.DB.Delete<PersonalAccessToken>().Where(tk => tk.TokenableId == userid).ToSql();
+                    var signOut = MySqlORM.DB.Delete<PersonalAccessToken>().Where(tk => tk.TokenableId == userid).ExecuteAffrows();
 
                     myResponse.WithContentType("application/json");
                     myResponse.WithCode(HttpStatusCode.OK);

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using SimpleHttp;
 using ralnoTia.Common;
 using ralnoTia.Entity.SystemSetting;
 using ralnoTia.Entity.User;

@@ -1,0 +1,201 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using ralnoTia.Entity.Common;
+using ralnoTia.Entity.Order;
+using ralnoTia.Entity.Setting;
+using ralnoTia.Entity.SystemSetting;
+using Xunit;
+using YuansferService;
+using static ralnoTia.Common.MySqlORM;
+
+// The payment routes of the started program. The card terminals (setting_terminal_lists at 127.0.0.1)
+// are the PAX stand-in (stubs/Payment): one for sales, refunds, voids and tips, one for batches.
+[Collection("Server")]
+public class PaymentTests
+{
+    static readonly object once = new object();
+    static int terminal, batchTerminal;
+    static uint station, batchStation;
+    static string token;
+    readonly ServerFixture server;
+    readonly HttpClient http;
+
+    public PaymentTests(ServerFixture server)
+    {
+        this.server = server;
+        http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip })
+        { BaseAddress = new Uri("http://" + server.Settings["client_address"].Value + ":" + server.Settings["client_port"].Value + "/") };
+        lock (once) if (token == null)
+        {
+            int Terminal(string port) => (int)DB.Insert(new SettingTerminalLists { Name = "PaymentTests" + port, Ip = "127.0.0.1", Port = port, Manufacturer = "PAX", CommunicationType = "tcp", TimeOut = "60000" }).ExecuteIdentity();
+            uint Station(int at) => (uint)DB.Insert(new SettingStationLists { Name = "PaymentTests", Terminal = (uint)at }).ExecuteIdentity();
+            station = Station(terminal = Terminal("10009"));
+            batchStation = Station(batchTerminal = Terminal("10010"));
+            token = server.Login().Result;
+        }
+    }
+
+    async Task<(HttpStatusCode, string)> Send(string method, string path, object body, uint? at = null)
+    {
+        var request = new HttpRequestMessage(new HttpMethod(method), path);
+        if (body != null) request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+        request.Headers.Add("Authorization", token);
+        request.Headers.Add("StationID", (at ?? station).ToString());
+        var response = await http.SendAsync(request);
+        return (response.StatusCode, await response.Content.ReadAsStringAsync());
+    }
+
+    static uint Order(decimal total) => (uint)DB.Insert(new OrderLists { OrderType = 1, OperatorId = 1, TicketNum = "PT", Total = total }).ExecuteIdentity();
+    static int Status(uint order) => DB.Select<OrderLists>().Where(o => o.Id == order).ToOne().Status;
+    static OrderPayments Payment(uint id) => DB.Select<OrderPayments>().Where(p => p.Id == id).ToOne();
+
+    Task<(HttpStatusCode, string)> Pay(uint order, int method, decimal paid, decimal change = 0, string card = null) =>
+        Send("POST", "v1/payments/orderpayment", new { OrderId = order, Type = 1, PaymentMethod = method, Total = paid - change, Paid = paid, Change = change, CardNum = card });
+
+    async Task<uint> Sale(uint order, decimal paid, uint at)
+    {
+        var (code, body) = await Send("POST", "v1/payments/terminalpayment/" + at, new { OrderId = order, Type = 1, PaymentMethod = 1, Paid = paid, Total = paid }, at);
+        Assert.True(code == HttpStatusCode.OK, body);
+        Assert.Equal("1", (string)JToken.Parse(body)["ResponseCode"]);
+        return (uint)JToken.Parse(body)["ResponseModel"]["Id"];
+    }
+
+    static async Task<T> Until<T>(Func<T> get) where T : class
+    {
+        T value = null;
+        for (int i = 0; i < 150 && (value = get()) == null; i++) await Task.Delay(500);
+        return value;
+    }
+
+    [Fact]
+    public async Task CashPayment_SettlesOrderOnceItsTotalIsCovered()
+    {
+        uint order = Order(10);
+        Assert.Equal(HttpStatusCode.OK, (await Pay(order, 2, 5)).Item1);
+        Assert.Equal(0, Status(order));
+        var (code, body) = await Pay(order, 2, 20, 15);
+        Assert.Equal(HttpStatusCode.OK, code);
+        Assert.Equal(1, Status(order));
+        Assert.Equal(15m, (decimal)JToken.Parse((await Send("GET", "v1/payments/orderpayment/" + JToken.Parse(body)["Id"], null)).Item2)["Change"]);
+    }
+
+    [Fact]
+    public async Task GiftCardPayment_DebitsCardAndWritesHistory()
+    {
+        string card = "PT" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Insert(new GiftCards { Card = card, Amount = 50 }).ExecuteAffrows();
+        uint order = Order(10);
+        Assert.Equal(HttpStatusCode.OK, (await Pay(order, 3, 10, 0, card)).Item1);
+        Assert.Equal(40m, DB.Select<GiftCards>().Where(c => c.Card == card).ToOne().Amount);
+        var history = DB.Select<GiftCardHistories>().Where(h => h.Card == card).ToOne();
+        Assert.Equal((10m, 40m, (uint?)order), (history.Amount, history.Balance, history.OrderId));
+        Assert.Equal((HttpStatusCode.BadRequest, "Gift Card Amount Error!"), await Pay(order, 3, 41, 0, card));
+    }
+
+    [Fact]
+    public async Task CardSale_ApprovedByTerminal_SavesPaymentAndSettlesOrder()
+    {
+        uint order = Order(12.5m);
+        var payment = Payment(await Sale(order, 12.5m, station));
+        Assert.Equal((12.5m, terminal, (sbyte)1), (payment.ApprovedAmount, payment.Terminal, payment.Status));
+        Assert.False(string.IsNullOrEmpty(payment.RefNum));
+        Assert.Equal(1, Status(order));
+    }
+
+    [Fact]
+    public async Task CardSale_Declined_Answers400AndSavesNothing()
+    {
+        uint order = Order(5);
+        Assert.Equal((HttpStatusCode.BadRequest, "DECLINE"), await Send("POST", "v1/payments/terminalpayment/" + station, new { OrderId = order, Type = 1, PaymentMethod = 1, Paid = 0, Total = 5 }));
+        Assert.False(DB.Select<OrderPayments>().Where(p => p.OrderId == order).Any());
+    }
+
+    [Fact]
+    public async Task CardPayment_RefundThenVoid_ReopensOrder()
+    {
+        uint order = Order(20);
+        uint id = await Sale(order, 20, station);
+        var (code, body) = await Send("POST", "v1/payments/refundpayment", new { Id = id, OrderId = order, Total = 5 });
+        Assert.Equal(HttpStatusCode.OK, code);
+        Assert.Equal(5m, (decimal)JToken.Parse(body)["ApprovedAmount"]);
+        var @void = new { Id = id, OrderId = order, Terminal = terminal };
+        Assert.Equal(HttpStatusCode.OK, (await Send("PUT", "v1/payments/voidpayment", @void)).Item1);
+        Assert.Equal((-1, 0), ((int)Payment(id).Status, Status(order)));
+        Assert.Equal((HttpStatusCode.BadRequest, "Payment Already Voided!"), await Send("PUT", "v1/payments/voidpayment", @void));
+    }
+
+    [Fact]
+    public async Task AdjustTips_OnTerminal_UpdatesPaymentAndOrder()
+    {
+        uint order = Order(10);
+        uint id = await Sale(order, 10, station);
+        Assert.Equal(HttpStatusCode.OK, (await Send("POST", "v1/payments/adjusttips/" + terminal, new { Id = id, Tips = 2.5 })).Item1);
+        Assert.Equal((2.5m, 12.5m), (Payment(id).Tips, Payment(id).ApprovedAmount));
+        Assert.Equal(2.5m, DB.Select<OrderLists>().Where(o => o.Id == order).ToOne().Tips);
+    }
+
+    [Fact]
+    public async Task CloseBatch_ForTerminalAndForStation_ReportsWhatWasTaken()
+    {
+        uint first = await Sale(Order(7), 7, batchStation);
+        var batch = JToken.Parse((await Send("GET", "v1/payments/batchterminal/" + batchTerminal, null)).Item2);
+        Assert.Equal((1, "700", (uint)batch["BatchId"]), ((int)batch["TotalCount"], (string)batch["TotalAmount"], Payment(first).BatchId));
+        uint second = await Sale(Order(3), 3, batchStation);
+        batch = JToken.Parse((await Send("GET", "v1/payments/batchstation/" + batchStation, null)).Item2);
+        Assert.Equal((1, "300", (uint)batch["BatchId"]), ((int)batch["TotalCount"], (string)batch["TotalAmount"], Payment(second).BatchId));
+        Assert.NotEqual(Payment(first).BatchId, Payment(second).BatchId);
+    }
+
+    [Fact]
+    public async Task AutoBatch_AtBatchTime_ClosesTerminalsAndWritesNotification()
+    {
+        uint id = await Sale(Order(4), 4, batchStation);
+        DB.Update<SettingTickets>(DB.Select<SettingTickets>().ToOne().Id).Set(t => t.BatchTime, DateTime.Now.AddMinutes(-1)).ExecuteAffrows();
+        var note = await Until(() =>
+        {
+            uint batch = Payment(id).BatchId;
+            return batch == 0 ? null : DB.Select<BatchNotifications>().Where(n => n.BatchId == batch).ToOne();
+        });
+        Assert.Equal(("0", "PaymentTests10010"), (note?.Code, note?.TerminalName));
+        Assert.True(DB.Select<SettingTickets>().ToOne().BatchTime > DateTime.Now);
+    }
+
+    [Fact]
+    public async Task SettleShift_GroupsTheStationsPayments()
+    {
+        uint id = (uint)JToken.Parse((await Pay(Order(1), 2, 1)).Item2)["Id"];
+        var (code, group) = await Send("POST", "v1/payments/settleshift", "");
+        Assert.Equal(HttpStatusCode.OK, code);
+        Assert.Equal(ulong.Parse(group), Payment(id).TransactionGroupId);
+    }
+
+    [Fact]
+    public async Task TerminalMidCheck_RefusesTheStandInTerminal()
+    {
+        Assert.Equal((HttpStatusCode.BadRequest, "Not an encrypted value"), await Send("GET", "v1/payments/terminalpayment", null));
+    }
+
+    [Fact]
+    public async Task QRPayment_IsPaidOnceTheServiceReportsIt()
+    {
+        using (var yuansfer = new YuansferServer(server.Settings["yuansferSandboxUrl"].Value))
+        {
+            yuansfer.Start();
+            if (!DB.Select<SystemThirdPartyPayments>().Where(p => p.Status == 1).Any())
+                DB.Insert(new SystemThirdPartyPayments { Title = "YuansferPay", Status = 1, Parameters = "{merchantNo:'m1',storeNo:'s1',token:'t',testMode:true}" }).ExecuteAffrows();
+            uint order = Order(8);
+            uint id = (uint)JToken.Parse((await Pay(order, 7, 8)).Item2)["Id"];
+            await Send("POST", "v1/print/printqrcodereceipt", new { OrderId = order, PaymentId = id, QRPayAmount = 8 });
+            Assert.NotNull(DB.Select<OrderThirdpartyPayments>().Where(p => p.PaymentId == id).ToOne()?.ReferenceId);
+            Assert.Equal((0, 0), ((int)Payment(id).Status, Status(order)));
+            await Send("GET", "v1/common/activethread", null);
+            Assert.NotNull(await Until(() => DB.Select<OrderThirdpartyPayments>().Where(p => p.PaymentId == id && p.Status == 1).ToOne()));
+            Assert.Equal((1, 1), ((int)Payment(id).Status, Status(order)));
+        }
+    }
+}

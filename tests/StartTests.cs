@@ -1,0 +1,61 @@
+using System;
+using System.Net;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using ralnoTia.Routes.V1;
+using Xunit;
+
+[Collection("Server")]
+public class StartTests
+{
+    private readonly ServerFixture server;
+
+    public StartTests(ServerFixture server) { this.server = server; }
+
+    [Fact]
+    public async Task Login_TokenOpensProtectedRoutes_LogoutClosesThem()
+    {
+        Assert.Equal((HttpStatusCode.BadRequest, "User Not Found"), await server.Send("POST", "v1/user/login", "{\"Pin\":\"no-such-pin\"}"));
+        var (code, body) = await server.Send("POST", "v1/user/login", "{\"Pin\":\"" + ServerFixture.Pin + "\"}");
+        Assert.Equal(HttpStatusCode.OK, code);
+        string token = (string)JObject.Parse(body)["Token"]["Token"], id = (string)JObject.Parse(body)["User"]["Id"];
+        Assert.Equal((HttpStatusCode.BadRequest, "No Token"), await server.Send("GET", "v1/user/user"));
+        Assert.Equal(HttpStatusCode.OK, (await server.Send("GET", "v1/user/user", null, token)).Item1);
+        Assert.Equal(HttpStatusCode.OK, (await server.Send("DELETE", "v1/user/login/" + id, null, token)).Item1);
+        Assert.Equal((HttpStatusCode.BadRequest, "User Not Found"), await server.Send("GET", "v1/user/user", null, token));
+    }
+
+    [Fact]
+    public async Task FilterRoute_MatchesQueryInAnyCase_WithoutToken()
+    {
+        var (code, body) = await server.Send("GET", "V1/User/User/filter?pin=" + ServerFixture.Pin);
+        Assert.Equal(HttpStatusCode.OK, code);
+        Assert.Equal(ServerFixture.Pin, (string)JArray.Parse(body)[0]["Pin"]);
+    }
+
+    private class Notifier : BaseRoute
+    {
+        public void Send(ulong orderId) { NotifyClient(orderId, 2, 1, 3); }
+    }
+
+    [Fact]
+    public async Task NotifyClient_ReachesWebsocketClients_AfterActiveThread()
+    {
+        Assert.Equal((HttpStatusCode.OK, "true"), await server.Send("GET", "v1/common/activethread"));
+        using (var ws = new ClientWebSocket())
+        {
+            var buffer = new byte[4096];
+            await ws.ConnectAsync(new Uri(server.Settings["websocket_address"].Value), CancellationToken.None);
+            var r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), new CancellationTokenSource(5000).Token);
+            Assert.Equal("Connected", Encoding.UTF8.GetString(buffer, 0, r.Count));
+            new Notifier().Send(42);
+            r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), new CancellationTokenSource(5000).Token);
+            var message = JObject.Parse(Encoding.UTF8.GetString(buffer, 0, r.Count));
+            Assert.Equal(3, (int)message["Code"]);
+            Assert.Equal(42, (int)message["Data"]["OrderId"]);
+        }
+    }
+}
