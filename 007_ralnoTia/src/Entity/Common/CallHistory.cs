@@ -545,7 +545,7 @@ namespace ralnoTia.Entity.Common
     public class GiftCardHistories
     {
         public enum StatusCode { SUCCESS = 1 }
-        public enum TypeCode { Charge = 1, News = 2, Add = 3 }
+        public enum TypeCode { News = 0, Charge = 1, Add = 2 }
 
         /// <summary>
         /// id

@@ -80,7 +80,8 @@ namespace ralnoTia.Routes.V1.Reports.WareHouse
                     list.OrderBy(o => o.Quantity);
 
                     List<MenuItems> items = list.ToList();
-                    string responseText = SerializeData(data1);
+                    temp.AddRange(items.Select(i => new KeyValuePair<string, int>(i.Name, i.Quantity)));
+                    string responseText = SerializeData(temp);
                     myResponse.WithContentType("application/json");
                     myResponse.WithCORS();
                     myResponse.WithCode(HttpStatusCode.OK);

@@ -1,0 +1,144 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using ralnoTia.Common;
+using ralnoTia.Entity.Menus;
+using ralnoTia.Entity.Order;
+using Xunit;
+
+[Collection("Server")]
+public class SettingTests
+{
+    private readonly ServerFixture server;
+    private readonly string tag = new Random().Next(100000, 999999).ToString();
+    private string token;
+
+    public SettingTests(ServerFixture server) { this.server = server; }
+
+    private async Task<JToken> Ok(string method, string path, object body = null)
+    {
+        var (code, text) = await server.Send(method, path, body == null ? null : JToken.FromObject(body).ToString(), token = token ?? await server.Login());
+        Assert.True(code == HttpStatusCode.OK, text);
+        return JToken.Parse(text);
+    }
+
+    private HttpClient Client(string station = "0")
+    {
+        var http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip })
+        { BaseAddress = new Uri("http://" + server.Settings["client_address"].Value + ":" + server.Settings["client_port"].Value + "/") };
+        http.DefaultRequestHeaders.Add("Authorization", token);
+        http.DefaultRequestHeaders.Add("StationID", station);
+        return http;
+    }
+
+    [Fact]
+    public async Task Tax_CrudRoundTrip_DeleteStripsTaxFromItems_StoreRefused()
+    {
+        var id = (uint)(await Ok("POST", "v1/setting/tax", new { Name = "HST", Rate = "13" }))["Id"];
+        var item = MySqlORM.DB.GetRepository<MenuItems>().Insert(new MenuItems { Name = "Tea", Tax = "7," + id });
+        Assert.Contains(await Ok("GET", "v1/setting/tax"), t => (uint)t["Id"] == id);
+        await Ok("PUT", "v1/setting/tax/" + id, new { Id = id, Name = "GST", Rate = "5" });
+        Assert.Equal("GST", (string)(await Ok("GET", "v1/setting/tax/" + id))["Name"]);
+        Assert.Equal(1, (int)await Ok("DELETE", "v1/setting/tax/" + id));
+        Assert.Equal("7", MySqlORM.DB.Select<MenuItems>().Where(m => m.Id == item.Id).ToOne().Tax);
+        Assert.Equal((HttpStatusCode.BadRequest, "Not an encrypted value"), await server.Send("GET", "v1/setting/store"));
+    }
+
+    [Fact]
+    public async Task Hardware_StationPrinterTerminalRows_TesterRefusesTerminalItCannotReach()
+    {
+        var printer = await Ok("POST", "v1/setting/printer", new { Title = "Bar", PrinterName = "Bar", Type = 1 });
+        var terminal = await Ok("POST", "v1/setting/terminal", new { Name = "T1", Manufacturer = "PAX", Ip = "192.0.2.1", Port = "10009", CommunicationType = "TCP" });
+        var station = await Ok("POST", "v1/setting/station", new { Name = "S" + tag, ReceiptPrinter = printer["Id"], Terminal = terminal["Id"] });
+        Assert.Contains(await Ok("GET", "v1/setting/station"), s => (string)s["Name"] == "S" + tag && (int)s["Terminal"] == (int)terminal["Id"]);
+        var r = await Client((string)station["Id"]).PostAsync("v1/setting/terminaltester", new StringContent("{\"Id\":" + terminal["Id"] + "}"));
+        Assert.Equal((HttpStatusCode.BadRequest, "Can Not Get Terminal Infomation"), (r.StatusCode, await r.Content.ReadAsStringAsync()));
+    }
+
+    [Fact]
+    public async Task Staff_NewPinLogsIn_WithItsRolePermissions_ClocksInThenOut()
+    {
+        var user = await Ok("POST", "v1/user/user", new { Name = "Ann", Pin = tag, Password = "x", Barcode = "B" + tag });
+        var permission = await Ok("POST", "v1/systemsetting/permissions", new { Name = "Refund", Slug = "refund" + tag });
+        var role = await Ok("POST", "v1/systemsetting/roles", new { Name = "Manager", Permissions = new[] { new { PermissionId = permission["Id"] } } });
+        await Ok("PUT", "v1/systemsetting/roleusers/" + user["Id"], new[] { new { RoleId = role["Id"], UserId = user["Id"] } });
+        var login = await Ok("POST", "v1/user/login", new { Pin = tag });
+        Assert.Equal((int)permission["Id"], (int)login["Permissions"].Single()["PermissionId"]);
+        var clockIn = await Ok("POST", "v1/common/clockinout", new { Barcode = "B" + tag });
+        Assert.True(clockIn["ClockOut"].Type == JTokenType.Null);
+        var clockOut = await Ok("POST", "v1/common/clockinout", new { Barcode = "B" + tag });
+        Assert.Equal((uint)clockIn["Id"], (uint)clockOut["Id"]);
+        Assert.NotEqual(JTokenType.Null, clockOut["ClockOut"].Type);
+    }
+
+    [Fact]
+    public async Task FloorPlan_ZoneHoldsTable_ClearTableFreesTableAndOrder()
+    {
+        var zone = await Ok("POST", "v1/table/zone", new { Name = "Patio" + tag, Status = 1 });
+        var table = await Ok("PUT", "v1/table/zonetable/0", new { Name = "P1", ZoneId = zone["Id"], Status = 1 });
+        Assert.Equal((uint)table["Id"], (uint)(await Ok("GET", "v1/table/zone/" + zone["Id"]))["ZoneTableLists"].Single()["Id"]);
+        var order = MySqlORM.DB.GetRepository<OrderLists>().Insert(new OrderLists { TableId = (uint)table["Id"], Zone = (int)zone["Id"] });
+        await Ok("PUT", "v1/table/cleartable/" + table["Id"], new[] { order.Id });
+        Assert.Null(MySqlORM.DB.Select<OrderLists>().Where(o => o.Id == order.Id).ToOne().TableId);
+        Assert.Equal(0, (int)(await Ok("GET", "v1/table/zonetable/" + table["Id"]))["Status"]);
+    }
+
+    [Fact]
+    public async Task Customer_FoundByPhone_ReservationListed()
+    {
+        await Ok("POST", "v1/orders/customer", new { Name = "Bob", Phone = "555" + tag });
+        Assert.Equal("Bob", (string)(await Ok("GET", "v1/orders/customer/1/10/filter?phone=555" + tag))["List"].Single()["Name"]);
+        var reservation = await Ok("POST", "v1/common/customerreservation", new { Name = "Bob", Phone = "555" + tag, Adult = 4, ReserveTime = DateTime.Now });
+        Assert.Contains(await Ok("GET", "v1/common/customerreservation/filter?phone=555" + tag), x => (int)x["Id"] == (int)reservation["Id"]);
+    }
+
+    [Fact]
+    public async Task LanguageItem_ShowsInMenuList_HappyHourSaved()
+    {
+        var group = await Ok("POST", "v1/menus/group", new { Name = "Lunch", Status = 1 });
+        await Ok("POST", "v1/common/languageitem", new { RefId = group["Id"], FormSlug = 1, Language = "fr", Value = "Déjeuner" + tag });
+        Assert.Contains(await Ok("GET", "v1/menus/menulists"), g => g["Language"].Any(l => (string)l["Value"] == "Déjeuner" + tag));
+        var happy = await Ok("POST", "v1/promotions/happyhour", new { Title = "Late", Rate = "10", StartTime = "15:00:00", EndTime = "17:00:00", Status = 1 });
+        Assert.Equal("15:00:00", (string)(await Ok("GET", "v1/promotions/happyhour/" + happy["Id"]))["StartTime"]);
+    }
+
+    [Fact]
+    public async Task GiftCard_IssuedThenLoaded_BalanceAndHistoryRead_StockListed()
+    {
+        var card = await Ok("POST", "v1/common/giftcard", new { Card = "GC" + tag, Amount = 50 });
+        await Ok("PUT", "v1/common/giftcard/" + card["Id"], new { GiftCard = new { Id = card["Id"], Card = "GC" + tag, Amount = 20 }, GiftCardHistory = new { Type = 2, CardId = card["Id"] } });
+        Assert.Equal(70m, (decimal)(await Ok("GET", "v1/common/giftcard/" + card["Id"]))["Amount"]);
+        Assert.Equal(70m, (decimal)(await Ok("GET", "v1/common/giftcardhistory/filter?card=GC" + tag)).Single()["Balance"]);
+        var stock = await Ok("POST", "v1/common/giftcardlist", new { Title = "$25", Amount = 25, Price = 20 });
+        Assert.Contains(await Ok("GET", "v1/common/giftcardlist"), s => (uint)s["Id"] == (uint)stock["Id"]);
+    }
+
+    [Fact]
+    public async Task Upload_IsServedAsStaticFile_CacheAndBroadcastAnswer()
+    {
+        await Ok("GET", "v1/common/iconlist");
+        var form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("menu " + tag)), "f", "a.txt" } };
+        var http = Client();
+        var r = await http.PostAsync("v1/common/uploadfiles", form);
+        string path = (string)JToken.Parse(await r.Content.ReadAsStringAsync())["FilePath"];
+        Assert.Equal("menu " + tag, await http.GetStringAsync(path));
+        Assert.Equal(1, (int)await Ok("GET", "v1/common/initcache"));
+        Assert.Equal(1, (int)await Ok("GET", "v1/notification/initdata"));
+        Assert.True((int)await Ok("GET", "v1/common/stationconnectedlist") >= 0);
+    }
+
+    [Fact]
+    public async Task CustomActionAndCustomOperation_StayInTheirOwnTables()
+    {
+        await Ok("POST", "v1/systemsetting/buttoncustomaction", new[] { new { SlugKey = "act" + tag, Url = "x" } });
+        await Ok("POST", "v1/systemsetting/buttoncustomoperation", new[] { new { SlugKey = "op" + tag, Url = "y" } });
+        var actions = (await Ok("GET", "v1/systemsetting/buttoncustomaction")).Select(a => (string)a["SlugKey"]).ToList();
+        var operations = (await Ok("GET", "v1/systemsetting/buttoncustomoperation")).Select(a => (string)a["SlugKey"]).ToList();
+        Assert.True(actions.Contains("act" + tag) && !actions.Contains("op" + tag), string.Join(",", actions));
+        Assert.True(operations.Contains("op" + tag) && !operations.Contains("act" + tag), string.Join(",", operations));
+    }
+}
