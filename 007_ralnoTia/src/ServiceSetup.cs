@@ -1,6 +1,9 @@
 using System.Configuration;
+using ralnoTia.Common;
+using ralnoTia.Entity.SystemSetting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Service;
+using ralnoTia.ThirdPartyPayments;
 using WebSocketService;
 
 namespace ralnoTia
@@ -14,6 +17,8 @@ namespace ralnoTia
         private static object lockme = new object();
         private static SocketService socketService;
         private static ItemScheduleService itemScheduleService;
+        private static AutoBatch autoBatch;
+        private static ThirdPartyPay thirdPartyPay;
 
         public static void InitServer()
         {
@@ -34,9 +39,19 @@ namespace ralnoTia
                 {
                     itemScheduleService = new ItemScheduleService();
                 }
-                //caller ID (CallerIDService), AutoBatch, SyncOrderService and
-                //the third-party payment poll (ThirdPartyPay.ThirdPartyPayTranQuery) start here
-                //once their files are in the build.
+                //card batches closed each day at batch_time (auto_batch)
+                if (autoBatch == null)
+                {
+                    autoBatch = new AutoBatch();
+                }
+                //QR payments: the poll runs once a third-party payment provider is active
+                if (thirdPartyPay == null && MySqlORM.DB.Select<SystemThirdPartyPayments>().Where(p => p.Status == 1).Any())
+                {
+                    thirdPartyPay = new ThirdPartyPay();
+                    thirdPartyPay.ThirdPartyPayTranQuery();
+                }
+                //caller ID (CallerIDService) and SyncOrderService start here once their files are
+                //in the build.
             }
         }
     }
