@@ -80,7 +80,7 @@ public class SettingTests
     {
         var zone = await Ok("POST", "v1/table/zone", new { Name = "Patio" + tag, Status = 1 });
         var table = await Ok("PUT", "v1/table/zonetable/0", new { Name = "P1", ZoneId = zone["Id"], Status = 1 });
-        Assert.Equal((uint)table["Id"], (uint)(await Ok("GET", "v1/table/zone/" + zone["Id"]))["ZoneTableLists"].Single()["Id"]);
+        Assert.Equal((uint)table["Id"], (uint)(await Ok("GET", "v1/table/zone")).Single(z => (uint)z["Id"] == (uint)zone["Id"])["ZoneTableLists"].Single()["Id"]);
         var order = MySqlORM.DB.GetRepository<OrderLists>().Insert(new OrderLists { TableId = (uint)table["Id"], Zone = (int)zone["Id"] });
         await Ok("PUT", "v1/table/cleartable/" + table["Id"], new[] { order.Id });
         Assert.Null(MySqlORM.DB.Select<OrderLists>().Where(o => o.Id == order.Id).ToOne().TableId);
@@ -112,7 +112,7 @@ public class SettingTests
         var card = await Ok("POST", "v1/common/giftcard", new { Card = "GC" + tag, Amount = 50 });
         await Ok("PUT", "v1/common/giftcard/" + card["Id"], new { GiftCard = new { Id = card["Id"], Card = "GC" + tag, Amount = 20 }, GiftCardHistory = new { Type = 2, CardId = card["Id"] } });
         Assert.Equal(70m, (decimal)(await Ok("GET", "v1/common/giftcard/" + card["Id"]))["Amount"]);
-        Assert.Equal(70m, (decimal)(await Ok("GET", "v1/common/giftcardhistory/filter?card=GC" + tag)).Single()["Balance"]);
+        Assert.Equal(new[] { 50m, 70m }, (await Ok("GET", "v1/common/giftcardhistory/filter?card=GC" + tag)).Select(h => (decimal)h["Balance"]).OrderBy(b => b));
         var stock = await Ok("POST", "v1/common/giftcardlist", new { Title = "$25", Amount = 25, Price = 20 });
         Assert.Contains(await Ok("GET", "v1/common/giftcardlist"), s => (uint)s["Id"] == (uint)stock["Id"]);
     }
@@ -120,7 +120,7 @@ public class SettingTests
     [Fact]
     public async Task Upload_IsServedAsStaticFile_CacheAndBroadcastAnswer()
     {
-        await Ok("GET", "v1/common/iconlist");
+        Assert.Contains(await Ok("GET", "v1/common/iconlist"), i => ((string)i).EndsWith("cash.svg"));
         var form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("menu " + tag)), "f", "a.txt" } };
         var http = Client();
         var r = await http.PostAsync("v1/common/uploadfiles", form);

@@ -85,7 +85,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
                                         ids.Add(id);
                                     }
 
-                                    myEntity = MySqlORM.DB.Select<SystemRoleUsers>().WhereDynamic(ids).ToList();
+                                    myEntity = MySqlORM.DB.Select<SystemRoleUsers>().Where(r => r.UserId == int.Parse(data["id"])).ToList();
                                 }
                             });
 
