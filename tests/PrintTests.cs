@@ -147,7 +147,7 @@ public class PrintTests
     }
 
     [Fact]
-    public async Task SummaryAndTipsReports_PrintTheDaysOrder()
+    public async Task SummaryTipsAndDetailReports_PrintTheDaysOrder()
     {
         DateTime day = new DateTime(1990, 1, 1).AddDays(rnd.Next(9000));
         decimal amount = 1000 + rnd.Next(99999) / 100m;
@@ -160,6 +160,9 @@ public class PrintTests
         Pdf(since, "Summary Report", "$" + amount.ToString("0.00"));
         Assert.Equal(HttpStatusCode.OK, (await Send("GET", $"v1/print/printtipsreport/filter?payment_methods=2&operator=1&start_date={day:yyyy-MM-dd}&end_date={day:yyyy-MM-dd}&start_time=00:00:00&end_time=23:59:59", null)).Item1);
         Pdf(since, "Tips Report", id.ToString(), "$1.25");
+        var (code, body) = await Send("GET", $"v1/print/printdetailreport/filter?startDate={day:yyyy-MM-dd}&endDate={day:yyyy-MM-dd}&paymentMethod=2,8&operatorId=1", null);
+        Assert.Equal(amount, (decimal)JObject.Parse(body)["PaymentModel"].Single()["Paid"]);
+        Pdf(since, "Detail Report", "$" + amount.ToString("0.00"));
     }
 
     [Fact]

@@ -121,7 +121,7 @@ public class SettingTests
     public async Task Upload_IsServedAsStaticFile_CacheAndBroadcastAnswer()
     {
         Assert.Contains(await Ok("GET", "v1/common/iconlist"), i => ((string)i).EndsWith("cash.svg"));
-        var form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("menu " + tag)), "f", "a.txt" } };
+        var form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("menu " + tag)), "\"f\"", "\"a.txt\"" } };
         var http = Client();
         var r = await http.PostAsync("v1/common/uploadfiles", form);
         string path = (string)JToken.Parse(await r.Content.ReadAsStringAsync())["FilePath"];

@@ -11,6 +11,7 @@ using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Models.JsonObject.MenuList;
 using ralnoTia.Entity.Setting;
+using SimpleHttp;
 
 namespace ralnoTia.Routes.V1.SyncOnlineOrder
 {
