@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Common;
+using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Entity.Order;
 using Xunit;
@@ -68,11 +69,10 @@ public class SettingTests
         await Ok("PUT", "v1/systemsetting/roleusers/" + user["Id"], new[] { new { RoleId = role["Id"], UserId = user["Id"] } });
         var login = await Ok("POST", "v1/user/login", new { Pin = tag });
         Assert.Equal((int)permission["Id"], (int)login["Permissions"].Single()["PermissionId"]);
-        var clockIn = await Ok("POST", "v1/common/clockinout", new { Barcode = "B" + tag });
-        Assert.True(clockIn["ClockOut"].Type == JTokenType.Null);
-        var clockOut = await Ok("POST", "v1/common/clockinout", new { Barcode = "B" + tag });
-        Assert.Equal((uint)clockIn["Id"], (uint)clockOut["Id"]);
-        Assert.NotEqual(JTokenType.Null, clockOut["ClockOut"].Type);
+        var clockIn = (await Ok("POST", "v1/common/clockinout", new { Barcode = "B" + tag }))["ClockList"];
+        Assert.Equal(JTokenType.Null, clockIn["ClockOut"].Type);
+        await Ok("POST", "v1/common/clockinout", new { Barcode = "B" + tag });
+        Assert.NotNull(MySqlORM.DB.Select<ClockInOutList>().Where(c => c.Id == (uint)clockIn["Id"]).ToOne().ClockOut);
     }
 
     [Fact]

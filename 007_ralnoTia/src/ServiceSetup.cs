@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
+using CallerID;
 using ralnoTia.Common;
 using ralnoTia.Entity.SystemSetting;
 using ralnoTia.GlobalCache;
@@ -19,6 +23,7 @@ namespace ralnoTia
         private static ItemScheduleService itemScheduleService;
         private static AutoBatch autoBatch;
         private static ThirdPartyPay thirdPartyPay;
+        private static List<CallerIDService> callerIDServices;
 
         public static void InitServer()
         {
@@ -50,8 +55,29 @@ namespace ralnoTia
                     thirdPartyPay = new ThirdPartyPay();
                     thirdPartyPay.ThirdPartyPayTranQuery();
                 }
-                //caller ID (CallerIDService) and SyncOrderService start here once their files are
-                //in the build.
+                //online orders: pulled from the ordering platform named in the online_order_* settings
+                if (CommonCache.syncOrderService == null && !string.IsNullOrEmpty(ConfigurationManager.AppSettings["online_order_api"]))
+                {
+                    OnlineOrderSettingCache.API = ConfigurationManager.AppSettings["online_order_api"];
+                    OnlineOrderSettingCache.StoreId = ConfigurationManager.AppSettings["online_order_store_id"];
+                    OnlineOrderSettingCache.Token = ConfigurationManager.AppSettings["online_order_token"];
+                    OnlineOrderSettingCache.StationId = ConfigurationManager.AppSettings["online_order_station_id"];
+                    OnlineOrderSettingCache.OperatorId = ConfigurationManager.AppSettings["online_order_operator_id"];
+                    CommonCache.syncOrderService = new SyncOrderService();
+                }
+                //caller ID: one service per modem port (003 finds them through WMI) when a station has caller_id on
+                if (callerIDServices == null && SettingListCache.SettingStationLists.Any(s => s.CallerId == 1))
+                {
+                    callerIDServices = new List<CallerIDService>();
+                    List<string> ports = new List<string>();
+                    try { ports = new CallerIDList().getCallList(); }
+                    catch (Exception ex) { LogRecorder.WriteLog("Caller ID ports: " + ex.Message); }
+                    foreach (string port in ports)
+                    {
+                        try { callerIDServices.Add(new CallerIDService(port)); }
+                        catch (Exception ex) { LogRecorder.WriteLog("Caller ID " + port + ": " + ex.Message); }
+                    }
+                }
             }
         }
     }

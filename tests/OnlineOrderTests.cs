@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using OrderPlatform;
+using ralnoTia.Common;
+using ralnoTia.Entity.Menus;
+using ralnoTia.Entity.Order;
+using ralnoTia.GlobalCache;
+using ralnoTia.Service;
+using Xunit;
+using static ralnoTia.Common.MySqlORM;
+
+// Orders pulled from the online-ordering platform (stand-in stubs/OrderPlatform), online orders and
+// their payments, the online report and the menu exchange with the platform.
+[Collection("Server")]
+public class OnlineOrderTests
+{
+    readonly ServerFixture server;
+    string token;
+
+    public OnlineOrderTests(ServerFixture server) { this.server = server; }
+
+    async Task<JToken> Call(string method, string path, object body = null)
+    {
+        var (code, text) = await server.Send(method, "v1/" + path, body == null ? null : JToken.FromObject(body).ToString(), token = token ?? await server.Login());
+        Assert.True(code == HttpStatusCode.OK, path + ": " + text);
+        return JToken.Parse(text);
+    }
+
+    static string PaidPickup(string ticket) => JObject.FromObject(new
+    {
+        tax = 0.7m, subtotal = 10m, total = 12.7m, tips = 2m, customFees = new { total = 0 }, orderParams = new { name = "Ann" },
+        order = new { ticket_number = ticket, order_type = 1, is_paid = 1, phone = 5551234567, notes = "ring", created_at = DateTime.Now,
+            item = new[] { new { item_name = "Tea", price = 10m, quantity = 1, total = 10m, options = new object[0] } } }
+    }).ToString();
+
+    static async Task<OrderLists> Pulled(string ticket)
+    {
+        for (int i = 0; i < 60; i++, await Task.Delay(500))
+        {
+            var order = DB.Select<OrderLists>().Where(o => o.TicketNum == "uOrder" + ticket).ToOne();
+            if (order != null) return order;
+        }
+        throw new TimeoutException(ticket);
+    }
+
+    [Fact]
+    public async Task PaidPickup_IsPulledOnceWithItemsAndPayment()
+    {
+        string a = "A" + DateTime.Now.Ticks, b = "B" + DateTime.Now.Ticks;
+        using (var platform = new OrderPlatformServer("http://127.0.0.1:18097/", "7", "secret"))
+        {
+            platform.Start();
+            InitCacheList.InitCache();
+            (OnlineOrderSettingCache.API, OnlineOrderSettingCache.StoreId, OnlineOrderSettingCache.Token) = ("http://127.0.0.1:18097/", "7", "secret");
+            (OnlineOrderSettingCache.StationId, OnlineOrderSettingCache.OperatorId) = ("1", "1");
+            platform.Add(PaidPickup(a));
+            new SyncOrderService();
+            var order = await Pulled(a);
+            Assert.Equal((9, 10.7m, "Ann, 5551234567:ring"), (order.OrderType, order.Total, order.Notes));
+            Assert.Equal("Tea", DB.Select<OrderItems>().Where(i => i.OrderId == order.Id).ToList().Single().ItemName);
+            var payment = DB.Select<OrderPayments>().Where(p => p.OrderId == order.Id).ToList().Single();
+            Assert.Equal((6, -2, 10.7m), (payment.PaymentMethod, payment.Terminal, payment.Paid));
+            platform.Add(PaidPickup(b));
+            new SyncOrderService();
+            await Pulled(b);
+            Assert.Equal(1, DB.Select<OrderLists>().Where(o => o.TicketNum == "uOrder" + a).Count());
+        }
+    }
+
+    [Fact]
+    public async Task OnlineOrder_ListedFilteredPaidAndCountedInReport()
+    {
+        string tag = "o" + DateTime.Now.Ticks;
+        uint id = DB.GetRepository<OnlineOrders>().Insert(new OnlineOrders { Orderid = tag, OrderDate = DateTime.Now, Subtotal = 18, Tips = 2, Total = 20 }).Id;
+        Assert.Contains((await Call("GET", "orders/onlineorderlist/1/50")).Select(o => (uint)o["Id"]), x => x == id);
+        Assert.Equal(id, (uint)(await Call("GET", "orders/onlineorderlist/filter?orderid=" + tag)).Single()["Id"]);
+        await Call("POST", "orders/onlineorderpayment", new { OrderId = id, Type = 1, PaymentMethod = 2, Total = 20, Paid = 20, Status = 1 });
+        Assert.Equal(20m, (decimal)(await Call("GET", "orders/onlineorderpayment/" + id)).Single()["Paid"]);
+        var report = await Call("GET", "reports/onlineorder/reportonlinesummary/filter?orderid=" + tag);
+        Assert.Equal((1, 20m, 2m), ((int)report["orderCount"], (decimal)report["total"], (decimal)report["paymentTips"]));
+    }
+
+    [Fact]
+    public async Task MenuFromPlatform_IsStoredLinkedAndExportedBack()
+    {
+        string tag = "P" + DateTime.Now.Ticks;
+        var none = new object[0];
+        await Call("PUT", "synconlineorder/syncmenu", new { success = true, data = new {
+            storeTaxList = none, MenuGroup = new[] { new { id = 1, name = tag, status = 1 } },
+            MenuCategory = new[] { new { id = 2, group_id = 1, name = tag, status = 1 } },
+            MenuItem = new[] { new { id = 3, name = tag, price = 4.5m, status = 1 } },
+            MenuItemVariants = none, MenuModifyCategory = none, MenuModifyItem = none, MenuSection = none,
+            MenuCategoryToItem = new[] { new { id = 4, category_id = 2, item_id = 3 } },
+            MenuCategoryToModify = none, MenuItemToModify = none, MenuItemToSection = none, MenuSectionItem = none, MenuSectionModify = none } });
+        var category = DB.Select<MenuCategories>().Where(c => c.Name == tag).ToOne();
+        var item = DB.Select<MenuItems>().Where(i => i.Name == tag).ToOne();
+        Assert.Equal(DB.Select<MenuGroups>().Where(g => g.Name == tag).ToOne().Id, category.GroupId);
+        Assert.True(DB.Select<MenuCategoriesToItems>().Where(l => l.CategoryId == category.Id && l.ItemId == item.Id).Any());
+        Assert.Contains((await Call("GET", "synconlineorder/syncmenu"))["menuCategories"], c => (string)c["Name"] == tag);
+    }
+}
