@@ -32,7 +32,7 @@ public class PaymentTests
         { BaseAddress = new Uri("http://" + server.Settings["client_address"].Value + ":" + server.Settings["client_port"].Value + "/") };
         lock (once) if (token == null)
         {
-            int Terminal(string port) => (int)DB.Insert(new SettingTerminalLists { Name = "PaymentTests" + port, Ip = "127.0.0.1", Port = port, Manufacturer = "PAX", CommunicationType = "tcp", TimeOut = "60000" }).ExecuteIdentity();
+            int Terminal(string port) => (int)DB.Insert(new SettingTerminalLists { Name = "PaymentTests" + port, Ip = "127.0.0.1", Port = port, Manufacturer = "PAX", CommunicationType = "tcp", TimeOut = "60000", MID = "880000000001" }).ExecuteIdentity();
             uint Station(int at) => (uint)DB.Insert(new SettingStationLists { Name = "PaymentTests", Terminal = (uint)at }).ExecuteIdentity();
             station = Station(terminal = Terminal("10009"));
             batchStation = Station(batchTerminal = Terminal("10010"));
