@@ -44,12 +44,6 @@ namespace FreeSql.Internal.Model
     }
 }
 
-// Namespaces the code imports without using anything from them.
-namespace FreeSql.Internal { public static class GlobalFilter { } }
-namespace FreeSql.DatabaseModel { public static class DbInfo { } }
-namespace FreeSql.Extensions { public static class ExtensionsInfo { } }
-namespace FreeSql.Extensions.LinqExpressionVisitor { public static class VisitorInfo { } }
-namespace FreeSql.Extensions.JsonMap { public static class JsonMapInfo { } }
 
 public static class FreeSqlGlobalExpressionCallExtensions
 {
