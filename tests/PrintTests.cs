@@ -9,9 +9,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
+using ralnoTia.Entity.SystemSetting;
+using ralnoTia.Entity.User;
 using Xunit;
+using YuansferService;
 using static ralnoTia.Common.MySqlORM;
 
 // The print routes of the started program against the CUPS PDF queues Receipt and Kitchen: each test
@@ -44,7 +48,7 @@ public class PrintTests
         DB.Delete<SettingPrinterLists>().Where(p => p.Title == "PrintTests").ExecuteAffrows();
         DB.Delete<SettingStationLists>().Where(s => s.Name == "PrintTests").ExecuteAffrows();
         DB.Delete<SettingCashDrawerLists>().Where(d => d.Name == "PrintTests").ExecuteAffrows();
-        var options = new[] { "receiptList", "voidOrder", "CDP", "checklist" };
+        var options = new[] { "receiptList", "voidOrder", "CDP", "checklist", "voidItem", "refund", "voidPayment" };
         DB.Delete<SettingConfigOptions>().Where(o => options.Contains(o.Title)).ExecuteAffrows();
 
         uint Template(string word, params string[] keys)
@@ -59,7 +63,8 @@ public class PrintTests
         uint checklist = Template("CHECKLIST", "items"), kitchen = Template("KITCHEN", "items");
         uint label = Template("LABEL", "items"), packer = Template("PACKER", "items"), @void = Template("VOID", "items");
         DB.Insert(new SettingConfigOptions { Title = "receiptList", Value = "", Status = 1 }).ExecuteAffrows();
-        DB.Insert(new SettingConfigOptions { Title = "voidOrder", Value = @void.ToString(), Status = 1 }).ExecuteAffrows();
+        var voids = new[] { ("voidOrder", @void), ("voidItem", Template("VOIDITEM", "items", "void_notes")), ("refund", Template("REFUND", "refunds")), ("voidPayment", Template("VOIDPAY", "voids")) };
+        foreach (var (title, template) in voids) DB.Insert(new SettingConfigOptions { Title = title, Value = template.ToString(), Status = 1 }).ExecuteAffrows();
         DB.Insert(new SettingConfigOptions { Title = "CDP", Value = "0", Option = "false", Status = 1 }).ExecuteAffrows();
 
         token = server.Login().Result;
@@ -108,6 +113,15 @@ public class PrintTests
     }
 
     static string Pdf(DateTime since, params string[] words) => Pdf(since, t => words.All(t.Contains));
+
+    // Calls the route, expects 200 and gives the text of the PDF holding all words.
+    async Task<string> Printed(string method, string path, object body, params string[] words)
+    {
+        var since = DateTime.UtcNow.AddSeconds(-2);
+        var (code, text) = await Send(method, path, body);
+        Assert.True(code == HttpStatusCode.OK, text);
+        return Pdf(since, words);
+    }
 
     static void Until(Func<bool> done) { for (int i = 0; i < 20 && !done(); i++) Thread.Sleep(500); Assert.True(done()); }
 
@@ -186,5 +200,71 @@ public class PrintTests
         DB.Insert(new OrderScheduled { OrderId = id, Status = 0 }).ExecuteAffrows();
         Pdf(DateTime.UtcNow.AddSeconds(-2), t => t.Contains("KITCHEN-" + M) && t.Contains("Cake" + M), 80);
         Until(() => DB.Select<OrderItems>().Where(i => i.OrderId == id).First().Status == 1);
+    }
+
+    [Fact]
+    public async Task ReprintAndVoidItem_PrintOnKitchen()
+    {
+        uint id = Order("Tofu", 6);
+        DB.Update<OrderItems>().Set(i => i.Status, (sbyte)1).Where(i => i.OrderId == id).ExecuteAffrows();
+        await Printed("POST", $"v1/print/reprintkitchen/{id}", "", "Resend", "KITCHEN-" + M, "Tofu" + M);
+        uint item = DB.Select<OrderItems>().Where(i => i.OrderId == id).First().Id;
+        await Printed("POST", $"v1/print/printvoiditem/{id}", new[] { new { OrderItemId = item, Quantity = 2, Notes = "Burnt" + M } }, "VOIDITEM-" + M, "2x Tofu" + M, "Burnt" + M);
+    }
+
+    [Fact]
+    public async Task RefundVoidGiftCardOnlineAndQRReceipts_PrintOnReceipt()
+    {
+        uint id = Order("Tea", 9);
+        uint pay = (uint)DB.Insert(new OrderPayments { OrderId = id, PaymentMethod = 1, Type = 1, Status = 1, Paid = 9 }).ExecuteIdentity();
+        uint refund = (uint)DB.Insert(new PaymentRefundLists { PaymentId = pay, ApprovedAmount = 4.5m, CardType = "VISA", CardNum = "R" + M }).ExecuteIdentity();
+        await Printed("POST", $"v1/print/printrefund/{refund}/{pay}", "", "REFUND-" + M, "VISA R" + M, "$4.50");
+        uint @void = (uint)DB.Insert(new PaymentVoidLists { PaymentId = pay, ApprovedAmount = 9, CardType = "VISA", CardNum = "V" + M }).ExecuteIdentity();
+        await Printed("POST", $"v1/print/printvoidpayment/{@void}/{pay}/{id}", "", "VOIDPAY-" + M, "VISA V" + M, "$9.00");
+        uint gift = (uint)DB.Insert(new GiftCardHistories { Card = "G" + M, Amount = 20, Balance = 30 }).ExecuteIdentity();
+        await Printed("POST", "v1/print/printgiftcardreceipt", new { ReceiptID = gift }, "Gift Card", "Card Number:G" + M, "Balance:30.00");
+        uint online = (uint)DB.Insert(new OnlineOrders { Orderid = "O" + M, Total = 7.25m, OrderDate = DateTime.Now }).ExecuteIdentity();
+        DB.Insert(new OnlineOrderPayments { OrderId = online, PaymentMethod = 6, Type = 1, Status = 1, Paid = 7.25m }).ExecuteAffrows();
+        await Printed("POST", "v1/print/printonlinepaymentreceipt", new { PaymentMethod = 6, PaymentType = 1, SplitId = 0, OrderId = online, PaymentId = 0 }, "PAYMENT-" + M, "$7.25");
+        using (var yuansfer = new YuansferServer(server.Settings["yuansferSandboxUrl"].Value))
+        {
+            yuansfer.Start();
+            if (!DB.Select<SystemThirdPartyPayments>().Where(p => p.Status == 1).Any())
+                DB.Insert(new SystemThirdPartyPayments { Title = "YuansferPay", Status = 1, Parameters = "{merchantNo:'m1',storeNo:'s1',token:'t',testMode:true}" }).ExecuteAffrows();
+            uint qr = (uint)DB.Insert(new OrderPayments { OrderId = id, PaymentMethod = 7, Type = 1, Paid = 9 }).ExecuteIdentity();
+            await Printed("POST", "v1/print/printqrcodereceipt", new { OrderId = id, PaymentId = qr, QRPayAmount = 9 }, "RECEIPT-" + M, "Tea" + M);
+        }
+    }
+
+    [Fact]
+    public async Task PayoutSafeDropAndShiftSummary_PrintTheCashRecords()
+    {
+        ulong group = (ulong)rnd.Next(1, int.MaxValue);
+        uint Cash(sbyte type, decimal amount) => (uint)DB.Insert(new SettingCashHistory { Type = type, Amount = amount, PayTo = "P" + M, TransactionGroupId = group, OperatorId = 1 }).ExecuteIdentity();
+        uint payout = Cash(3, 20), drop = Cash(4, 300);
+        Cash(1, 100);
+        DB.Insert(new OrderPayments { PaymentMethod = 2, Type = 1, Status = 1, Paid = 50, TransactionGroupId = group }).ExecuteAffrows();
+        await Printed("POST", "v1/print/printcashpayout", new { Id = payout, OperatorId = "1" }, "Payout", "Operator:Admin", "$P" + M, "$20.00");
+        await Printed("POST", "v1/print/printsafedropreport", new { Id = drop, OperatorId = "1" }, "Safe Drop", "Ref#" + drop, "$300.00");
+        await Printed("POST", "v1/print/printshiftsummaryreport", new { TransactionGroupId = group, OperatorId = 1 }, "Shift Report", "$50.00", "$100.00", "$20.00", "$300.00", "$-170.00");
+    }
+
+    [Fact]
+    public async Task ClockDriverPlatformAndBatchReports_PrintTheDaysRecords()
+    {
+        DateTime day = new DateTime(1990, 1, 1).AddDays(rnd.Next(9000));
+        DB.Insert(new ClockInOutList { OperatorId = 1, OperatorName = "C" + M, ClockIn = day.AddHours(9), ClockOut = day.AddHours(17) }).ExecuteAffrows();
+        await Printed("GET", $"v1/print/printclockinoutreport/filter?startDate={day:yyyy-MM-dd}&endDate={day:yyyy-MM-dd}&operatorId=1", null, "Time Clock Report", "C" + M, "Total Hrs:8.00");
+        ulong driver = (ulong)DB.Insert(new DriverList { Name = "D" + M }).ExecuteIdentity();
+        uint platform = (uint)DB.Insert(new PlatformLists { Name = "P" + M }).ExecuteIdentity();
+        uint id = Order("Pizza", 30, 1);
+        DB.Update<OrderLists>().Set(o => o.Driver, driver).Set(o => o.DeliveryFee, 4.5m).Set(o => o.PaymentMethod, (short)2).Set(o => o.Platform, platform)
+            .Set(o => o.CreatedAt, day.AddHours(12)).Set(o => o.UpdatedAt, day.AddHours(12)).Where(o => o.Id == id).ExecuteAffrows();
+        await Send("GET", "v1/common/initcache", null);
+        await Printed("POST", "v1/print/printdriverreport", new { StartDate = $"{day:yyyy-MM-dd}", EndDate = $"{day:yyyy-MM-dd}", PaymentMethod = "2", OperatorId = driver.ToString() }, "Delivery Fee Report", "Operator:D" + M, "$4.50");
+        await Printed("GET", $"v1/print/printplatformreport/filter?startDate={day:yyyy-MM-dd}&endDate={day:yyyy-MM-dd}", null, "Platform Report", "P" + M, "$30.00");
+        uint batch = (uint)DB.Insert(new BatchHistories { OperatorId = 1 }).ExecuteIdentity();
+        DB.Insert(new OrderPayments { OrderId = id, PaymentMethod = 1, Type = 1, Status = 1, Paid = 30, ApprovedAmount = 30, BatchId = batch }).ExecuteAffrows();
+        await Printed("POST", $"v1/print/printbatch/{batch}", "", "Batch Report", "Operator:Admin", "Transactions:1", "$30.00");
     }
 }

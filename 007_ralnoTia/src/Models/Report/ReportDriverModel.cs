@@ -5,8 +5,8 @@ using ralnoTia.Entity.Order;
 namespace ralnoTia.Models.Report
 {
     /// <summary>
-    /// Driver report filters, all as strings except StationId and PaymentMethodType (true filters on
-    /// PaymentType1, false on PaymentType2). PaymentMethod and OperatorId are ';'-separated lists.
+    /// Driver report filters, all as strings except StationId and PaymentMethodType (not read).
+    /// PaymentMethod and OperatorId (driver ids) are ';'-separated lists.
     /// </summary>
     public class ReportDriverModel
     {

@@ -97,10 +97,10 @@ namespace ralnoTia.Routes.V1.Print
                             if (receiptPrinter != null)
                             {
                                 var jo = new JObject { { "Logic", "AND" }, { "Filters", new JArray() { 
-                                    new JObject(){ { "Field", "Paid" }, { "Operator", "EQ" }, { "Value", 1 } },    
-                                    new JObject(){ { "Field", "PaidTime" }, { "Operator", "BETWEENEND" }, { "Value", startDate.ToString("yyyy-MM-dd HH:mm:ss") + "," + endDate.ToString("yyyy-MM-dd HH:mm:ss") } },
-                                    new JObject(){ { "Field", "OperatorId" }, { "Operator", "IN" }, { "Value", JToken.FromObject(operators) } },
-                                    new JObject(){ { "Field", reportDriverModel.PaymentMethodType == true ? "PaymentType1" : "PaymentType2" }, { "Operator", "IN" }, { "Value", JToken.FromObject(paymentMethod) } }
+                                    new JObject(){ { "Field", "Status" }, { "Operator", "EQ" }, { "Value", 1 } },    
+                                    new JObject(){ { "Field", "UpdatedAt" }, { "Operator", "BETWEENEND" }, { "Value", startDate.ToString("yyyy-MM-dd HH:mm:ss") + "," + endDate.ToString("yyyy-MM-dd HH:mm:ss") } },
+                                    new JObject(){ { "Field", "Driver" }, { "Operator", "IN" }, { "Value", JToken.FromObject(operators) } },
+                                    new JObject(){ { "Field", "PaymentMethod" }, { "Operator", "IN" }, { "Value", JToken.FromObject(paymentMethod) } }
                                 } } };
 
                                 DynamicFilterInfo info = JsonConvert.DeserializeObject<DynamicFilterInfo>(jo.ToString());
