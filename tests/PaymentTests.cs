@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -53,13 +54,24 @@ public class PaymentTests
     static uint Order(decimal total) => (uint)DB.Insert(new OrderLists { OrderType = 1, OperatorId = 1, TicketNum = "PT", Total = total }).ExecuteIdentity();
     static int Status(uint order) => DB.Select<OrderLists>().Where(o => o.Id == order).ToOne().Status;
     static OrderPayments Payment(uint id) => DB.Select<OrderPayments>().Where(p => p.Id == id).ToOne();
+    static OnlineOrders Online(uint id) => DB.Select<OnlineOrders>().Where(o => o.Id == id).ToOne();
+    static OnlineOrderPayments OnlinePayment(uint id) => DB.Select<OnlineOrderPayments>().Where(p => p.Id == id).ToOne();
+    // payment_void_lists.payment_id points at order_payments or online_order_payments: the latest row
+    static decimal Voided(uint payment) => DB.Select<PaymentVoidLists>().Where(v => v.PaymentId == payment).OrderByDescending(v => v.Id).ToOne().ApprovedAmount;
+    static string Card()
+    {
+        string card = "PT" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Insert(new GiftCards { Card = card, Amount = 50 }).ExecuteAffrows();
+        return card;
+    }
+    static uint OnlineOrder() => DB.GetRepository<OnlineOrders>().Insert(new OnlineOrders { Orderid = "PT" + DateTime.Now.Ticks, OrderDate = DateTime.Now, Total = 10 }).Id;
 
     Task<(HttpStatusCode, string)> Pay(uint order, int method, decimal paid, decimal change = 0, string card = null) =>
         Send("POST", "v1/payments/orderpayment", new { OrderId = order, Type = 1, PaymentMethod = method, Total = paid - change, Paid = paid, Change = change, CardNum = card });
 
-    async Task<uint> Sale(uint order, decimal paid, uint at)
+    async Task<uint> Sale(uint order, decimal paid, uint at, decimal tips = 0)
     {
-        var (code, body) = await Send("POST", "v1/payments/terminalpayment/" + at, new { OrderId = order, Type = 1, PaymentMethod = 1, Paid = paid, Total = paid }, at);
+        var (code, body) = await Send("POST", "v1/payments/terminalpayment/" + at, new { OrderId = order, Type = 1, PaymentMethod = 1, Paid = paid, Total = paid - tips, Tips = tips }, at);
         Assert.True(code == HttpStatusCode.OK, body);
         Assert.Equal("1", (string)JToken.Parse(body)["ResponseCode"]);
         return (uint)JToken.Parse(body)["ResponseModel"]["Id"];
@@ -85,24 +97,44 @@ public class PaymentTests
     }
 
     [Fact]
-    public async Task GiftCardPayment_DebitsCardAndWritesHistory()
+    public async Task GiftCardPayment_DebitsCardAndWritesHistory_VoidCreditsItBack()
     {
-        string card = "PT" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        DB.Insert(new GiftCards { Card = card, Amount = 50 }).ExecuteAffrows();
+        string card = Card();
         uint order = Order(10);
-        Assert.Equal(HttpStatusCode.OK, (await Pay(order, 3, 10, 0, card)).Item1);
+        uint id = (uint)JToken.Parse((await Pay(order, 3, 10, 0, card)).Item2)["Id"];
         Assert.Equal(40m, DB.Select<GiftCards>().Where(c => c.Card == card).ToOne().Amount);
         var history = DB.Select<GiftCardHistories>().Where(h => h.Card == card).ToOne();
         Assert.Equal((10m, 40m, (uint?)order), (history.Amount, history.Balance, history.OrderId));
         Assert.Equal((HttpStatusCode.BadRequest, "Gift Card Amount Error!"), await Pay(order, 3, 41, 0, card));
+        var (code, body) = await Send("PUT", "v1/payments/voidgiftcardpayment", new { PaymentId = id });
+        Assert.True(code == HttpStatusCode.OK, body);
+        history = DB.Select<GiftCardHistories>().Where(h => h.Card == card && h.Type == -1).ToOne();
+        Assert.Equal((50m, 10m, 50m), (DB.Select<GiftCards>().Where(c => c.Card == card).ToOne().Amount, history?.Amount, history?.Balance));
+        Assert.Equal((-1, 0, 10m), ((int)Payment(id).Status, Status(order), Voided(id)));
+        Assert.Equal((HttpStatusCode.BadRequest, "Payment Already Voided!"), await Send("PUT", "v1/payments/voidgiftcardpayment", new { PaymentId = id }));
     }
 
     [Fact]
-    public async Task CardSale_ApprovedByTerminal_SavesPaymentAndSettlesOrder()
+    public async Task GiftCardLoadVoid_TakesTheLoadOffTheCard()
+    {
+        string tag = Card();
+        var card = DB.Select<GiftCards>().Where(c => c.Card == tag).ToOne();
+        uint order = Order(20);
+        uint id = (uint)JToken.Parse((await Send("POST", "v1/payments/orderpayment", new { OrderId = order, Type = 2, PaymentMethod = 2, Total = 20, Paid = 20 })).Item2)["Id"];
+        await Send("PUT", "v1/common/giftcard/" + card.Id, new { GiftCard = new { card.Id, card.Card, Amount = 20 }, GiftCardHistory = new { PaymentId = id, OrderId = order, CardId = card.Id, Type = 1 } });
+        var history = DB.Select<GiftCardHistories>().Where(h => h.PaymentId == id).ToOne();
+        Assert.Equal(70m, DB.Select<GiftCards>().Where(c => c.Id == card.Id).ToOne().Amount);
+        var (code, body) = await Send("PUT", "v1/payments/voidgiftcardpayment", new { history.Id, PaymentId = id });
+        Assert.True(code == HttpStatusCode.OK, body);
+        Assert.Equal((50m, -1, -1), (DB.Select<GiftCards>().Where(c => c.Id == card.Id).ToOne().Amount, (int)DB.Select<GiftCardHistories>().Where(h => h.Id == history.Id).ToOne().Status, (int)Payment(id).Status));
+    }
+
+    [Fact]
+    public async Task CardSale_ApprovedByTerminal_SavesPaymentAndTipAndSettlesOrder()
     {
         uint order = Order(12.5m);
-        var payment = Payment(await Sale(order, 12.5m, station));
-        Assert.Equal((12.5m, terminal, (sbyte)1), (payment.ApprovedAmount, payment.Terminal, payment.Status));
+        var payment = Payment(await Sale(order, 14.5m, station, 2));
+        Assert.Equal((14.5m, 2m, 2m, terminal, (sbyte)1), (payment.ApprovedAmount, payment.Tips, DB.Select<OrderLists>().Where(o => o.Id == order).ToOne().Tips, payment.Terminal, payment.Status));
         Assert.False(string.IsNullOrEmpty(payment.RefNum));
         Assert.Equal(1, Status(order));
     }
@@ -127,6 +159,69 @@ public class PaymentTests
         Assert.Equal(HttpStatusCode.OK, (await Send("PUT", "v1/payments/voidpayment", @void)).Item1);
         Assert.Equal((-1, 0), ((int)Payment(id).Status, Status(order)));
         Assert.Equal((HttpStatusCode.BadRequest, "Payment Already Voided!"), await Send("PUT", "v1/payments/voidpayment", @void));
+        Assert.Equal(5m, (decimal)JToken.Parse((await Send("GET", "v1/orders/paymentrefund/filter?paymentid=" + id, null)).Item2).Single()["ApprovedAmount"]);
+        var voided = JToken.Parse((await Send("GET", "v1/orders/paymentvoid/1/1", null)).Item2).Single();
+        Assert.Equal(id, (uint)JToken.Parse((await Send("GET", "v1/orders/paymentvoid/" + voided["Id"], null)).Item2)["PaymentId"]);
+    }
+
+    [Fact]
+    public async Task StandalonePayment_RecordsCardTakenElsewhereWithItsTip()
+    {
+        uint order = Order(10);
+        var (code, body) = await Send("POST", "v1/payments/standalonepayment/" + station, new { OrderId = order, Type = 1, PaymentMethod = 1, Total = 10, Paid = 12, Tips = 2 });
+        Assert.True(code == HttpStatusCode.OK, body);
+        var payment = Payment((uint)JToken.Parse(body)["ResponseModel"]["Id"]);
+        Assert.Equal((10m, 2m, -1, (sbyte)1), (payment.Paid, payment.Tips, payment.Terminal, payment.Status));
+        Assert.Equal((1, 2m), (Status(order), DB.Select<OrderLists>().Where(o => o.Id == order).ToOne().Tips));
+    }
+
+    [Fact]
+    public async Task SettleUnpaid_PaysEveryOpenOrderAndSplit()
+    {
+        uint order = Order(6), whole = Order(8);
+        DB.Update<OrderLists>(whole).Set(o => o.IsSplit, (sbyte)1).ExecuteAffrows();
+        uint split = (uint)DB.Insert(new OrderSplitLists { OrderId = whole, Amount = 8, Total = 8 }).ExecuteIdentity();
+        Assert.Equal((HttpStatusCode.OK, "1"), await Send("POST", "v1/payments/settleunpaidpayment", new { Type = 1, PaymentMethod = 2 }));
+        Assert.Equal((1, 1, (sbyte)1), (Status(order), Status(whole), DB.Select<OrderSplitLists>().Where(s => s.Id == split).ToOne().Status));
+        var paid = DB.Select<OrderPayments>().Where(p => p.OrderId == order || p.OrderId == whole).ToList();
+        Assert.Equal(new[] { (order, 0u, 6m), (whole, split, 8m) }, paid.Select(p => (p.OrderId, p.SplitId, p.Paid)).OrderBy(p => p.Item3));
+    }
+
+    [Fact]
+    public async Task OnlineCardSale_TipAdjustedThenVoided_KeepsOnlineOrderInStep()
+    {
+        uint order = OnlineOrder();
+        var (code, body) = await Send("POST", "v1/payments/onlineterminalpayment/" + station, new { OrderId = order, Type = 1, PaymentMethod = 1, Paid = 10, Tips = 2 });
+        Assert.True(code == HttpStatusCode.OK, body);
+        uint id = (uint)JToken.Parse(body)["ResponseModel"]["Id"];
+        Assert.Equal((12m, 2m, terminal, 2m, id.ToString()), (OnlinePayment(id).ApprovedAmount, OnlinePayment(id).Tips, OnlinePayment(id).Terminal, Online(order).Tips, Online(order).Payid));
+        (code, body) = await Send("POST", "v1/payments/onlineadjusttips/" + terminal, new { Id = id, OrderId = order, Tips = 3 });
+        Assert.True(code == HttpStatusCode.OK, body);
+        Assert.Equal((13m, 3m, 3m), (OnlinePayment(id).ApprovedAmount, OnlinePayment(id).Tips, Online(order).Tips));
+        (code, body) = await Send("PUT", "v1/payments/onlinevoidpayment", new { Id = id, OrderId = order, Terminal = terminal });
+        Assert.True(code == HttpStatusCode.OK, body);
+        Assert.Equal((-1, 0m, (string)null, 13m), ((int)OnlinePayment(id).Status, Online(order).Tips, Online(order).Payid, Voided(id)));
+    }
+
+    [Fact]
+    public async Task OnlineCashPayment_SavedWithTipListedPaidVoidedAndDeleted()
+    {
+        uint order = OnlineOrder();
+        var (code, body) = await Send("POST", "v1/payments/onlineorderpayment", new { OrderId = order, Type = 1, PaymentMethod = 2, Total = 10, Paid = 12, Tips = 2 });
+        Assert.True(code == HttpStatusCode.OK, body);
+        uint id = (uint)JToken.Parse(body)["Id"];
+        Assert.Equal((10m, 12m, -1, 2m, id.ToString()), (OnlinePayment(id).Paid, OnlinePayment(id).ApprovedAmount, OnlinePayment(id).Terminal, Online(order).Tips, Online(order).Payid));
+        Assert.Equal(HttpStatusCode.OK, (await Send("POST", "v1/payments/onlineadjusttips/" + terminal, new { Id = id, OrderId = order, Tips = 3 })).Item1);
+        Assert.Equal((3m, 3m), (OnlinePayment(id).Tips, Online(order).Tips));
+        var row = (JObject)JToken.Parse((await Send("GET", "v1/orders/onlineorderpayment/filter?orderid=" + order, null)).Item2).Single();
+        row["Status"] = 1;
+        Assert.Equal(HttpStatusCode.OK, (await Send("PUT", "v1/orders/onlineorderpayment/" + id, row.ToString())).Item1);
+        Assert.Equal(10m, (decimal)JToken.Parse((await Send("GET", "v1/payments/onlineorderpayment/" + id, null)).Item2)["Paid"]);
+        (code, body) = await Send("PUT", "v1/payments/onlinevoidpayment", new { Id = id, OrderId = order, Total = 12 });
+        Assert.True(code == HttpStatusCode.OK, body);
+        Assert.Equal((-1, 0m, (string)null, 12m), ((int)OnlinePayment(id).Status, Online(order).Tips, Online(order).Payid, Voided(id)));
+        Assert.Equal((HttpStatusCode.OK, "1"), await Send("DELETE", "v1/orders/onlineorderpayment/" + id, null));
+        Assert.Null(OnlinePayment(id));
     }
 
     [Fact]
