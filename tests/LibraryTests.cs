@@ -51,6 +51,8 @@ public class LibraryTests
             Assert.StartsWith(ConfigurationManager.AppSettings["yuansferSandboxUrl"], pay.GetQRCodeURL());
             Assert.StartsWith("100", pay.GetReferenceId());
             Assert.Equal("12.50", pay.GetSaleAmount());
+            Assert.False(pay.TransactionQuery(pay.GetReferenceId()));
+            new WebClient().UploadString(ConfigurationManager.AppSettings["yuansferSandboxUrl"] + "pay", "{recordNo:'" + pay.GetReferenceId() + "'}");
             Assert.True(pay.TransactionQuery(pay.GetReferenceId()));
             Assert.False(pay.TransactionQuery("unknown"));
             Assert.True(pay.TransactionVoid(pay.GetReferenceId()));

@@ -286,8 +286,10 @@ public class PaymentTests
             uint order = Order(8);
             uint id = (uint)JToken.Parse((await Pay(order, 7, 8)).Item2)["Id"];
             await Send("POST", "v1/print/printqrcodereceipt", new { OrderId = order, PaymentId = id, QRPayAmount = 8 });
-            Assert.NotNull(DB.Select<OrderThirdpartyPayments>().Where(p => p.PaymentId == id).ToOne()?.ReferenceId);
+            string reference = DB.Select<OrderThirdpartyPayments>().Where(p => p.PaymentId == id).ToOne()?.ReferenceId;
+            Assert.NotNull(reference);
             Assert.Equal((0, 0), ((int)Payment(id).Status, Status(order)));
+            new WebClient().UploadString(server.Settings["yuansferSandboxUrl"].Value + "pay", "{recordNo:'" + reference + "'}");
             await Send("GET", "v1/common/activethread", null);
             Assert.NotNull(await Until(() => DB.Select<OrderThirdpartyPayments>().Where(p => p.PaymentId == id && p.Status == 1).ToOne()));
             Assert.Equal((1, 1), ((int)Payment(id).Status, Status(order)));

@@ -1,7 +1,9 @@
 // Stands in for the Yuansfer QR-payment service (not reachable here): answers the Yuansfer SDK
 // stand-in (stubs/Yuansfer_SDK) over HTTP on 127.0.0.1. It keeps every reference it issued, serves
 // each one's QR code as a PNG at the returned qrcodeUrl, and answers query and cancel from that
-// state: retCode "000100" on success, "000404" for an unknown or already-cancelled reference.
+// state: retCode "000100" on success, "000404" for an unknown or already-cancelled reference, and
+// for a query of a reference nobody has paid. Paying is the customer's step, so only a call of its
+// own marks a reference paid: POST {prefix}pay {"recordNo":"<reference>"}.
 // Run: mono YuansferService.exe [prefix], default http://127.0.0.1:18090/
 using System;
 using System.Collections.Generic;
@@ -103,7 +105,9 @@ namespace YuansferService
                 issued.TryGetValue((string)request["recordNo"] ?? "", out var record);
                 if (record == null || (string)record["status"] == "cancelled") return Fail("unknown or cancelled reference");
                 if (path == "mixed-qrcode/cancel") record["status"] = "cancelled";
+                else if (path == "pay") record["status"] = "paid";
                 else if (path != "mixed-qrcode/query") return Fail("unknown call " + path);
+                else if ((string)record["status"] != "paid") return Fail("not paid");
                 return new JObject { ["retCode"] = "000100", ["result"] = record };
             }
         }
