@@ -12,16 +12,10 @@ using static ralnoTia.Common.MySqlORM;
 public class DeviceTests
 {
     readonly ServerFixture server;
-    string token;
 
     public DeviceTests(ServerFixture server) { this.server = server; }
 
-    async Task<JToken> Call(string method, string path, object body = null)
-    {
-        var (code, text) = await server.Send(method, "v1/common/" + path, body == null ? null : JToken.FromObject(body).ToString(), token = token ?? await server.Login());
-        Assert.True(code == HttpStatusCode.OK, path + ": " + text);
-        return JToken.Parse(text);
-    }
+    Task<JToken> Call(string method, string path, object body = null) => server.Call(method, "v1/common/" + path, body);
 
     [Fact]
     public async Task CallHistory_StoredCallIsListedEditedFoundAndDeleted()

@@ -9,16 +9,10 @@ using Xunit;
 public class MenuTests
 {
     private readonly ServerFixture server;
-    private string token;
 
     public MenuTests(ServerFixture server) { this.server = server; }
 
-    private async Task<JToken> Call(string method, string path, object body = null)
-    {
-        var (code, text) = await server.Send(method, path, body == null ? null : JToken.FromObject(body).ToString(), token = token ?? await server.Login());
-        Assert.True(code == HttpStatusCode.OK, path + ": " + text);
-        return JToken.Parse(text);
-    }
+    Task<JToken> Call(string method, string path, object body = null) => server.Call(method, path, body);
 
     // A group with one category holding one item (ItemCode = name) linked to the first of two modifiers.
     private async Task<(uint g, uint c, uint i, uint m1, uint m2)> Menu()

@@ -15,16 +15,10 @@ using Xunit;
 public class OrderTests
 {
     private readonly ServerFixture server;
-    private string token;
 
     public OrderTests(ServerFixture server) { this.server = server; }
 
-    private async Task<JToken> Call(string method, string path, object body = null)
-    {
-        var (code, text) = await server.Send(method, path, body == null ? null : JToken.FromObject(body).ToString(), token = token ?? await server.Login());
-        Assert.True(code == HttpStatusCode.OK, text);
-        return JToken.Parse(text);
-    }
+    Task<JToken> Call(string method, string path, object body = null) => server.Call(method, path, body);
 
     private static JObject Item(string name) => JObject.FromObject(new { Id = 0, ItemId = 1, ItemName = name, Price = 5, Quantity = 1, Total = 5, Notes = "" });
 
@@ -106,7 +100,7 @@ public class OrderTests
         Assert.Equal(new[] { "item", "order" }, (await Call("GET", "v1/orders/ordervoid/filter?orderId=" + id)).Select(v => (string)v["Notes"]).OrderBy(n => n));
         var voided = await Call("GET", "v1/orders/orderlist/" + id);
         Assert.All(voided["Items"].Append(voided["Order"]), o => Assert.Equal(-1, (int)o["Status"]));
-        Assert.Equal((HttpStatusCode.BadRequest, "Order Locked!"), await server.Send("POST", "v1/orders/orderlist", order.ToString(), token));
+        Assert.Equal((HttpStatusCode.BadRequest, "Order Locked!"), await server.Send("POST", "v1/orders/orderlist", order.ToString(), server.Token));
     }
 
     [Fact]

@@ -24,32 +24,22 @@ public class PaymentTests
     static uint station, batchStation;
     static string token;
     readonly ServerFixture server;
-    readonly HttpClient http;
 
     public PaymentTests(ServerFixture server)
     {
         this.server = server;
-        http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip })
-        { BaseAddress = new Uri("http://" + server.Settings["client_address"].Value + ":" + server.Settings["client_port"].Value + "/") };
         lock (once) if (token == null)
         {
             int Terminal(string port) => (int)DB.Insert(new SettingTerminalLists { Name = "PaymentTests" + port, Ip = "127.0.0.1", Port = port, Manufacturer = "PAX", CommunicationType = "tcp", TimeOut = "60000", MID = "880000000001" }).ExecuteIdentity();
             uint Station(int at) => (uint)DB.Insert(new SettingStationLists { Name = "PaymentTests", Terminal = (uint)at }).ExecuteIdentity();
             station = Station(terminal = Terminal("10009"));
             batchStation = Station(batchTerminal = Terminal("10010"));
-            token = server.Login().Result;
+            token = server.Token;
         }
     }
 
-    async Task<(HttpStatusCode, string)> Send(string method, string path, object body, uint? at = null)
-    {
-        var request = new HttpRequestMessage(new HttpMethod(method), path);
-        if (body != null) request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-        request.Headers.Add("Authorization", token);
-        request.Headers.Add("StationID", (at ?? station).ToString());
-        var response = await http.SendAsync(request);
-        return (response.StatusCode, await response.Content.ReadAsStringAsync());
-    }
+    Task<(HttpStatusCode, string)> Send(string method, string path, object body, uint? at = null)
+        => server.Send(method, path, body == null ? null : body as string ?? JsonConvert.SerializeObject(body), token, (at ?? station).ToString());
 
     static uint Order(decimal total) => (uint)DB.Insert(new OrderLists { OrderType = 1, OperatorId = 1, TicketNum = "PT", Total = total }).ExecuteIdentity();
     static int Status(uint order) => DB.Select<OrderLists>().Where(o => o.Id == order).ToOne().Status;

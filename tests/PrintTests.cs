@@ -30,13 +30,10 @@ public class PrintTests
     static uint station, bare;
     static string token;
     readonly ServerFixture server;
-    readonly HttpClient http;
 
     public PrintTests(ServerFixture server)
     {
         this.server = server;
-        http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip })
-        { BaseAddress = new Uri("http://" + server.Settings["client_address"].Value + ":" + server.Settings["client_port"].Value + "/") };
         lock (rnd) if (token == null) Seed();
     }
 
@@ -67,7 +64,7 @@ public class PrintTests
         foreach (var (title, template) in voids) DB.Insert(new SettingConfigOptions { Title = title, Value = template.ToString(), Status = 1 }).ExecuteAffrows();
         DB.Insert(new SettingConfigOptions { Title = "CDP", Value = "0", Option = "false", Status = 1 }).ExecuteAffrows();
 
-        token = server.Login().Result;
+        token = server.Token;
         uint Printer(byte type, string queue, uint format) => (uint)JObject.Parse(Send("POST", "v1/setting/printer",
             new { Title = "PrintTests", PrinterName = queue, Type = type, FormatId = format, PaperSize = 80, Package = "1" }).Result.Item2)["Id"];
         uint receiptPrinter = Printer(1, "Receipt", receipt);
@@ -77,15 +74,8 @@ public class PrintTests
         bare = (uint)DB.Insert(new SettingStationLists { Name = "PrintTests" }).ExecuteIdentity();
     }
 
-    async Task<(HttpStatusCode, string)> Send(string method, string path, object body, uint? at = null)
-    {
-        var request = new HttpRequestMessage(new HttpMethod(method), path);
-        if (body != null) request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-        request.Headers.Add("Authorization", token);
-        request.Headers.Add("StationID", (at ?? station).ToString());
-        var response = await http.SendAsync(request);
-        return (response.StatusCode, await response.Content.ReadAsStringAsync());
-    }
+    Task<(HttpStatusCode, string)> Send(string method, string path, object body, uint? at = null)
+        => server.Send(method, path, body == null ? null : body as string ?? JsonConvert.SerializeObject(body), token, (at ?? station).ToString());
 
     static uint Order(string item, decimal total, sbyte status = 0, DateTime? scheduled = null)
     {

@@ -13,7 +13,8 @@ using Xunit;
 /// <summary>
 /// Runs ralnoTia.exe once, as ./start does, for every test class marked [Collection("Server")]
 /// (take ServerFixture in the constructor). Send(method, path, json, token) answers (status, body),
-/// gzip undone; Login() gives a token for the seeded PIN; Settings holds the program's appSettings.
+/// gzip undone; Login() gives a token for the seeded PIN, Token one such token logged in once; Call(method,
+/// path, body) sends body as JSON with Token, asserts 200 and parses the answer; Settings holds the program's appSettings.
 /// </summary>
 public class ServerFixture : IDisposable
 {
@@ -21,6 +22,7 @@ public class ServerFixture : IDisposable
     public readonly KeyValueConfigurationCollection Settings;
     private readonly HttpClient http;
     private readonly Process process;
+    private string token;
 
     public ServerFixture()
     {
@@ -42,11 +44,12 @@ public class ServerFixture : IDisposable
         try { return http.GetAsync("").Result != null; } catch { return false; }
     }
 
-    public async Task<(HttpStatusCode, string)> Send(string method, string path, string json = null, string token = null)
+    public async Task<(HttpStatusCode, string)> Send(string method, string path, string json = null, string token = null, string station = null)
     {
         var request = new HttpRequestMessage(new HttpMethod(method), path);
         if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
         if (token != null) request.Headers.TryAddWithoutValidation("Authorization", token);
+        if (station != null) request.Headers.Add("StationID", station);
         var response = await http.SendAsync(request);
         return (response.StatusCode, await response.Content.ReadAsStringAsync());
     }
@@ -55,6 +58,15 @@ public class ServerFixture : IDisposable
     {
         var (code, body) = await Send("POST", "v1/user/login", "{\"Pin\":\"" + Pin + "\"}");
         return code == HttpStatusCode.OK ? (string)JObject.Parse(body)["Token"]["Token"] : throw new InvalidOperationException(body);
+    }
+
+    public string Token => token = token ?? Login().Result;
+
+    public async Task<JToken> Call(string method, string path, object body = null)
+    {
+        var (code, text) = await Send(method, path, body == null ? null : JToken.FromObject(body).ToString(), Token);
+        Assert.True(code == HttpStatusCode.OK, path + ": " + text);
+        return JToken.Parse(text);
     }
 
     public void Dispose()

@@ -16,22 +16,16 @@ public class SettingTests
 {
     private readonly ServerFixture server;
     private readonly string tag = new Random().Next(100000, 999999).ToString();
-    private string token;
 
     public SettingTests(ServerFixture server) { this.server = server; }
 
-    private async Task<JToken> Ok(string method, string path, object body = null)
-    {
-        var (code, text) = await server.Send(method, path, body == null ? null : JToken.FromObject(body).ToString(), token = token ?? await server.Login());
-        Assert.True(code == HttpStatusCode.OK, text);
-        return JToken.Parse(text);
-    }
+    Task<JToken> Ok(string method, string path, object body = null) => server.Call(method, path, body);
 
     private HttpClient Client(string station = "0")
     {
         var http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip })
         { BaseAddress = new Uri("http://" + server.Settings["client_address"].Value + ":" + server.Settings["client_port"].Value + "/") };
-        http.DefaultRequestHeaders.Add("Authorization", token);
+        http.DefaultRequestHeaders.Add("Authorization", server.Token);
         http.DefaultRequestHeaders.Add("StationID", station);
         return http;
     }
