@@ -136,7 +136,6 @@ namespace SimpleHttp
     public class HttpFile
     {
         public string FileName { get; set; }
-        public string ContentType { get; set; }
         public byte[] Value { get; set; }
 
         public void Save(string path, bool overwrite)
@@ -172,7 +171,7 @@ namespace SimpleHttp
                 string name = Regex.Match(head, "\\bname=\"([^\"]*)\"").Groups[1].Value;
                 Match fileName = Regex.Match(head, "filename=\"([^\"]*)\"");
                 if (fileName.Success)
-                    files[name] = new HttpFile { FileName = fileName.Groups[1].Value, ContentType = Regex.Match(head, @"Content-Type:\s*(\S+)", RegexOptions.IgnoreCase).Groups[1].Value, Value = latin.GetBytes(content) };
+                    files[name] = new HttpFile { FileName = fileName.Groups[1].Value, Value = latin.GetBytes(content) };
                 else
                     args[name] = Encoding.UTF8.GetString(latin.GetBytes(content));
             }
