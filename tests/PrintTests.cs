@@ -9,11 +9,15 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using OrderPlatform;
+using ralnoTia.Common;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.SystemSetting;
 using ralnoTia.Entity.User;
+using ralnoTia.GlobalCache;
+using ralnoTia.Service;
 using Xunit;
 using YuansferService;
 using static ralnoTia.Common.MySqlORM;
@@ -45,7 +49,7 @@ public class PrintTests
         DB.Delete<SettingPrinterLists>().Where(p => p.Title == "PrintTests").ExecuteAffrows();
         DB.Delete<SettingStationLists>().Where(s => s.Name == "PrintTests").ExecuteAffrows();
         DB.Delete<SettingCashDrawerLists>().Where(d => d.Name == "PrintTests").ExecuteAffrows();
-        var options = new[] { "receiptList", "voidOrder", "CDP", "checklist", "voidItem", "refund", "voidPayment" };
+        var options = new[] { "voidOrder", "voidItem", "refund", "voidPayment" };
         DB.Delete<SettingConfigOptions>().Where(o => options.Contains(o.Title)).ExecuteAffrows();
 
         uint Template(string word, params string[] keys)
@@ -59,10 +63,8 @@ public class PrintTests
         uint receipt = Template("RECEIPT", "ticket", "items_price", "total"), payment = Template("PAYMENT", "payments");
         uint checklist = Template("CHECKLIST", "items"), kitchen = Template("KITCHEN", "items");
         uint label = Template("LABEL", "items"), packer = Template("PACKER", "items"), @void = Template("VOID", "items");
-        DB.Insert(new SettingConfigOptions { Title = "receiptList", Value = "", Status = 1 }).ExecuteAffrows();
         var voids = new[] { ("voidOrder", @void), ("voidItem", Template("VOIDITEM", "items", "void_notes")), ("refund", Template("REFUND", "refunds")), ("voidPayment", Template("VOIDPAY", "voids")) };
         foreach (var (title, template) in voids) DB.Insert(new SettingConfigOptions { Title = title, Value = template.ToString(), Status = 1 }).ExecuteAffrows();
-        DB.Insert(new SettingConfigOptions { Title = "CDP", Value = "0", Option = "false", Status = 1 }).ExecuteAffrows();
 
         token = server.Token;
         uint Printer(byte type, string queue, uint format) => (uint)JObject.Parse(Send("POST", "v1/setting/printer",
@@ -256,5 +258,24 @@ public class PrintTests
         uint batch = (uint)DB.Insert(new BatchHistories { OperatorId = 1 }).ExecuteIdentity();
         DB.Insert(new OrderPayments { OrderId = id, PaymentMethod = 1, Type = 1, Status = 1, Paid = 30, ApprovedAmount = 30, BatchId = batch }).ExecuteAffrows();
         await Printed("POST", $"v1/print/printbatch/{batch}", "", "Batch Report", "Operator:Admin", "Transactions:1", "$30.00");
+    }
+
+    // On a fresh database (only the printers and station seeded): an online order pulled from the platform prints its kitchen ticket.
+    [Fact]
+    public void OnlineOrderFromPlatform_PrintsItsKitchenTicket()
+    {
+        using (var platform = new OrderPlatformServer("http://127.0.0.1:18098/", "8", "secret"))
+        {
+            platform.Start();
+            InitCacheList.InitCache();
+            (OnlineOrderSettingCache.API, OnlineOrderSettingCache.StoreId, OnlineOrderSettingCache.Token) = ("http://127.0.0.1:18098/", "8", "secret");
+            (OnlineOrderSettingCache.StationId, OnlineOrderSettingCache.OperatorId) = (station.ToString(), "1");
+            platform.Add(JObject.FromObject(new { tax = 0, subtotal = 6m, total = 6m, tips = 0, customFees = new { total = 0 }, orderParams = new { name = "Bo" },
+                order = new { ticket_number = "W" + M, order_type = 1, is_paid = 1, created_at = DateTime.Now,
+                    item = new[] { new { item_name = "Wonton" + M, price = 6m, quantity = 1, total = 6m, options = new object[0] } } } }).ToString());
+            var since = DateTime.UtcNow.AddSeconds(-2);
+            new SyncOrderService();
+            Pdf(since, "KITCHEN-" + M, "Wonton" + M);
+        }
     }
 }

@@ -46,7 +46,6 @@ public class ReportTests
     async Task Seed()
     {
         token = await server.Login();
-        if (!DB.Select<SettingConfigOptions>().Where(o => o.Title == "CDP").Any()) DB.Insert(new SettingConfigOptions { Title = "CDP", Option = "false", Value = "3", Status = 1 }).ExecuteAffrows();
         uint type = (uint)DB.Insert(new SettingMenuType { Title = tag, Status = 1 }).ExecuteIdentity();
         short scope = (short)(1000 + DateTime.Now.Ticks % 30000);
         DB.Insert(new SystemOrderType { Scope = scope, Slug = tag, Title = tag, Status = 1 }).ExecuteAffrows();
@@ -104,5 +103,18 @@ public class ReportTests
         Assert.Equal(new[] { 4m, 21.5m, 20m, 1.5m }, (await Get("reportmenuitem/" + range))[tag].Select(v => (decimal)v));
         Assert.Equal(7, (int)(await Get("warehouse/reportstocks/filter?id=" + item)).Single()["Value"]);
         Assert.Empty(await Get("reportitemtopsell/" + range + "&orderid=0"));
+    }
+
+    // On a fresh database: the items a till posts get their time from the database, and the summary finds its CDP setting.
+    [Fact]
+    public async Task TillOrderPaidInCash_IsCountedToday()
+    {
+        string today = "filter?startDate=" + DateTime.Now.ToString("yyyy-MM-dd") + "&endDate=" + DateTime.Now.ToString("yyyy-MM-dd");
+        var order = await Post("v1/orders/orderlist", new { Order = new { Id = 0, OrderType = 1, StationId = 1, Status = 0, Total = 10 },
+            Items = new[] { new { Id = 0, ItemId = item, ItemName = tag, Price = 5, Quantity = 2, Total = 10, Notes = "" } } });
+        uint id = (uint)order["Order"]["Id"];
+        Assert.Equal(HttpStatusCode.OK, (await server.Send("POST", "v1/payments/orderpayment", JToken.FromObject(new { OrderId = id, Type = 1, PaymentMethod = 2, Total = 10, Paid = 10 }).ToString(), token, "1")).Item1);
+        Assert.Equal("2 10", string.Join("|", (await Get("reportitemtopsell/" + today + "&orderid=" + id)).Select(i => i["Quantity"] + " " + N(i["Amount"]))));
+        Assert.True((int)(await Get("reportsummary/" + today))["orderCount"] > 0);
     }
 }

@@ -656,8 +656,8 @@ CREATE TABLE `order_items` (
   `status` tinyint NOT NULL DEFAULT 0,
   `station_id` int unsigned NOT NULL DEFAULT 0,
   `transaction_group_id` bigint unsigned NOT NULL DEFAULT 0,
-  `created_at` timestamp NULL,
-  `updated_at` timestamp NULL,
+  `created_at` timestamp NULL DEFAULT CURRENT_TIMESTAMP,
+  `updated_at` timestamp NULL DEFAULT CURRENT_TIMESTAMP,
   PRIMARY KEY (`id`)
 ) DEFAULT CHARSET=utf8mb4;
 
@@ -1517,3 +1517,6 @@ VALUES (1, 0, 1, CURRENT_DATE + INTERVAL 1 DAY + INTERVAL 4 HOUR, CURRENT_DATE +
 
 INSERT INTO `users` (`id`, `name`, `pin`, `sort`, `status`, `created_at`, `updated_at`)
 VALUES (1, 'Admin', '1234', 1, 1, NOW(), NOW());
+
+INSERT INTO `setting_config_options` (`title`, `value`, `option`, `status`)
+VALUES ('CDP', '0', 'false', 0), ('receiptList', '', NULL, 0), ('checkList', '', NULL, 0);
