@@ -278,4 +278,16 @@ public class PrintTests
             Pdf(since, "KITCHEN-" + M, "Wonton" + M);
         }
     }
+
+    // Tickets of several orders printed at once each come out with their own text, and a size-14 row printed after them still reads.
+    [Fact]
+    public async Task TicketsPrintedAtOnce_EachComesOutWithItsText()
+    {
+        var ids = Enumerable.Range(0, 6).Select(i => Order("Pie" + i, 3)).ToArray();
+        var since = DateTime.UtcNow.AddSeconds(-2);
+        var answers = await Task.WhenAll(ids.Select((id, i) => Send("POST", i % 2 == 0 ? $"v1/print/printlabel/{id}" : $"v1/print/printpacker/{id}/0", "[]")));
+        Assert.All(answers, a => Assert.Equal(HttpStatusCode.OK, a.Item1));
+        for (int i = 0; i < ids.Length; i++) Pdf(since, (i % 2 == 0 ? "LABEL-" : "PACKER-") + M, "Pie" + i + M);
+        await Printed("POST", $"v1/print/printlabel/{Order("Fig", 3)}", "[]", "LABEL-" + M, "Fig" + M);
+    }
 }
