@@ -265,24 +265,47 @@ public class PaymentTests
         Assert.Equal((HttpStatusCode.BadRequest, "Not an encrypted value"), await Send("GET", "v1/payments/terminalpayment", null));
     }
 
+    // A QR payment of 8 on a new order, its reference issued by the Yuansfer stand-in (which must run)
+    async Task<(uint, uint, string)> QRPayment()
+    {
+        if (!DB.Select<SystemThirdPartyPayments>().Where(p => p.Status == 1).Any())
+            DB.Insert(new SystemThirdPartyPayments { Title = "YuansferPay", Status = 1, Parameters = "{merchantNo:'m1',storeNo:'s1',token:'t',testMode:true}" }).ExecuteAffrows();
+        uint order = Order(8);
+        uint id = (uint)JToken.Parse((await Pay(order, 7, 8)).Item2)["Id"];
+        await Send("POST", "v1/print/printqrcodereceipt", new { OrderId = order, PaymentId = id, QRPayAmount = 8 });
+        string reference = DB.Select<OrderThirdpartyPayments>().Where(p => p.PaymentId == id).ToOne()?.ReferenceId;
+        Assert.NotNull(reference);
+        Assert.Equal((0, 0), ((int)Payment(id).Status, Status(order)));
+        return (order, id, reference);
+    }
+
+    string PayAtService(string reference) => new WebClient().UploadString(server.Settings["yuansferSandboxUrl"].Value + "pay", "{recordNo:'" + reference + "'}");
+
     [Fact]
     public async Task QRPayment_IsPaidOnceTheServiceReportsIt()
     {
         using (var yuansfer = new YuansferServer(server.Settings["yuansferSandboxUrl"].Value))
         {
             yuansfer.Start();
-            if (!DB.Select<SystemThirdPartyPayments>().Where(p => p.Status == 1).Any())
-                DB.Insert(new SystemThirdPartyPayments { Title = "YuansferPay", Status = 1, Parameters = "{merchantNo:'m1',storeNo:'s1',token:'t',testMode:true}" }).ExecuteAffrows();
-            uint order = Order(8);
-            uint id = (uint)JToken.Parse((await Pay(order, 7, 8)).Item2)["Id"];
-            await Send("POST", "v1/print/printqrcodereceipt", new { OrderId = order, PaymentId = id, QRPayAmount = 8 });
-            string reference = DB.Select<OrderThirdpartyPayments>().Where(p => p.PaymentId == id).ToOne()?.ReferenceId;
-            Assert.NotNull(reference);
-            Assert.Equal((0, 0), ((int)Payment(id).Status, Status(order)));
-            new WebClient().UploadString(server.Settings["yuansferSandboxUrl"].Value + "pay", "{recordNo:'" + reference + "'}");
+            var (order, id, reference) = await QRPayment();
+            PayAtService(reference);
             await Send("GET", "v1/common/activethread", null);
             Assert.NotNull(await Until(() => DB.Select<OrderThirdpartyPayments>().Where(p => p.PaymentId == id && p.Status == 1).ToOne()));
             Assert.Equal((1, 1), ((int)Payment(id).Status, Status(order)));
+        }
+    }
+
+    [Fact]
+    public async Task QRPaymentVoid_CancelsItsReferenceAtTheService()
+    {
+        using (var yuansfer = new YuansferServer(server.Settings["yuansferSandboxUrl"].Value))
+        {
+            yuansfer.Start();
+            var (order, id, reference) = await QRPayment();
+            var (code, body) = await Send("PUT", "v1/payments/voidpayment", new { Id = id, OrderId = order });
+            Assert.True(code == HttpStatusCode.OK, body);
+            Assert.Equal((-1, -1), ((int)Payment(id).Status, (int)DB.Select<PaymentVoidLists>().Where(v => v.PaymentId == id).ToOne().Status));
+            Assert.Contains("cancelled reference", PayAtService(reference));
         }
     }
 }

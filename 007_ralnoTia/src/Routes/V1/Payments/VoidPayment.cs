@@ -137,6 +137,21 @@ namespace ralnoTia.Routes.V1.Payments
                             }
                             #endregion
 
+                            #region QR code processing
+                            else if (orderRecord.PaymentMethod == (short)PaymentMethod.QRCode)
+                            {
+                                resp = new PaymentResponseModel();
+                                resp.PaymentId = paymentData.Id;
+                                resp.OrderId = paymentData.OrderId;
+                                resp.StationId = int.Parse(myRequest.Headers.Get("StationID"));
+                                resp.OperatorId = uint.Parse(JWT_OperatorId);
+                                resp.Total = paymentData.ApprovedAmount;
+                                resp.Notes = paymentData.Notes;
+
+                                response = ReturnThirdPartyPaymentProcessing(resp, orderRecord);
+                            }
+                            #endregion
+
                             #region offline card processing
                             else
                             {
