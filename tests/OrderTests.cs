@@ -58,12 +58,13 @@ public class OrderTests
         string tag = "t" + DateTime.Now.Ticks;
         uint table = MySqlORM.DB.GetRepository<ZoneTables>().Insert(new ZoneTables { Name = tag }).Id, customer = (uint)(DateTime.Now.Ticks % 1000000000);
         var body = Order("Soup", "Tea");
-        body["Order"]["TableId"] = table; body["Order"]["TableTag"] = tag; body["Order"]["CardNumber"] = tag; body["Order"]["CustomerId"] = customer;
+        body["Order"]["TableId"] = table; body["Order"]["TableTag"] = tag; body["Order"]["CardNumber"] = tag; body["Order"]["CustomerId"] = customer; body["Order"]["PaymentMethod"] = 2;
         uint id = (uint)(await Call("POST", "v1/orders/orderlist", body))["Order"]["Id"];
         Assert.Contains(await Call("GET", "v1/orders/orderlist/1/1000000"), o => (uint)o["Id"] == id);
         Assert.Equal(new[] { "Soup1", "Tea1" }, Names(await Call("GET", "v1/orders/orderlist/" + id)));
         Assert.Equal(id, (uint)(await Call("GET", "v1/orders/orderlist/1/10/filter?orderType=1&orderStatus=0&cardNum=" + tag)).Single()["Id"]);
-        Assert.True((bool)await Call("GET", "v1/orders/orderfilters/filter?orderType=1&tableTag=" + tag));
+        Assert.True((bool)await Call("GET", "v1/orders/orderfilters/filter?orderType=1&paymentMethod=2&tableTag=" + tag));
+        Assert.False((bool)await Call("GET", "v1/orders/orderfilters/filter?paymentMethod=9&tableTag=" + tag));
         Assert.Equal(id, (uint)(await Call("GET", "v1/orders/orderhistory/1/10/filter?customerId=" + customer))["List"].Single()["Id"]);
         Assert.Equal(id, (uint)(await Call("GET", "v1/table/zonetableorderlist/" + table)).Single()["OrderList"].Single()["Id"]);
     }

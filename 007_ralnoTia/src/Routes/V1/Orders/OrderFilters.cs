@@ -86,6 +86,11 @@ namespace ralnoTia.Routes.V1.Orders
                         select.Where(o => sendStatus.Contains((short)o.SendStatus));
                     }
 
+                    if (paymentMethod != null)
+                    {
+                        select.Where(o => paymentMethod.Contains((short)o.PaymentMethod));
+                    }
+
                     if (filters.Filters.Count > 0)
                     {
                         select.WhereDynamicFilter(filters);
