@@ -290,4 +290,20 @@ public class PrintTests
         for (int i = 0; i < ids.Length; i++) Pdf(since, (i % 2 == 0 ? "LABEL-" : "PACKER-") + M, "Pie" + i + M);
         await Printed("POST", $"v1/print/printlabel/{Order("Fig", 3)}", "[]", "LABEL-" + M, "Fig" + M);
     }
+
+    [Fact]
+    public async Task Receipt_PrintsPaidAndChangeOfTheOrdersPayments()
+    {
+        uint template = (uint)DB.Insert(new SettingPrinterTemplates { Title = "PrintTests", Language = "1" }).ExecuteIdentity();
+        DB.Insert(new SettingPrinterFormats { ParentId = template, Type = 1, Notes = "BILL-" + M, Fontsize = 14 }).ExecuteAffrows();
+        foreach (var key in new[] { "paid", "change" })
+            DB.Insert(new SettingPrinterFormats { ParentId = template, Type = 0, Key = key, Title = key + ":", Fontsize = 12, Sort = 2 }).ExecuteAffrows();
+        uint printer = (uint)JObject.Parse((await Send("POST", "v1/setting/printer", new { Title = "PrintTests", PrinterName = "Receipt", Type = 1, FormatId = template, PaperSize = 80, Package = "1" })).Item2)["Id"];
+        uint at = (uint)DB.Insert(new SettingStationLists { Name = "PrintTests", ReceiptPrinter = printer }).ExecuteIdentity();
+        uint id = Order("Bill", 15);
+        DB.Insert(new OrderPayments { OrderId = id, PaymentMethod = 2, Type = 1, Status = 1, Paid = 20, Change = 5 }).ExecuteAffrows();
+        var since = DateTime.UtcNow.AddSeconds(-2);
+        Assert.Equal(HttpStatusCode.OK, (await Send("POST", "v1/print/printreceipt", new { PaymentMethod = 2, PaymentType = 1, SplitId = 0, OrderId = id, PaymentId = 0 }, at)).Item1);
+        Pdf(since, "BILL-" + M, "$20.00", "$5.00");
+    }
 }

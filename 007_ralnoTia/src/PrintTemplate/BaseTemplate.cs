@@ -210,8 +210,8 @@ namespace ralnoTia.PrintTemplate
                 case "tips": amount = s?.Tips ?? o.Tips; break;
                 case "cdp": amount = s?.Cdp ?? o.Cdp; break;
                 case "total": amount = s?.Total ?? o.Total; break;
-                case "paid": amount = order.Paid; break;
-                case "change": amount = order.Change; break;
+                case "paid": amount = order.Payments?.Sum(p => p.Paid) ?? 0; break;
+                case "change": amount = order.Payments?.Sum(p => p.Change) ?? 0; break;
             }
             if (amount != null)
             {
