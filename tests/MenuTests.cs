@@ -3,6 +3,9 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using ralnoTia.Common;
+using ralnoTia.Entity.Common;
+using ralnoTia.Entity.Menus;
 using Xunit;
 
 [Collection("Server")]
@@ -66,6 +69,15 @@ public class MenuTests
         Assert.NotEqual(c, (uint)copy["Id"]);
         Assert.NotEqual(i, (uint)copy["Items"].Single()["Id"]);
         Assert.Equal(m1, (uint)copy["Items"].Single()["Modifies"].Single()["Id"]);
+    }
+
+    [Fact]
+    public async Task BatchTax_NewTaxKeepsItsTranslation()
+    {
+        string name = "Tax" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        await Call("PUT", "v1/batch/btax", new[] { new { name, language = new[] { new { language = "zh", value = name } } } });
+        var tax = MySqlORM.DB.Select<MenuTaxes>().Where(t => t.Name == name).ToOne();
+        Assert.Equal(tax.Id, MySqlORM.DB.Select<LanguageList>().Where(l => l.Value == name).ToOne().RefId);
     }
 
     [Fact]

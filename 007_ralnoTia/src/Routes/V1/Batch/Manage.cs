@@ -49,7 +49,7 @@ namespace ralnoTia.Routes.V1.Batch
                                     }
                                     else
                                     {
-                                        MySqlORM.DB.Insert<MenuRecommends>(mRecommends).ExecuteIdentity();
+                                        mRecommends.Id = (uint)MySqlORM.DB.Insert<MenuRecommends>(mRecommends).ExecuteIdentity();
 
                                         //处理多语言
                                         if (jLists[i]["language"] != null)
@@ -298,7 +298,7 @@ namespace ralnoTia.Routes.V1.Batch
                                     }
                                     else
                                     {
-                                        MySqlORM.DB.Insert<MenuTaxes>(mTax).ExecuteIdentity();
+                                        mTax.Id = (uint)MySqlORM.DB.Insert<MenuTaxes>(mTax).ExecuteIdentity();
 
                                         //处理多语言
                                         if (jLists[i]["language"] != null)
