@@ -86,13 +86,23 @@ public class OnlineOrderTests
             storeTaxList = none, MenuGroup = new[] { new { id = 1, name = tag, status = 1 } },
             MenuCategory = new[] { new { id = 2, group_id = 1, name = tag, status = 1 } },
             MenuItem = new[] { new { id = 3, name = tag, price = 4.5m, status = 1 } },
-            MenuItemVariants = none, MenuModifyCategory = none, MenuModifyItem = none, MenuSection = none,
+            MenuItemVariants = new[] { new { id = 5, item_id = 3, name = tag, price = 5.5m, sort = 1 } },
+            MenuModifyCategory = new[] { new { id = 6, name = tag, sort = 1, status = 1 } },
+            MenuModifyItem = new[] { new { id = 7, category_id = 6, name = tag, price = 0.5m } },
+            MenuSection = new[] { new { id = 8, name = tag } },
             MenuCategoryToItem = new[] { new { id = 4, category_id = 2, item_id = 3 } },
-            MenuCategoryToModify = none, MenuItemToModify = none, MenuItemToSection = none, MenuSectionItem = none, MenuSectionModify = none } });
+            MenuCategoryToModify = none, MenuItemToModify = none, MenuItemToSection = none,
+            MenuSectionItem = new[] { new { id = 9, item_id = 3, section_id = 8 } }, MenuSectionModify = none } });
         var category = DB.Select<MenuCategories>().Where(c => c.Name == tag).ToOne();
         var item = DB.Select<MenuItems>().Where(i => i.Name == tag).ToOne();
         Assert.Equal(DB.Select<MenuGroups>().Where(g => g.Name == tag).ToOne().Id, category.GroupId);
         Assert.True(DB.Select<MenuCategoriesToItems>().Where(l => l.CategoryId == category.Id && l.ItemId == item.Id).Any());
+        var variant = DB.Select<MenuItemVariants>().Where(v => v.Name == tag).ToOne();
+        Assert.Equal((item.Id, 5.5m), (variant.ItemId, variant.Price.Value));
+        var modifyCategory = DB.Select<ModifyCategories>().Where(c => c.Name == tag).ToOne();
+        Assert.Equal(modifyCategory.Id, DB.Select<ModifyItems>().Where(m => m.Name == tag).ToOne().CategoryId);
+        var section = DB.Select<MenuSections>().Where(s => s.Name == tag).ToList().Single();
+        Assert.True(DB.Select<MenuSectionItems>().Where(l => l.SectionId == section.Id && l.ItemId == item.Id).Any());
         Assert.Contains((await Call("GET", "synconlineorder/syncmenu"))["menuCategories"], c => (string)c["Name"] == tag);
     }
 }

@@ -199,6 +199,11 @@ namespace ralnoTia.Routes.V1.SyncOnlineOrder
                                     if (variant_model != null)
                                         menuItemVariant = variant_model;
                                 }
+                                if (MenuItem.ContainsKey((uint)item.item_id))
+                                    menuItemVariant.ItemId = MenuItem[(uint)item.item_id];
+                                menuItemVariant.Name = item.name;
+                                menuItemVariant.Price = item.price;
+                                menuItemVariant.Sort = (uint)item.sort;
                                 var miv_model = MySqlORM.DB.GetGuidRepository<MenuItemVariants>().InsertOrUpdate(menuItemVariant);
                                 MenuItemVariant.Add((uint)item.id, miv_model.Id);
                             }
@@ -217,6 +222,9 @@ namespace ralnoTia.Routes.V1.SyncOnlineOrder
                                     if (modify_model != null)
                                         menuModifyCategory = modify_model;
                                 }
+                                menuModifyCategory.Name = item.name;
+                                menuModifyCategory.Sort = Convert.ToInt32(item.sort);
+                                menuModifyCategory.Status = (sbyte)item.status;
                                 var m_m_model = MySqlORM.DB.GetGuidRepository<ModifyCategories>().InsertOrUpdate(menuModifyCategory);
                                 MenuModifyCategory.Add((uint)item.id, m_m_model.Id);
                             }
@@ -234,28 +242,14 @@ namespace ralnoTia.Routes.V1.SyncOnlineOrder
                                         menuModifyItem = modify_model;
                                 }
                                 menuModifyItem.Name = item.name;
-                                if (MenuCategory.ContainsKey(item.category_id))
-                                    menuModifyItem.CategoryId = (uint)MenuCategory[item.category_id];
+                                if (MenuModifyCategory.ContainsKey(item.category_id))
+                                    menuModifyItem.CategoryId = (uint)MenuModifyCategory[item.category_id];
                                 menuModifyItem.Price = item.price;
                                 var modifyItem_model = MySqlORM.DB.GetGuidRepository<ModifyItems>().InsertOrUpdate(menuModifyItem);
                                 MenuModifyItem.Add((uint)item.id, modifyItem_model.Id);
                             }
                             dictionaryList.Add(MenuModifyItem);
-                            Dictionary<uint, uint> SectionMenu = new Dictionary<uint, uint>();
-                            foreach (MenuSection item in onlineMenuModel.data.MenuSection)
-                            {
-                                MenuSections section = new MenuSections();
-
-                                if (item.ref_id != null && item.ref_id != 0)
-                                {
-                                    var section_model = MySqlORM.DB.Select<MenuSections>().Where(m => m.Id == item.ref_id).ToOne();
-                                    if (section_model != null)
-                                        section = section_model;
-                                }
-                                var s_model = MySqlORM.DB.GetGuidRepository<MenuSections>().InsertOrUpdate(section);
-                                SectionMenu.Add((uint)item.id, s_model.Id);
-                            }
-                            dictionaryList.Add(SectionMenu);
+                            Dictionary<uint, uint> SectionMenu = MenuSection;
 
                             Dictionary<uint, uint> CategoryItem = new Dictionary<uint, uint>();
                             foreach (Models.JsonObject.MenuList.MenuCategoryToItem item in onlineMenuModel.data.MenuCategoryToItem)
