@@ -55,7 +55,7 @@ public class SettingTests
     }
 
     [Fact]
-    public async Task Staff_NewPinLogsIn_WithItsRolePermissions_ClocksInThenOut()
+    public async Task Staff_NewPinLogsIn_WithItsRolePermissionsUntilRemoved_ClocksInThenOut()
     {
         var user = await Ok("POST", "v1/user/user", new { Name = "Ann", Pin = tag, Password = "x", Barcode = "B" + tag });
         var permission = await Ok("POST", "v1/systemsetting/permissions", new { Name = "Refund", Slug = "refund" + tag });
@@ -63,6 +63,8 @@ public class SettingTests
         await Ok("PUT", "v1/systemsetting/roleusers/" + user["Id"], new[] { new { RoleId = role["Id"], UserId = user["Id"] } });
         var login = await Ok("POST", "v1/user/login", new { Pin = tag });
         Assert.Equal((int)permission["Id"], (int)login["Permissions"].Single()["PermissionId"]);
+        Assert.Equal(1, (int)await Ok("DELETE", "v1/systemsetting/rolepermissions/" + role["Id"] + "/" + permission["Id"]));
+        Assert.Empty((await Ok("POST", "v1/user/login", new { Pin = tag }))["Permissions"]);
         var clockIn = (await Ok("POST", "v1/common/clockinout", new { Barcode = "B" + tag }))["ClockList"];
         Assert.Equal(JTokenType.Null, clockIn["ClockOut"].Type);
         await Ok("POST", "v1/common/clockinout", new { Barcode = "B" + tag });

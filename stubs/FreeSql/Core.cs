@@ -49,8 +49,9 @@ namespace FreeSql
         public ColumnInfo Col(string prop) => Columns.FirstOrDefault(c => c.Prop.Name == prop)
             ?? throw new NotSupportedException(Type.Name + "." + prop + " is not a mapped column");
 
-        // Columns that identify a row: the keys, or for a table without keys every non-server-time column.
-        public IEnumerable<ColumnInfo> MatchColumns => Keys.Count > 0 ? Keys : Columns.Where(c => !c.ServerTime);
+        // Columns that identify a row: the keys, or for a table without keys the non-server-time columns the entity sets (not null or default).
+        public IEnumerable<ColumnInfo> MatchColumns(object o) => Keys.Count > 0 ? Keys
+            : Columns.Where(c => !c.ServerTime && c.Prop.GetValue(o) is object v && !(c.Prop.PropertyType.IsValueType && v.Equals(Activator.CreateInstance(c.Prop.PropertyType))));
 
         public string Sel(string alias) => string.Join(", ", Columns.Select(c => alias + ".`" + c.Name + "`"));
 
@@ -240,7 +241,7 @@ namespace FreeSql
                 parts.Add(In(Column(t.Keys[0], alias), keys));
             }
             foreach (var o in items.Where(t.Type.IsInstanceOfType))
-                parts.Add("(" + string.Join(" AND ", t.MatchColumns.Select(c => Column(c, alias) + " = " + Param(c.Prop.GetValue(o)))) + ")");
+                parts.Add("(" + string.Join(" AND ", t.MatchColumns(o).Select(c => Column(c, alias) + " = " + Param(c.Prop.GetValue(o)))) + ")");
             var sql = parts.Count == 0 ? "1=0" : "(" + string.Join(" OR ", parts) + ")";
             return not ? "NOT " + sql : sql;
         }
