@@ -278,20 +278,5 @@ namespace FreeSql
             }
             return parts.Count == 0 ? null : "(" + string.Join(f.Logic == DynamicFilterLogic.Or ? " OR " : " AND ", parts) + ")";
         }
-
-
-        // SQL text with the values written in, for ToSql().
-        public string Inline(string sql)
-        {
-            for (int i = Values.Count - 1; i >= 0; i--)
-            {
-                var v = Values[i];
-                var lit = v is string || v is DateTime || v is TimeSpan
-                    ? "'" + (v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss") : Convert.ToString(v, CultureInfo.InvariantCulture)).Replace("\\", "\\\\").Replace("'", "\\'") + "'"
-                    : v is bool bo ? (bo ? "1" : "0") : Convert.ToString(v, CultureInfo.InvariantCulture);
-                sql = sql.Replace("@p" + i, lit);
-            }
-            return sql;
-        }
     }
 }

@@ -284,7 +284,6 @@ namespace FreeSql
 
         // Without any condition nothing is deleted.
         public int ExecuteAffrows() => wheres.Count == 0 ? 0 : db.Run(Sql, s, cmd => cmd.ExecuteNonQuery());
-        public string ToSql() => s.Inline(Sql);
     }
 
     public class IInsert<T> where T : class
