@@ -17,10 +17,12 @@ namespace System.Printing
     public class LocalPrintServer
     {
         // Mono lists local and connected queues together, so the requested types do not filter.
+        // Mono rebuilds its static printer list on every read, so reads take the lock PrinterCore prints under.
         public PrintQueueCollection GetPrintQueues(EnumeratedPrintQueueTypes[] types = null)
         {
             var queues = new PrintQueueCollection();
-            foreach (string name in PrinterSettings.InstalledPrinters) queues.Add(new PrintQueue { Name = name });
+            lock (typeof(PrinterSettings))
+                foreach (string name in PrinterSettings.InstalledPrinters) queues.Add(new PrintQueue { Name = name });
             return queues;
         }
     }

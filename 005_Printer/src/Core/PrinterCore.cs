@@ -20,7 +20,8 @@ namespace Printer
         private readonly float pageWidth, pageHeight;
         // libgdiplus and Mono's printing are not safe for two tickets at once: the calls are kept as steps and
         // run by Finish, one ticket at a time; a ticket whose template throws before Finish takes no turn.
-        private static readonly object gate = new object();
+        // Mono keeps its printer list in static state, so the print-queue listing (System.Printing) takes the same lock.
+        private static readonly object gate = typeof(PrinterSettings);
         private readonly List<Action> steps = new List<Action>();
         // Drawing is recorded and replayed on the printer's Graphics, so text stays text.
         private readonly List<Action<Graphics>> draws = new List<Action<Graphics>>();
