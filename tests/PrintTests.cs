@@ -52,14 +52,6 @@ public class PrintTests
         var options = new[] { "voidOrder", "voidItem", "refund", "voidPayment" };
         DB.Delete<SettingConfigOptions>().Where(o => options.Contains(o.Title)).ExecuteAffrows();
 
-        uint Template(string word, params string[] keys)
-        {
-            uint id = (uint)DB.Insert(new SettingPrinterTemplates { Title = "PrintTests", Language = "1" }).ExecuteIdentity();
-            DB.Insert(new SettingPrinterFormats { ParentId = id, Type = 1, Notes = word + "-" + M, Fontsize = 14 }).ExecuteAffrows();
-            foreach (var key in keys)
-                DB.Insert(new SettingPrinterFormats { ParentId = id, Type = 0, Key = key, Title = key == "total" ? "Total" : null, Fontsize = 12, Sort = 2 }).ExecuteAffrows();
-            return id;
-        }
         uint receipt = Template("RECEIPT", "ticket", "items_price", "total"), payment = Template("PAYMENT", "payments");
         uint checklist = Template("CHECKLIST", "items"), kitchen = Template("KITCHEN", "items");
         uint label = Template("LABEL", "items"), packer = Template("PACKER", "items"), @void = Template("VOID", "items");
@@ -74,6 +66,16 @@ public class PrintTests
         uint drawer = (uint)DB.Insert(new SettingCashDrawerLists { Name = "PrintTests", Printer = receiptPrinter }).ExecuteIdentity();
         station = (uint)DB.Insert(new SettingStationLists { Name = "PrintTests", ReceiptPrinter = receiptPrinter, ChecklistTemplate = checklist, PaymentTemplate = payment, CashDrawer = drawer }).ExecuteIdentity();
         bare = (uint)DB.Insert(new SettingStationLists { Name = "PrintTests" }).ExecuteIdentity();
+    }
+
+    // A template of this run: a size-14 row with the word and the run's mark, then one row for each key.
+    static uint Template(string word, params string[] keys)
+    {
+        uint id = (uint)DB.Insert(new SettingPrinterTemplates { Title = "PrintTests", Language = "1" }).ExecuteIdentity();
+        DB.Insert(new SettingPrinterFormats { ParentId = id, Type = 1, Notes = word + "-" + M, Fontsize = 14 }).ExecuteAffrows();
+        foreach (var key in keys)
+            DB.Insert(new SettingPrinterFormats { ParentId = id, Type = 0, Key = key, Title = key == "total" ? "Total" : null, Fontsize = 12, Sort = 2 }).ExecuteAffrows();
+        return id;
     }
 
     Task<(HttpStatusCode, string)> Send(string method, string path, object body, uint? at = null)
@@ -294,10 +296,7 @@ public class PrintTests
     [Fact]
     public async Task Receipt_PrintsPaidAndChangeOfTheOrdersPayments()
     {
-        uint template = (uint)DB.Insert(new SettingPrinterTemplates { Title = "PrintTests", Language = "1" }).ExecuteIdentity();
-        DB.Insert(new SettingPrinterFormats { ParentId = template, Type = 1, Notes = "BILL-" + M, Fontsize = 14 }).ExecuteAffrows();
-        foreach (var key in new[] { "paid", "change" })
-            DB.Insert(new SettingPrinterFormats { ParentId = template, Type = 0, Key = key, Title = key + ":", Fontsize = 12, Sort = 2 }).ExecuteAffrows();
+        uint template = Template("BILL", "paid", "change");
         uint printer = (uint)JObject.Parse((await Send("POST", "v1/setting/printer", new { Title = "PrintTests", PrinterName = "Receipt", Type = 1, FormatId = template, PaperSize = 80, Package = "1" })).Item2)["Id"];
         uint at = (uint)DB.Insert(new SettingStationLists { Name = "PrintTests", ReceiptPrinter = printer }).ExecuteIdentity();
         uint id = Order("Bill", 15);
