@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.WebSockets;
 using System.Text;
@@ -6,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Routes.V1;
+using SocketLibrary;
 using Xunit;
 
 [Collection("Server")]
@@ -56,6 +58,31 @@ public class StartTests
             var message = JObject.Parse(Encoding.UTF8.GetString(buffer, 0, r.Count));
             Assert.Equal(3, (int)message["Code"]);
             Assert.Equal(42, (int)message["Data"]["OrderId"]);
+        }
+    }
+
+    [Fact]
+    public async Task Relay_StaysUp_WhenManyTillsConnectAtOnce()
+    {
+        const string message = "{\"Code\":1,\"Message\":\"Ok\",\"Data\":{\"OrderId\":7}}";
+        Func<string> relay = () =>
+        {
+            using (var sock = new ConnectedSocket(server.Settings["server_address"].Value, int.Parse(server.Settings["socket_port"].Value)))
+            {
+                sock.Send(message);
+                return sock.Receive(1024);
+            }
+        };
+        for (int round = 0; round < 10; round++)
+            await Task.WhenAll(Enumerable.Range(0, 100).Select(_ => Task.Run(relay)));
+        using (var ws = new ClientWebSocket())
+        {
+            var buffer = new byte[4096];
+            await ws.ConnectAsync(new Uri(server.Settings["websocket_address"].Value), CancellationToken.None);
+            var r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), new CancellationTokenSource(5000).Token);
+            Assert.Equal("ok", relay());
+            r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), new CancellationTokenSource(5000).Token);
+            Assert.Equal(message, Encoding.UTF8.GetString(buffer, 0, r.Count));
         }
     }
 }

@@ -13,7 +13,7 @@ namespace ralnoTia.GlobalCache
         }
 
         /// <summary>
-        /// A plain Dictionary, not a concurrent one, and it is not guarded by any lock shown here.
+        /// A plain Dictionary; SocketService adds and removes connections under a lock on it.
         /// String keys use the default case-sensitive comparer.
         /// </summary>
         public static Dictionary<string, ConnectedSocket> socketClientConnectionList = new Dictionary<string, ConnectedSocket>();

@@ -30,7 +30,8 @@ namespace ralnoTia.Service
                             connection = listener.Accept();
                             // Connections are keyed by remote endpoint text; a repeated key makes
                             // Add throw.
-                            SocketCache.socketClientConnectionList.Add(connection.UnderlyingSocket.RemoteEndPoint.ToString(), connection);
+                            lock (SocketCache.socketClientConnectionList)
+                                SocketCache.socketClientConnectionList.Add(connection.UnderlyingSocket.RemoteEndPoint.ToString(), connection);
                             ParameterizedThreadStart pts = new ParameterizedThreadStart(Recv);
                             Thread subThread = new Thread(pts);
                             subThread.IsBackground = true;
@@ -84,7 +85,8 @@ namespace ralnoTia.Service
                 {
                     // Any send or receive failure unregisters and closes the connection, which
                     // ends this thread.
-                    SocketCache.socketClientConnectionList.Remove(sck.UnderlyingSocket.RemoteEndPoint.ToString());
+                    lock (SocketCache.socketClientConnectionList)
+                        SocketCache.socketClientConnectionList.Remove(sck.UnderlyingSocket.RemoteEndPoint.ToString());
                     sck.Dispose();
                     break;
                 }
