@@ -23,13 +23,16 @@ namespace WebSocketService
                 {
                     // Dead entries are pruned each time a client connects, so the list does not
                     // grow with clients that vanished without a close event.
-                    CleanSockets(socket);
-                    allSockets.Add(socket);
+                    lock (allSockets)
+                    {
+                        CleanSockets(socket);
+                        allSockets.Add(socket);
+                    }
                     socket.Send("Connected");
                 };
                 socket.OnClose = () =>
                 {
-                    allSockets.Remove(socket);
+                    lock (allSockets) allSockets.Remove(socket);
                 };
                 socket.OnMessage = message =>
                 {
@@ -42,7 +45,7 @@ namespace WebSocketService
                 };
                 socket.OnError = e =>
                 {
-                    allSockets.Remove(socket);
+                    lock (allSockets) allSockets.Remove(socket);
                 };
             });
             
@@ -52,9 +55,11 @@ namespace WebSocketService
 
         public void SendMessage(string input)
         {
-            if (allSockets.Any())
+            List<IWebSocketConnection> sockets;
+            lock (allSockets) sockets = allSockets.ToList();
+            if (sockets.Any())
             {
-                foreach (var socket in allSockets)
+                foreach (var socket in sockets)
                 {
                     // Unavailable sockets are only skipped here; they leave the list on close, on
                     // error, or at the next connect.
