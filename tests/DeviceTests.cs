@@ -33,9 +33,9 @@ public class DeviceTests
     public async Task WeightScale_PortMissing_AnswersNoWeight()
     {
         var started = DateTime.Now;
-        Assert.Null((string)(await Call("GET", "itemweightscale"))["Weight"]);
+        Assert.Equal(HttpStatusCode.BadRequest, (await server.Send("GET", "v1/common/itemweightscale", null, server.Token)).Item1);
         Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(5));
-        Assert.Null((string)(await Call("GET", "itemweightscale"))["Weight"]);
+        Assert.Equal(HttpStatusCode.BadRequest, (await server.Send("GET", "v1/common/itemweightscale", null, server.Token)).Item1);
     }
 
     [Fact]

@@ -25,6 +25,11 @@ namespace WeightScale
             }
             catch
             {
+                if (sp.IsOpen)
+                {
+                    sp.Close();
+                }
+                throw;
             }
         }
 
