@@ -148,11 +148,13 @@ namespace ThirdPartyPayments.YuansferPayment
         }
                
         /// <summary>
-        /// Any failure, including a null result or a missing JSON field, is swallowed; the result
-        /// properties then keep their earlier values.
+        /// Any failure, including a null result or a missing JSON field, is swallowed; the QR code
+        /// URL and reference are then left empty.
         /// </summary>
         public void GetQRCode(uint orderNo, uint paymentId, decimal amount)
         {
+            QRCodeURL = null;
+            ReferenceId = null;
             try
             {
                 // Uses a fresh instance built from Params, so this object's own Notes,
