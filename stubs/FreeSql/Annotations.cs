@@ -21,10 +21,12 @@ namespace FreeSql.DataAnnotations
     }
 
     // List<TChild>: TChild.Bind == this.PK; single TOther: this.Bind == TOther.PK.
+    // TempPrimary names the key to use in place of that PK (this's for a list, TOther's for a single).
     [AttributeUsage(AttributeTargets.Property)]
     public class NavigateAttribute : Attribute
     {
         public string Bind { get; }
+        public string TempPrimary { get; set; }
         public NavigateAttribute(string bind) { Bind = bind; }
     }
 }

@@ -118,8 +118,9 @@ namespace FreeSql
             var nav = (System.Reflection.PropertyInfo)((MemberExpression)body).Member;
             if (childProp == null)
             {
-                childProp = nav.GetCustomAttributes(typeof(NavigateAttribute), true).Cast<NavigateAttribute>().Single().Bind;
-                parentProp = Table.Keys[0].Prop.Name;
+                var na = nav.GetCustomAttributes(typeof(NavigateAttribute), true).Cast<NavigateAttribute>().Single();
+                childProp = na.Bind;
+                parentProp = na.TempPrimary ?? Table.Keys[0].Prop.Name;
             }
             then?.Invoke(child);
             var pp = typeof(T).GetProperty(parentProp);
@@ -138,14 +139,15 @@ namespace FreeSql
         public ISelect<T> Include<TNavigate>(Expression<Func<T, TNavigate>> navigateSelector) where TNavigate : class
         {
             var nav = (System.Reflection.PropertyInfo)((MemberExpression)navigateSelector.Body).Member;
-            var fk = typeof(T).GetProperty(nav.GetCustomAttributes(typeof(NavigateAttribute), true).Cast<NavigateAttribute>().Single().Bind);
+            var na = nav.GetCustomAttributes(typeof(NavigateAttribute), true).Cast<NavigateAttribute>().Single();
+            var fk = typeof(T).GetProperty(na.Bind);
             var child = new ISelect<TNavigate>(db);
-            var key = child.Table.Keys[0];
+            var key = na.TempPrimary == null ? child.Table.Keys[0] : child.Table.Col(na.TempPrimary);
             includes.Add(list =>
             {
                 var keys = list.Select(x => fk.GetValue(x)).Where(v => v != null).ToList();
                 var rows = keys.Count == 0 ? new List<TNavigate>() : child.Fetch(child.S.In(child.S.Column(key, "a"), keys));
-                var byKey = rows.ToDictionary(x => Key(key.Prop.GetValue(x)));
+                var byKey = rows.GroupBy(x => Key(key.Prop.GetValue(x))).ToDictionary(g => g.Key, g => g.First());
                 foreach (var x in list) nav.SetValue(x, byKey.TryGetValue(Key(fk.GetValue(x)), out var o) ? o : null);
             });
             return this;

@@ -10,7 +10,7 @@ namespace ralnoTia.Entity.Menus
     /// JsonProperty members are serialized. Both timestamps lack ServerTime and have CanUpdate
     /// false, so they are written only when the row is inserted and only if the caller sets them.
     /// The category and Categories navigations are keyed on CategoryId, while Items is keyed on
-    /// this row's Id rather than on ItemId. The lowercase name "category" is also the serialized
+    /// ItemId. The lowercase name "category" is also the serialized
     /// JSON key.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
@@ -71,14 +71,14 @@ namespace ralnoTia.Entity.Menus
         /// Has One 关系。开启 IEntityGenerator.CodeFirst.IsGenerateNavigateOneToOne 功能时生成代码。
         /// </summary>
         [JsonProperty]
-        [Navigate(nameof(CategoryId))]
+        [Navigate(nameof(Id), TempPrimary = nameof(CategoryId))]
         public List<MenuCategories> Categories { get; set; }
 
         /// <summary>
         /// Has One 关系。开启 IEntityGenerator.CodeFirst.IsGenerateNavigateOneToOne 功能时生成代码。
         /// </summary>
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(nameof(Id), TempPrimary = nameof(ItemId))]
         public List<MenuItems> Items { get; set; }
     }
 }
