@@ -42,7 +42,7 @@ namespace ralnoTia.Entity.Menus
         [Column(Name = "updated_at", DbType = "timestamp", ServerTime = DateTimeKind.Local)]
         public DateTime? UpdatedAt { get; set; }
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(nameof(ModifyId))]
         public ModifyItems Modify { get; set; }
         [JsonProperty]
         [Navigate(nameof(Id))]
