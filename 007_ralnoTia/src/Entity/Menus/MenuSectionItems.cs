@@ -11,8 +11,8 @@ namespace ralnoTia.Entity.Menus
     /// JsonProperty members are serialized. Max and Min are nullable and no check here ties Min to
     /// be at most Max, so callers must keep that order. PriceActive is not nullable, so a missing
     /// value loads and saves as zero, which the comment on that property reads as price off. Repeat
-    /// maps to the column "repeats". The Item and Items navigations are keyed on this row's Id, not
-    /// on ItemId. Language rows are matched through their RefId, so a translation links by id alone
+    /// maps to the column "repeats". The Item navigation is keyed on ItemId and the Items navigation
+    /// on this row's Id. Language rows are matched through their RefId, so a translation links by id alone
     /// and can match rows that belong to other tables sharing that id. CreatedAt is stamped once
     /// from local server time and UpdatedAt on every write.
     /// </summary>
@@ -143,7 +143,7 @@ namespace ralnoTia.Entity.Menus
         /// Belongs To 关系。
         /// </summary>
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(nameof(ItemId))]
         public MenuItems Item { get; set; }
 
 
