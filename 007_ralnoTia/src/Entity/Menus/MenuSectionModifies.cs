@@ -11,8 +11,8 @@ namespace ralnoTia.Entity.Menus
     /// navigations point at ModifyItems, and a change to one class usually belongs in both. Only
     /// JsonProperty members are serialized. Max and Min are nullable with no ordering check here.
     /// PriceActive is not nullable, so an unset value is stored as zero. The column is "item_id"
-    /// even though the navigations go to modifiers, and they are keyed on this row's Id rather than
-    /// on ItemId. Language is joined by RefId alone, so ids shared with other tables can match the
+    /// even though the navigations go to modifiers; Modify is keyed on ItemId, Modifies on this
+    /// row's Id. Language is joined by RefId alone, so ids shared with other tables can match the
     /// same translation rows. CreatedAt comes from local server time on insert only, and UpdatedAt
     /// on every write.
     /// </summary>
@@ -143,7 +143,7 @@ namespace ralnoTia.Entity.Menus
         /// Belongs To 关系。
         /// </summary>
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(nameof(ItemId))]
         public ModifyItems Modify { get; set; }
 
 
