@@ -201,10 +201,10 @@ namespace ralnoTia.Entity.Order
         public List<OrderItemAdditionals> Additionals { get; set; }
 
         /// <summary>
-        /// The join key is MenuItemToPrinters.ItemId, matched against this line's key.
+        /// The join key is MenuItemToPrinters.ItemId, matched against this line's ItemId.
         /// </summary>
         [JsonProperty]
-        [Navigate(nameof(MenuItemToPrinters.ItemId))]
+        [Navigate(nameof(MenuItemToPrinters.ItemId), TempPrimary = nameof(ItemId))]
         public List<MenuItemToPrinters> ITP { get; set; }
 
 
