@@ -154,7 +154,7 @@ namespace ralnoTia.Entity.Order
         /// same set of payment rows: the single reference suits code that expects one payment, the
         /// list holds every payment against the order.
         /// </summary>
-        [JsonProperty, Navigate(nameof(OrderPayments.OrderId))]
+        [JsonProperty, Navigate(nameof(Id), TempPrimary = nameof(OrderPayments.OrderId))]
         public OrderPayments OrderPayment { get; set; }
         [JsonProperty, Navigate(nameof(OrderPayments.OrderId))]
         public List<OrderPayments> Payments { get; set; }
