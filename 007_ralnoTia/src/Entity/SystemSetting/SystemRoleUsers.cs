@@ -42,7 +42,7 @@ namespace ralnoTia.Entity.SystemSetting
         /// Loads the permissions of this row's role, matched by the RoleId property name on
         /// SystemRolePermissions.
         /// </summary>
-        [Navigate(nameof(SystemRolePermissions.RoleId))]
+        [Navigate(nameof(SystemRolePermissions.RoleId), TempPrimary = nameof(RoleId))]
         [JsonProperty]
         public List<SystemRolePermissions> Permissions { get; set; }
     }
