@@ -55,7 +55,10 @@ namespace ralnoTia.PrintTemplate
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                LogRecorder.WriteLog(ex.Message);
+            }
         }
         private void PrintReceipt(OrderListModel order)
         {
@@ -73,7 +76,7 @@ namespace ralnoTia.PrintTemplate
                 myprinter.Copies((short)styleFormats.Copies);
             }
             // Language must be a comma-separated list of integers; a bad entry throws and the
-            // outer catch drops the whole checklist.
+            // outer catch logs it and drops the whole checklist.
             var lang = styleFormats.Language.Split(',').Select(int.Parse).ToArray();
             foreach (var format in styleFormats.Formats)
             {
