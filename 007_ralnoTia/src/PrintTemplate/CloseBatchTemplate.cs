@@ -73,10 +73,10 @@ namespace ralnoTia.PrintTemplate
             var cardChange = batch.PaymentList.Where(p => p.PaymentMethod == 1).Sum(payment => payment.Paid);
             
             // Find returns null when there is no option titled CDP, case-insensitively, and
-            // reading isCDP.Option then throws.
+            // that case is treated as the option being off.
             var isCDP = SettingListCache.SettingConfigOptions.Find(o => o.Title.ToLower() == "CDP".ToLower());
             decimal cardCDP = 0;
-            if (isCDP.Option == "true")
+            if (isCDP != null && isCDP.Option == "true")
             {
                 // When the CDP option is on, the fee is backed out of the card amount paid: with
                 // 103.00 paid and a value of 3, 103.00 - 103.00/1.03 = 3.00.
