@@ -28,7 +28,7 @@ namespace ralnoTia.PrintTemplate
         {
             try
             {
-                // A missing template throws on the Separate check and is silently swallowed.
+                // A missing template throws on the Separate check and is passed on to the caller.
                 styleFormats = SettingListCache.SettingPrinterTemplates.Find(t => t.Id == printer.FormatId);
                 if (styleFormats.Separate == 1)
                 {
@@ -57,7 +57,7 @@ namespace ralnoTia.PrintTemplate
             }
             catch
             {
-
+                throw;
             }
         }
         private void PrintKitchenReceipt(OrderListModel order)

@@ -121,7 +121,16 @@ namespace ralnoTia.Service
                         // skipped.
                         if (p.Name == k.PrinterName.Trim())
                         {
-                            new KitchenTemplate(ordermodel, k, false);
+                            // A failed ticket is logged; the items are still marked sent below,
+                            // so the next pass does not print them again.
+                            try
+                            {
+                                new KitchenTemplate(ordermodel, k, false);
+                            }
+                            catch (Exception ex)
+                            {
+                                LogRecorder.WriteLog(ex.Message);
+                            }
                         }
                     }
                 }
