@@ -190,10 +190,9 @@ namespace ralnoTia.PrintTemplate
             decimal _totaltax = orderList.Where(o => o.Status == (byte)OrderStatus.Completed).Sum(t => t.Tax - Math.Round(t.AdjustFee, 2, MidpointRounding.AwayFromZero));
 
             decimal _cdp_total = 0;
-            // Throws NullReferenceException if no "CDP" option exists. The title match ignores
-            // case.
+            // A missing "CDP" option counts as off. The title match ignores case.
             var cdpBool = GlobalCache.SettingListCache.SettingConfigOptions.Find((SettingConfigOptions o) => o.Title.ToLower() == "CDP".ToLower());
-            if (cdpBool.Option == "true")
+            if (cdpBool != null && cdpBool.Option == "true")
             {
                 _cdp_total = orderPaymentList.Where(o => o.PaymentMethod == (int)PaymentType.CreditCard).Where(o => o.Status == (byte)OrderStatus.Completed).Sum(t => t.Paid);
 
