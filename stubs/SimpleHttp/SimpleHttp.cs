@@ -120,7 +120,6 @@ namespace SimpleHttp
         /// <summary>Sends the file; a missing file leaves the response untouched.</summary>
         public static void AsFile(this HttpListenerResponse response, HttpListenerRequest request, string path)
         {
-            if (!File.Exists(path)) return;
             response.ContentType = System.Web.MimeMapping.GetMimeMapping(path);
             Write(response, File.ReadAllBytes(path));
         }

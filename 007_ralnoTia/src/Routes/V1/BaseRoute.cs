@@ -39,6 +39,7 @@ namespace ralnoTia.Routes.V1
                         {
                             myResponse.WithCORS();
                             myResponse.AsFile(myRequest, filepath);
+                            return true;
                         }
                     }
                     catch { }
@@ -70,6 +71,7 @@ namespace ralnoTia.Routes.V1
                         {
                             myResponse.WithCORS();
                             myResponse.AsFile(myRequest, filepath);
+                            return true;
                         }
                     }
                     catch { }
@@ -711,8 +713,8 @@ namespace ralnoTia.Routes.V1
             {
                 MenuItems Item = MySqlORM.DB.Select<MenuItems>().Where(i => i.Id == _item.Id).ToOne();
                 if (Item == null) continue;
-                if (!Item.SupplierId.HasValue)
-                    Item.Supplier=MySqlORM.DB.Select<BoardSuppliers>(Item.Supplier).ToOne();
+                if (Item.SupplierId.HasValue)
+                    Item.Supplier=MySqlORM.DB.Select<BoardSuppliers>(Item.SupplierId.Value).ToOne();
                 Item.Language = GlobalCache.CommonCache.LanguageList.Where(c => c.RefId == Item.Id).Where(c => c.FormSlug == (int)FormSlug.Types.Item).ToList();
 
 
