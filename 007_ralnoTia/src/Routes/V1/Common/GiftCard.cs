@@ -183,6 +183,7 @@ public class GiftCard : BaseRoute
                     else
                     {
                         balance =find.Amount+ myModel.Amount;
+                        myModel.Id = find.Id;
                       
                     }
 
@@ -194,9 +195,11 @@ public class GiftCard : BaseRoute
                     giftCardHistory.Amount =myModel.Amount;
                     giftCardHistory.OrderId = 0;
                     giftCardHistory.PaymentId = 0;
+                    myModel.Amount = balance;
                     MySqlORM.DB.Transaction(() =>
                     {
                         giftCard = MySqlORM.DB.GetGuidRepository<GiftCards>().InsertOrUpdate(myModel);
+                        giftCardHistory.CardId = myModel.Id;
                         if(myModel.Id!=0)
                         MySqlORM.DB.GetRepository<GiftCardHistories>().Insert(giftCardHistory);
                     });
