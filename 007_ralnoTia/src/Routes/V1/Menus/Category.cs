@@ -79,7 +79,7 @@ namespace ralnoTia.Routes.V1.Menus
                     }
                     myCategory.Items = items;
                     var str = SerializeData(myCategory);
-                    var res = SerializeData(str);
+                    var res = str;
                     myResponse
                       .WithCORS()
                       .WithCode(HttpStatusCode.OK);
