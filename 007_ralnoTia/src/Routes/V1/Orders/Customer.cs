@@ -183,6 +183,7 @@ namespace ralnoTia.Routes.V1.Orders
                     {
                         string content = reader.ReadToEnd();
                         Customers items = JsonConvert.DeserializeObject<Customers>(content);
+                        items.Id = uint.Parse(data["id"]);
                         var result = MySqlORM.DB.GetGuidRepository<Customers>().InsertOrUpdate(items);
 
                         var pageJson = SerializeData(result);
