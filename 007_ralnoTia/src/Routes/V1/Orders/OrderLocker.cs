@@ -86,13 +86,13 @@ namespace ralnoTia.Routes.V1.Orders
                         model.WhereDynamicFilter(filterModel);
                     }
 
+                    model.Where(o => o.Locked != "0");
                     model.Count(out long Count);
 
                     if (int.Parse(data["perpage"]) > 0)
                     {
                         model.Page(int.Parse(data["page"]), int.Parse(data["perpage"]));
                     }
-                    model.Where(o => o.Locked != "0");
                     model.OrderByDescending(c => c.Id);
                     var items = model.ToList();
                     var json = new ListPageModel();
@@ -197,7 +197,7 @@ namespace ralnoTia.Routes.V1.Orders
                                         if (orderId != 0)
                                         {
                                             model.Where(ul => ul.Id == orderId);
-                                            model.Set(o => o.Locked, code);
+                                            model.Set(o => o.Locked, "0");
                                         }
                                         if (orderId == 0)
                                         {
