@@ -31,7 +31,7 @@ namespace ralnoTia.Routes.V1.Orders
                     {
                         var stringData = myRequest.Headers.Get("OrderDisplayer");
 
-                        SettingOrderDisplayers itmes = JsonConvert.DeserializeObject<SettingOrderDisplayers>(stringData);
+                        SettingOrderDisplayers itmes = stringData == null ? null : JsonConvert.DeserializeObject<SettingOrderDisplayers>(stringData);
 
                         var _db = MySqlORM.DB.Select<OrderQueuesLists>();
                         if (itmes != null) {
