@@ -101,8 +101,13 @@ namespace ralnoTia.Routes.V1.Orders
                                 List<OrderItems> myItems = new List<OrderItems>();
                                 if (orderListModel.Items == null || orderListModel.Items.Any() is false)
                                 {
-                                    MySqlORM.DB.Delete<OrderItems>().Where(m => m.OrderId == myOrder.Id).Where(m => mySplitItems.Contains(m.Id)).ExecuteAffrows();
-                                    MySqlORM.DB.Delete<OrderItemAdditionals>().Where(m => m.OrderId == myOrder.Id).Where(m => mySplitItems.Contains(m.ParentId)).ExecuteAffrows();
+                                    List<uint> sharedIds = MySqlORM.DB.Select<OrderSplitItemLists>()
+                                                                      .Where(m => m.OrderId == myOrder.Id)
+                                                                      .Where(m => m.SplitId != orderListModel.OrderSplit.Id)
+                                                                      .ToList(e => e.OrderItemId);
+                                    List<uint> deleteIds = mySplitItems.Except(sharedIds).ToList();
+                                    MySqlORM.DB.Delete<OrderItems>().Where(m => m.OrderId == myOrder.Id).Where(m => deleteIds.Contains(m.Id)).ExecuteAffrows();
+                                    MySqlORM.DB.Delete<OrderItemAdditionals>().Where(m => m.OrderId == myOrder.Id).Where(m => deleteIds.Contains(m.ParentId)).ExecuteAffrows();
                                     MySqlORM.DB.Delete<OrderSplitItemLists>().Where(m => m.OrderId == myOrder.Id).Where(m => m.SplitId == orderListModel.OrderSplit.Id).ExecuteAffrows();
                                 }
                                 else
@@ -167,28 +172,28 @@ namespace ralnoTia.Routes.V1.Orders
                                                         .Where(m => m.OrderItemId == id).ExecuteAffrows();
 
                                     }
-                                    order.Items = myItems;
-                                    List<OrderSplitLists> splits = MySqlORM.DB.Select<OrderSplitLists>()
-                                                                            .Where(o => o.OrderId == myOrder.Id)
-                                                                            .Where(o => o.Status >= 0).ToList();
-                                    List<OrderItems> items = MySqlORM.DB.Select<OrderItems>()
-                                                                        .Where(o => o.OrderId == myOrder.Id)
-                                                                        .Where(o => o.Status >= 0)
-                                                                        .ToList();
-                                    myOrder.Subtotal = splits.Sum(s => s.Subtotal + s.AdjustFee);
-                                    myOrder.Tax = splits.Sum(s => s.Tax);
-                                    myOrder.DeliveryFee = splits.Sum(s => s.DeliveryFee);
-                                    myOrder.ServiceFee = splits.Sum(s => s.ServiceFee);
-                                    myOrder.Tips = splits.Sum(s => s.Tips);
-                                    myOrder.Gratuity = splits.Sum(s => s.Gratuity);
-                                    myOrder.Cdp = splits.Sum(s => s.Cdp);
-                                    myOrder.Total = splits.Sum(s => s.Total);
-                                    myOrder.ItemDiscount = items.Sum(s => s.Discount);
-                                    myOrder.OrderDiscount = splits.Sum(s => s.OrderDiscount);
-                                    myOrder.ServerTag = orderListModel.Order.ServerTag;
-                                    myOrder.OperatorId = orderListModel.Order.OperatorId;
-                                    MySqlORM.DB.GetGuidRepository<OrderLists>().InsertOrUpdate(myOrder);
                                 }
+                                order.Items = myItems;
+                                List<OrderSplitLists> splits = MySqlORM.DB.Select<OrderSplitLists>()
+                                                                        .Where(o => o.OrderId == myOrder.Id)
+                                                                        .Where(o => o.Status >= 0).ToList();
+                                List<OrderItems> items = MySqlORM.DB.Select<OrderItems>()
+                                                                    .Where(o => o.OrderId == myOrder.Id)
+                                                                    .Where(o => o.Status >= 0)
+                                                                    .ToList();
+                                myOrder.Subtotal = splits.Sum(s => s.Subtotal + s.AdjustFee);
+                                myOrder.Tax = splits.Sum(s => s.Tax);
+                                myOrder.DeliveryFee = splits.Sum(s => s.DeliveryFee);
+                                myOrder.ServiceFee = splits.Sum(s => s.ServiceFee);
+                                myOrder.Tips = splits.Sum(s => s.Tips);
+                                myOrder.Gratuity = splits.Sum(s => s.Gratuity);
+                                myOrder.Cdp = splits.Sum(s => s.Cdp);
+                                myOrder.Total = splits.Sum(s => s.Total);
+                                myOrder.ItemDiscount = items.Sum(s => s.Discount);
+                                myOrder.OrderDiscount = splits.Sum(s => s.OrderDiscount);
+                                myOrder.ServerTag = orderListModel.Order.ServerTag;
+                                myOrder.OperatorId = orderListModel.Order.OperatorId;
+                                MySqlORM.DB.GetGuidRepository<OrderLists>().InsertOrUpdate(myOrder);
 
                                 List<OrderItems> mergedItems = MySqlORM.DB.Select<OrderItems>().Where(item => item.OrderId == myOrder.Id).Where(item => item.Status != (int)OrderItemStatus.Deleted).ToList();
                                 if (mergedItems.Any(i => i.Status == (int)OrderItemStatus.Submitted))
