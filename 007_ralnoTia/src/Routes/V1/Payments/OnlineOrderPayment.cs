@@ -90,7 +90,7 @@ namespace ralnoTia.Routes.V1.Payments
                                  if (payment.Tips > 0)
                                  {
                                      MySqlORM.DB.Update<OnlineOrders>()
-                                         .Set(o => o.Tips, payment.Tips)
+                                         .Set(o => o.Tips + payment.Tips)
                                          .Where(o => o.Id == payment.OrderId)
                                          .ExecuteAffrows();
                                  }
