@@ -170,10 +170,10 @@ namespace ralnoTia.Routes.V1.Payments
                             myOrderPayment.Station = int.Parse(myRequest.Headers.Get("StationID"));
                             myOrderPayment.PaymentMethod = onlineOrderPayments.PaymentMethod;
                             myOrderPayment.Tax = onlineOrderPayments.Tax;
-                            // Tips arrive in currency units and are scaled by 100 here, so 2.50
-                            // becomes 250; the "F0" format below sends that scaled value to the
-                            // terminal as a whole number with no decimals.
-                            myOrderPayment.Tips = onlineOrderPayments.Tips * 100;
+                            // Tips arrive in currency units and are stored as they arrive. The tip
+                            // sent to the terminal below is scaled by 100, so 2.50 becomes 250, and
+                            // the "F0" format sends it as a whole number with no decimals.
+                            myOrderPayment.Tips = onlineOrderPayments.Tips;
                             myOrderPayment.Cdp = onlineOrderPayments.Cdp;
                             myOrderPayment.DeliveryFee = onlineOrderPayments.DeliveryFee;
                             myOrderPayment.ServiceFee = onlineOrderPayments.ServiceFee;
@@ -224,7 +224,7 @@ namespace ralnoTia.Routes.V1.Payments
                             paras.config = config;
                             // Paid is sent as it arrived, without the scaling applied to Tips.
                             paras.Amount = myOrderPayment.Paid.ToString();
-                            paras.TipAmt = myOrderPayment.Tips.ToString("F0");
+                            paras.TipAmt = (myOrderPayment.Tips * 100).ToString("F0");
                             paras.EdcType = PaxEnums.EdcType.ALL.ToString("G").Replace('_', ' ');
                             paras.TransType = PaxEnums.TransType.SALE.ToString("G").Replace('_', ' ');
                             paras.ECRRefNum = "1";
@@ -328,8 +328,8 @@ namespace ralnoTia.Routes.V1.Payments
                 }
 
                 // The terminal's ExtData may carry the tip the customer entered on the pinpad.
-                // When present and not "0", it overrides the request tip that was multiplied by
-                // 100. An empty tag or "0" keeps that value.
+                // When present and not "0", it overrides the request tip. An empty tag or "0"
+                // keeps that value.
                 tiptag = PaxHelper.findXMl("TipAmount", myEntity.ResponseData.ExtData);
                 if (!string.IsNullOrEmpty(tiptag))
                 {
