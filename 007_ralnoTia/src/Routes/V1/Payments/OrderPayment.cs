@@ -96,6 +96,8 @@ namespace ralnoTia.Routes.V1.Payments
                             OrderPayments myEntity = new OrderPayments();
                             MySqlORM.DB.Transaction(() =>
                             {
+                                GiftCardHistories history = null;
+
                                 if (payment.Tips > 0)
                                 {
                                     MySqlORM.DB.Update<OrderLists>(payment.OrderId)
@@ -114,7 +116,7 @@ namespace ralnoTia.Routes.V1.Payments
                                         .Where(o => o.Status == (short)OrderPaymentStatus.UNVOID)
                                         .Sum(o => o.ApprovedAmount);
 
-                                    if (payAmount >= splitAmount)
+                                    if (payAmount + orderPayment.ApprovedAmount >= splitAmount)
                                     {
                                         MySqlORM.DB.Update<OrderSplitLists>()
                                             .Set(o => o.Status == (short)OrderSplittlistStatus.COMPLETE)
@@ -161,7 +163,7 @@ namespace ralnoTia.Routes.V1.Payments
                                     MySqlORM.DB.GetGuidRepository<GiftCards>()
                                         .InsertOrUpdate(myCard);
 
-                                    GiftCardHistories history = MySqlORM.DB.GetRepository<GiftCardHistories>()
+                                    history = MySqlORM.DB.GetRepository<GiftCardHistories>()
                                         .Insert(myHistory);
 
                                     orderPayment.RefNum = history.Id.ToString();
@@ -169,6 +171,14 @@ namespace ralnoTia.Routes.V1.Payments
 
                                 myEntity = MySqlORM.DB.GetGuidRepository<OrderPayments>()
                                     .Insert(orderPayment);
+
+                                if (history != null)
+                                {
+                                    MySqlORM.DB.Update<GiftCardHistories>()
+                                        .Set(h => h.PaymentId == myEntity.Id)
+                                        .Where(h => h.Id == history.Id)
+                                        .ExecuteAffrows();
+                                }
                             });
 
                             PaymentFunction.CheckPayment(orderPayment);
