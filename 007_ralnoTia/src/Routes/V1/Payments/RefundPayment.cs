@@ -60,7 +60,9 @@ namespace ralnoTia.Routes.V1.Payments
 
                         if (myPayment == null) throw new InvalidOperationException("No Payment Item!");
 
-                        if (payment.Total > myPayment.Total) throw new InvalidOperationException("Refund Amount Exceeds Payment Total!");
+                        decimal refundedTotal = MySqlORM.DB.Select<PaymentRefundLists>().Where(r => r.PaymentId == payment.Id).Sum(r => r.ApprovedAmount);
+
+                        if (payment.Total + refundedTotal > myPayment.Total) throw new InvalidOperationException("Refund Amount Exceeds Payment Total!");
 
                         PaymentResponseModel objModel = null;
                         PaymentRefundLists returnModel = null;
