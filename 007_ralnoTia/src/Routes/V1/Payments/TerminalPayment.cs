@@ -123,7 +123,7 @@ namespace ralnoTia.Routes.V1.Payments
                             orderPayment.Station = int.Parse(myRequest.Headers.Get("StationID"));
                             orderPayment.PaymentMethod = paymentDetails.PaymentMethod;
                             orderPayment.Tax = paymentDetails.Tax;
-                            orderPayment.Tips = paymentDetails.Tips * 100;
+                            orderPayment.Tips = paymentDetails.Tips;
                             orderPayment.Cdp = paymentDetails.Cdp;
                             orderPayment.Gratuity = paymentDetails.Gratuity;
                             orderPayment.DeliveryFee = paymentDetails.DeliveryFee;
@@ -177,14 +177,14 @@ namespace ralnoTia.Routes.V1.Payments
 
                             if (orderPayment.PaymentMethod != 8)
                             {
-                                myEntity.TipAmt = orderPayment.Tips.ToString("F0");
+                                myEntity.TipAmt = (orderPayment.Tips * 100).ToString("F0");
                             }
 
 
                             var input = PaxEnums.EdcType.DEBIT.ToString("G").Replace('_', ' ');
                             if (orderPayment.ExtralType == 1)
                             {
-                                myEntity.EdcType = PaxEnums.EdcType.CREDIT.ToString("G").Replace('_', ' ');
+                                input = PaxEnums.EdcType.CREDIT.ToString("G").Replace('_', ' ');
                             }
                             else { myEntity.EdcType = PaxEnums.EdcType.DEBIT.ToString("G").Replace('_', ' '); }
 
@@ -237,13 +237,12 @@ namespace ralnoTia.Routes.V1.Payments
                                         responseModel = paxProcessing(response, orderPayment);
                                         break;
                                     default:
-
-                                        break;
+                                        throw new System.InvalidOperationException("Unsupported Manufacturer!");
                                 }
                             }
                             else
                             {
-                                responseModel = null;
+                                throw new System.InvalidOperationException("Can Not Get Terminal!");
                             }
 
                             string responseBody = SerializeData(responseModel);
@@ -291,7 +290,7 @@ namespace ralnoTia.Routes.V1.Payments
                     {
                         orderPayment.Paid = orderPayment.ApprovedAmount;
                     }
-                    else if (orderPayment.ApprovedAmount < orderPayment.Paid+orderPayment.Tips/100)
+                    else if (orderPayment.ApprovedAmount < orderPayment.Paid+orderPayment.Tips)
                     {
                         orderPayment.Tips = orderPayment.ApprovedAmount - orderPayment.Paid;
                     }
