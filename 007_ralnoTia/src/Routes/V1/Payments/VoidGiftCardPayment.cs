@@ -73,6 +73,11 @@ namespace ralnoTia.Routes.V1.Payments
                                 throw new InvalidOperationException("Payment Already Voided!");
                             }
 
+                            if (myPayment.Type == (uint)ralnoTia.Enum.PaymentModes.PaymentType.Return && MySqlORM.DB.Select<GiftCardHistories>(myEntity.Id).ToOne() == null)
+                            {
+                                throw new InvalidOperationException("No Gift Card History!");
+                            }
+
                             paxResponse = null;
                             if (myPayment.PaymentMethod == (uint)ralnoTia.Enum.PaymentModes.PaymentMethod.Terminal && !string.IsNullOrEmpty(myPayment.RefNum))
                             {
@@ -148,6 +153,11 @@ namespace ralnoTia.Routes.V1.Payments
                                 paxResponse.Notes = myPayment.Notes;
 
                                 myVoid = ReturnProcessing(paxResponse, myPayment);
+                            }
+
+                            if (myVoid == null)
+                            {
+                                throw new InvalidOperationException("Void Not Processed!");
                             }
 
                             var result = SerializeData(myVoid);
