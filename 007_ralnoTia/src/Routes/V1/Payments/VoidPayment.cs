@@ -113,11 +113,13 @@ namespace ralnoTia.Routes.V1.Payments
                                         case "PAX":
                                             response = PaxProcessing(resp, orderRecord);
                                             break;
+                                        default:
+                                            throw new InvalidOperationException("Unsupported Manufacturer!");
                                     }
                                 }
                                 else
                                 {
-                                    resp = null;
+                                    throw new InvalidOperationException("Can't Connect Terminal!");
                                 }
                             }
                             #endregion
