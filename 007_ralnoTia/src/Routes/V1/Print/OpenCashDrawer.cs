@@ -33,9 +33,9 @@ namespace ralnoTia.Routes.V1.Print
             {
                 try
                 {
-                    // All lookups run on a background task, so their exceptions never reach the
-                    // catch below; the caller gets 200 even when there is no station, drawer or
-                    // printer.
+                    // All lookups run on a background task that is waited on, so their exceptions
+                    // reach the catch below and the caller gets 400 when there is no station,
+                    // drawer or printer.
                     Task.Run(() =>
                     {
                         string stationID = myRequest.Headers.Get("StationID");
@@ -86,9 +86,9 @@ namespace ralnoTia.Routes.V1.Print
                         {
                             throw new InvalidOperationException("No CashDrawer!");
                         }
-                    });
+                    }).GetAwaiter().GetResult();
 
-                    // Responds as soon as the work is queued, before any drawer command is sent.
+                    // Responds once the lookups are done, before any drawer command is sent.
                     myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK).AsText("", "text/html");
                 }
                 catch (Exception e)
