@@ -82,7 +82,10 @@ namespace ralnoTia.Routes.V1.Print
                                 {
                                     endDate = DateTime.Parse(end1[0]+" "+ TimeSpan.Parse(myStation.DayEnd));
                                 }
-                                endDate = DateTime.Parse(endDate.Date + " " + TimeSpan.Parse(myStation.DayStart));
+                                else
+                                {
+                                    endDate = endDate.Date + TimeSpan.Parse(myStation.DayStart);
+                                }
                             }
                             else
                             {
