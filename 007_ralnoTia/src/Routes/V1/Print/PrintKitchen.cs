@@ -303,6 +303,7 @@ namespace ralnoTia.Routes.V1.Print
                                 }
                                 catch (Exception)
                                 {
+                                    return;
                                 }
 
                                 var updateItem = MySqlORM.DB.Update<OrderItems>().Set(o => o.Status == 1);
