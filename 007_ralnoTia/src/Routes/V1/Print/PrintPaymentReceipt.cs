@@ -200,8 +200,8 @@ namespace ralnoTia.Routes.V1.Print
                 memoryOrder.Id = 0;
                 memoryOrder.OrderType = 0;
                 memoryOrder.TicketNum = "0";
-                memoryOrder.Subtotal = cardDetails.Price;
-                memoryOrder.Total = cardDetails.Price;
+                memoryOrder.Subtotal = cardDetails?.Price ?? myPayment.Total;
+                memoryOrder.Total = cardDetails?.Price ?? myPayment.Total;
                 memoryOrder.CreatedAt = DateTime.Now;
                 memoryOrder.OperatorId = uint.Parse(userID);
                 // The server tag is the user's name; it is null when no user matches.
@@ -210,7 +210,7 @@ namespace ralnoTia.Routes.V1.Print
                 List<OrderItems> memoryItems = new();
                 OrderItems memoryItem = new OrderItems();
                 memoryItem.ItemName = "Gift Card";
-                memoryItem.Total = cardDetails.Price;
+                memoryItem.Total = cardDetails?.Price ?? myPayment.Total;
                 memoryItem.ItemType = (sbyte)1;
                 memoryItem.ItemId = 0;
                 memoryItem.Quantity = 1;
