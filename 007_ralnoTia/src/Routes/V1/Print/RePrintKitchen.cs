@@ -43,8 +43,8 @@ namespace ralnoTia.Routes.V1.Print
                         using (StreamReader readStream = new StreamReader(receiveStream, myRequest.ContentEncoding))
                         {
                             // All loading, validation and printing runs in this background task,
-                            // so the 200 below is returned right away, and the "No Item", "No
-                            // Station" and parse exceptions thrown inside never turn into a 400
+                            // which is waited on, so the "No Item", "No Station" and parse
+                            // exceptions thrown inside reach the catch below as a 400
                             // response.
                             Task.Run(() =>
                            {
@@ -125,7 +125,7 @@ namespace ralnoTia.Routes.V1.Print
                                        }
                                    }
                                }
-                           });
+                           }).GetAwaiter().GetResult();
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK).AsText("", "text/html");
                         }
                     }
