@@ -104,7 +104,7 @@ namespace ralnoTia.Routes.V1.Setting
                         {
                             query.Set(t => t.CurrentNumber == items.CurrentNumber);
                         }
-                        if (items.ResetTime != null)
+                        if (items.ResetTime != default(DateTime))
                         {
                             query.Set(t => t.ResetTime == items.ResetTime);
                         }
