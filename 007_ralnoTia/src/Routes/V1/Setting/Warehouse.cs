@@ -176,6 +176,15 @@ namespace ralnoTia.Routes.V1.Setting
                             {
                                 MySqlORM.DB.Transaction(() =>
                                 {
+                                    var old = MySqlORM.DB.Select<SettingWarehouseLists>().Where(ul => ul.Id == items.Id).ToOne();
+                                    if (old != null)
+                                    {
+                                        if (old.Type == 1) //入库
+                                            MySqlORM.DB.Update<Entity.Menus.MenuItems>().Set(item => item.Quantity - old.Quantity).Where(item => item.Id == old.ItemId).ExecuteAffrows();
+                                        if (old.Type == 2) //出库
+                                            MySqlORM.DB.Update<Entity.Menus.MenuItems>().Set(item => item.Quantity + old.Quantity).Where(item => item.Id == old.ItemId).ExecuteAffrows();
+                                    }
+
                                     var LISTS = MySqlORM.DB.GetGuidRepository<SettingWarehouseLists>().InsertOrUpdate(items);
 
                                     if (items.Type == 1) //入库
