@@ -69,7 +69,7 @@ namespace ralnoTia.Routes.V1.Table
                     {
                         string jsonData = reader.ReadToEnd();
                         ZoneTables z = Newtonsoft.Json.JsonConvert.DeserializeObject<ZoneTables>(jsonData);
-                        int count = MySqlORM.DB.Update<ZoneTables>().SetSource(z).ExecuteAffrows();
+                        int count = z.Id == 0 ? MySqlORM.DB.Insert<ZoneTables>(z).ExecuteAffrows() : MySqlORM.DB.Update<ZoneTables>().SetSource(z).ExecuteAffrows();
                         string outputData = SerializeData(count);
                         myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                         GZipResponse(outputData, myRequest, myResponse);
