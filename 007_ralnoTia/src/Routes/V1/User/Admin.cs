@@ -128,6 +128,15 @@ namespace ralnoTia.Routes.V1.User
                         {
                             newAdmin.Password = Encrypt.EncryptPwd(items.Password, newAdmin.Salt);
                         }
+                        else
+                        {
+                            var existing = MySqlORM.DB.Queryable<AdminList>().Where(ul => ul.Id == newAdmin.Id).ToOne();
+                            if (existing != null)
+                            {
+                                newAdmin.Salt = existing.Salt;
+                                newAdmin.Password = existing.Password;
+                            }
+                        }
 
                         var admin = MySqlORM.DB.GetGuidRepository<AdminList>().InsertOrUpdate(newAdmin);
                         var returnValue = SerializeData(admin);
