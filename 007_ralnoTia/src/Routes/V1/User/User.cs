@@ -170,6 +170,15 @@ namespace ralnoTia.Routes.V1.User
                         {
                             user.Password = Encrypt.EncryptPwd(items.Password, user.Salt);
                         }
+                        else
+                        {
+                            var existingUser = MySqlORM.DB.Select<UserList>().Where(ul => ul.Id == user.Id).ToOne();
+                            if (existingUser != null)
+                            {
+                                user.Salt = existingUser.Salt;
+                                user.Password = existingUser.Password;
+                            }
+                        }
 
                         MySqlORM.DB.Transaction(() =>
                         {
