@@ -287,16 +287,16 @@ namespace ralnoTia.Service
                     try
                     {
                         var scriptContent = GetScriptContent(sqlResource);
-                        // Statement errors are caught and logged inside, so a script with failing
-                        // statements is still recorded as Executed.
+                        // Statement errors other than the non-critical codes are rethrown, so such a
+                        // script is not recorded as Executed.
                         ExecuteScriptContent(connection, scriptContent, scriptName);
                         RecordScriptExecution(connection, scriptName);
                         Console.WriteLine($"Successfully executed script: {scriptName}");
                     }
                     catch (MySqlException ex)
                     {
-                        // Only errors that escape ExecuteScriptContent get here, such as a failure
-                        // while recording.
+                        // Errors that escape ExecuteScriptContent get here, such as a failing
+                        // statement or a failure while recording.
                         HandleScriptExecutionError(ex, connection, scriptName);
                     }
                     catch (System.Exception ex)
@@ -310,6 +310,10 @@ namespace ralnoTia.Service
             }
             return (_skippedScripts.Count == 0, _skippedScripts);
         }
+        // MySQL codes for table exists, unknown column, duplicate column, duplicate key name
+        // and duplicate entry; these mean the change is already there, so the script is marked
+        // as done.
+        private static readonly int[] nonCriticalErrors = { 1050, 1054, 1060, 1061, 1062 };
         private void ExecuteScriptContent(MySqlConnection connection, string scriptContent, string scriptName)
         {
             // A plain split on ';' also cuts semicolons inside string literals or procedure bodies
@@ -331,17 +335,15 @@ namespace ralnoTia.Service
                     {
                         LogWarning($"Error executing command in script {scriptName}: {ex.Message}");
                         LogWarning($"Problematic command: {trimmedCommand}");
-                        // Continue executing the rest of the script
+                        if (!nonCriticalErrors.Contains(ex.Number))
+                            throw;
+                        // Continue executing the rest of the script after a non-critical error
                     }
                 }
             }
         }
         private void HandleScriptExecutionError(MySqlException ex, MySqlConnection connection, string scriptName)
         {
-            // MySQL codes for table exists, unknown column, duplicate column, duplicate key name
-            // and duplicate entry; these mean the change is already there, so the script is marked
-            // as done.
-            int[] nonCriticalErrors = { 1050, 1054, 1060, 1061, 1062 };
             if (nonCriticalErrors.Contains(ex.Number))
             {
                 LogWarning($"Non-critical error in script {scriptName}: {ex.Message}");
