@@ -27,6 +27,7 @@ namespace ralnoTia.Service
                     {
                         try
                         {
+                            connection = null;
                             connection = listener.Accept();
                             // Connections are keyed by remote endpoint text; a repeated key makes
                             // Add throw.
@@ -39,9 +40,9 @@ namespace ralnoTia.Service
                         }
                         catch (Exception e)
                         {
-                            // Rethrowing here ends the accept loop on the pool thread, after which
-                            // no more terminals are accepted.
-                            throw new InvalidOperationException(e.Message);
+                            // A failed accept or registration drops that connection and the loop
+                            // goes on accepting terminals.
+                            if (connection != null) connection.Dispose();
                         }
                     }
                 }));
