@@ -458,8 +458,8 @@ namespace ralnoTia.Service
                     if (receiptPrinter != null)
                     {
                         // If the receiptList option is absent, Find returns null and .Value
-                        // throws. The catch below then skips all remaining printing, but the
-                        // status updates after it still run.
+                        // throws. The catch below then logs it and skips all remaining printing
+                        // and the status updates after it.
                         var rlistValue = SettingListCache.SettingConfigOptions.Find(c =>
                             c.Title.ToLower() == "receiptList".ToLower()).Value;
                         var rlist = rlistValue.Split(',');
@@ -702,12 +702,13 @@ namespace ralnoTia.Service
                         update.ExecuteAffrows();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // ignored
+                    LogRecorder.WriteLog(ex.Message);
+                    return;
                 }
 
-                // This runs outside the try, so items are marked sent even when printing failed.
+                // This runs outside the try and is reached only when printing did not fail.
                 var niesDt = MySqlORM.DB.Update<OrderItems>().Set(o => o.Status == 1);
                 niesDt.Where(o => o.OrderId == myOrder.Id);
                 niesDt.Where(item => item.Status == 0);
