@@ -9,8 +9,8 @@ namespace ralnoTia.ViewModel
     public class NotifyIconViewModel
     {
         /// <summary>
-        /// The command is enabled only while the main window is hidden; its action is empty, so
-        /// running it has no effect.
+        /// The command is enabled while the main window is hidden or closed; its action is empty,
+        /// so running it has no effect.
         /// </summary>
         public ICommand ShowWindowCommand
         {
@@ -19,7 +19,7 @@ namespace ralnoTia.ViewModel
                 // reads.
                 return new DelegateCommand
                 {
-                    CanExecuteFunc = () => Application.Current.MainWindow.Visibility == Visibility.Hidden,
+                    CanExecuteFunc = () => Application.Current.MainWindow == null || Application.Current.MainWindow.Visibility == Visibility.Hidden,
                     CommandAction = () =>
                     {
                     }
@@ -34,8 +34,6 @@ namespace ralnoTia.ViewModel
         {
             get
             {
-                // The window is closed rather than hidden, so the enable check of the show command
-                // cannot see it again.
                 return new DelegateCommand
                 {
                     CommandAction = () => Application.Current.MainWindow.Close(),
