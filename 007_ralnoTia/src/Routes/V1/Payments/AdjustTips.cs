@@ -97,13 +97,15 @@ namespace ralnoTia.Routes.V1.Payments
                                         case "PAX":
                                             paxProcessing(Response);
                                             break;
+                                        default:
+                                            throw new InvalidOperationException("Unsupported Manufacturer!");
                                     }
 
                                     tt = Response;
                                 }
                                 else
                                 {
-                                    tt = null;
+                                    throw new InvalidOperationException("Can Not Get Terminal!");
                                 }
                             }
                             else

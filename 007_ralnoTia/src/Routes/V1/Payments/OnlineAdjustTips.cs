@@ -104,11 +104,13 @@ namespace ralnoTia.Routes.V1.Payments
                                         case "PAX":
                                             paxProcessing(cls);
                                             break;
+                                        default:
+                                            throw new InvalidOperationException("Unsupported Manufacturer!");
                                     }
                                 }
                                 else
                                 {
-                                    cls = null;
+                                    throw new InvalidOperationException("Can Not Get Terminal!");
                                 }
                                 
                             } else

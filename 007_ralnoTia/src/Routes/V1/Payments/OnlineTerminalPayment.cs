@@ -250,20 +250,21 @@ namespace ralnoTia.Routes.V1.Payments
                                 myEntity.OperatorId = uint.Parse(uid);
 
 
-                                // Only "PAX" results are processed and stored. For any other
-                                // manufacturer, or a null terminal, the response body is the
-                                // serialization of null, still with status OK.
+                                // Only "PAX" results are processed and stored. Any other
+                                // manufacturer, or a null terminal, answers BadRequest.
                                 switch (config.Manufacturer)
                                 {
 
                                     case "PAX":
                                         myConsoleResults = paxProcessing(myEntity, myOrderPayment);
                                         break;
+                                    default:
+                                        throw new InvalidOperationException("Unsupported Manufacturer!");
                                 }
                             }
                             else
                             {
-                                myConsoleResults = null;
+                                throw new InvalidOperationException("Can Not Get Terminal!");
                             }
 
                             string jsonString;

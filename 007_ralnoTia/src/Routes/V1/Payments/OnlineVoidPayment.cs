@@ -93,11 +93,13 @@ namespace ralnoTia.Routes.V1.Payments
                                         case "PAX":
                                             paymentVoids = paxProcessing(responseModel, myEntity);
                                             break;
+                                        default:
+                                            throw new InvalidOperationException("Unsupported Manufacturer!");
                                     }
                                 }
                                 else
                                 {
-                                    responseModel = null;
+                                    throw new InvalidOperationException("Can't Connect Terminal!");
                                 }
                             }
                             else

@@ -122,11 +122,13 @@ namespace ralnoTia.Routes.V1.Payments
                                     case "PAX":
                                         returnModel = paxProcessing(objModel);
                                         break;
+                                    default:
+                                        throw new InvalidOperationException("Unsupported Manufacturer!");
                                 }
                             }
                             else
                             {
-                                objModel = null;
+                                throw new InvalidOperationException("Can Not Get Terminal!");
                             }
                         }
                         else
