@@ -313,6 +313,7 @@ namespace ralnoTia.Routes.V1.Menus
                                     catch (Exception ex)
                                     {
                                         error = ex.Message;
+                                        throw;
                                     }
                                 });
                             }
