@@ -172,6 +172,15 @@ namespace ralnoTia.Routes.V1.User
                             {
                                 drive.Password = ralnoTia.Common.Encrypt.EncryptPwd(items.Password, drive.Salt);
                             }
+                            else
+                            {
+                                var existing = MySqlORM.DB.Select<DriverList>().Where(d => d.Id == drive.Id).ToOne();
+                                if (existing != null)
+                                {
+                                    drive.Salt = existing.Salt;
+                                    drive.Password = existing.Password;
+                                }
+                            }
 
                             var drives = MySqlORM.DB.GetGuidRepository<DriverList>().InsertOrUpdate(drive);
                             string jsonStr = SerializeData(drives);
