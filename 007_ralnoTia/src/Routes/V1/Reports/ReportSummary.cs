@@ -248,9 +248,8 @@ namespace ralnoTia.Routes.V1.Reports
                     {
                         cashTotal += op.Where(p => p.OrderId == order.Id).Where(p => p.PaymentMethod == (byte)PaymentMethod.Cash).Sum(gratuityForIndividual);
                         creditCardTotal += op.Where(p => p.OrderId == order.Id).Where(p => p.PaymentMethod == (byte)PaymentMethod.CreditCard).Sum(gratuityForIndividual);
-                        // The CDP setting must exist. If it does not, cdpConfig is null and the
-                        // request fails with 400.
-                        if (cdpConfig.Option == "true")
+                        // A missing CDP setting counts as off.
+                        if (cdpConfig != null && cdpConfig.Option == "true")
                         {
                             //CDP is already in DB
                             //Non-credit-card payments are summed directly from their CDP
