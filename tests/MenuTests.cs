@@ -38,6 +38,7 @@ public class MenuTests
         var items = (await Group(g))["CategoryLists"].Single(x => (uint)x["Id"] == c)["Items"];
         Assert.Equal(i, (uint)items.Single()["Id"]);
         Assert.Equal(m1, (uint)items.Single()["Modifies"].Single()["Id"]);
+        Assert.Equal(i, (uint)(await Call("GET", "v1/menus/category/" + c))["Items"].Single()["Id"]);
     }
 
     [Fact]

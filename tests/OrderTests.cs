@@ -82,6 +82,26 @@ public class OrderTests
     }
 
     [Fact]
+    public async Task EmptiedSplit_KeepsItemsSharedWithOtherSplits()
+    {
+        var order = await Call("POST", "v1/orders/orderlist", Order("Soup"));
+        uint id = (uint)order["Order"]["Id"], item = (uint)order["Items"][0]["Id"];
+        await Call("POST", "v1/orders/ordersplit", new[] { 1, 2 }.Select(n => new { OrderId = id, Total = 5, SplitItemLists = new[] { new { OrderId = id, OrderItemId = item, Quantity = 1 } } }));
+        var splits = await Call("GET", "v1/orders/ordersplit/" + id);
+        await Call("POST", "v1/orders/ordersplittedlist", new { Order = new { Id = id }, OrderSplit = splits[0] });
+        Assert.Equal(new[] { "Soup1" }, Names(await Call("GET", "v1/orders/ordersplittedlist/" + id + "/" + splits[1]["Id"])));
+    }
+
+    [Fact]
+    public async Task OrderLocker_UnlockLetsAnotherTillLock()
+    {
+        uint id = (uint)(await Call("POST", "v1/orders/orderlist", Order("Soup")))["Order"]["Id"];
+        Assert.Equal(1, (int)await Call("PUT", "v1/orders/orderlocker/" + id + "/A/1"));
+        Assert.Equal(1, (int)await Call("PUT", "v1/orders/orderlocker/" + id + "/A/0"));
+        Assert.Equal(1, (int)await Call("PUT", "v1/orders/orderlocker/" + id + "/B/1"));
+    }
+
+    [Fact]
     public async Task MergeOrders_MovesItemsToMaster_ClosesSlave()
     {
         var master = await Call("POST", "v1/orders/orderlist", Order("Soup"));
@@ -109,6 +129,7 @@ public class OrderTests
     {
         uint id = (uint)(await Call("POST", "v1/orders/orderlist", Order("Soup")))["Order"]["Id"];
         await Call("POST", "v1/orders/orderqueues", new { OrderId = id, DisplayerId = 1, TicketNum = "7", Status = 0 });
+        Assert.Contains(await Call("GET", "v1/orders/orderqueues"), q => (uint)q["OrderId"] == id);
         Assert.Equal("1", (string)await Call("PUT", "v1/orders/orderqueues", new { OrderId = id, Status = 1 }));
         Assert.Equal(1, (int)(await Call("GET", "v1/orders/orderqueues/" + id))["Status"]);
         Assert.Equal(1, (int)await Call("DELETE", "v1/orders/orderqueues/" + id));

@@ -87,6 +87,16 @@ public class PaymentTests
     }
 
     [Fact]
+    public async Task CashPayment_CoveringItsSplit_CompletesTheSplit()
+    {
+        uint order = Order(8);
+        uint split = (uint)DB.Insert(new OrderSplitLists { OrderId = order, Amount = 8, Total = 8 }).ExecuteIdentity();
+        var (code, body) = await Send("POST", "v1/payments/orderpayment", new { OrderId = order, SplitId = split, Type = 1, PaymentMethod = 2, Total = 8, Paid = 8 });
+        Assert.True(code == HttpStatusCode.OK, body);
+        Assert.Equal((sbyte)1, DB.Select<OrderSplitLists>().Where(s => s.Id == split).ToOne().Status);
+    }
+
+    [Fact]
     public async Task GiftCardPayment_DebitsCardAndWritesHistory_VoidCreditsItBack()
     {
         string card = Card();
@@ -94,7 +104,7 @@ public class PaymentTests
         uint id = (uint)JToken.Parse((await Pay(order, 3, 10, 0, card)).Item2)["Id"];
         Assert.Equal(40m, DB.Select<GiftCards>().Where(c => c.Card == card).ToOne().Amount);
         var history = DB.Select<GiftCardHistories>().Where(h => h.Card == card).ToOne();
-        Assert.Equal((10m, 40m, (uint?)order), (history.Amount, history.Balance, history.OrderId));
+        Assert.Equal((10m, 40m, (uint?)order, (uint?)id), (history.Amount, history.Balance, history.OrderId, history.PaymentId));
         Assert.Equal((HttpStatusCode.BadRequest, "Gift Card Amount Error!"), await Pay(order, 3, 41, 0, card));
         var (code, body) = await Send("PUT", "v1/payments/voidgiftcardpayment", new { PaymentId = id });
         Assert.True(code == HttpStatusCode.OK, body);
@@ -117,6 +127,9 @@ public class PaymentTests
         var (code, body) = await Send("PUT", "v1/payments/voidgiftcardpayment", new { history.Id, PaymentId = id });
         Assert.True(code == HttpStatusCode.OK, body);
         Assert.Equal((50m, -1, -1), (DB.Select<GiftCards>().Where(c => c.Id == card.Id).ToOne().Amount, (int)DB.Select<GiftCardHistories>().Where(h => h.Id == history.Id).ToOne().Status, (int)Payment(id).Status));
+        uint unloaded = (uint)JToken.Parse((await Send("POST", "v1/payments/orderpayment", new { OrderId = order, Type = 2, PaymentMethod = 2, Total = 20, Paid = 20 })).Item2)["Id"];
+        Assert.Equal((HttpStatusCode.BadRequest, "No Gift Card History!"), await Send("PUT", "v1/payments/voidgiftcardpayment", new { PaymentId = unloaded }));
+        Assert.Equal(1, (int)Payment(unloaded).Status);
     }
 
     [Fact]
@@ -135,6 +148,8 @@ public class PaymentTests
         uint order = Order(5);
         Assert.Equal((HttpStatusCode.BadRequest, "DECLINE"), await Send("POST", "v1/payments/terminalpayment/" + station, new { OrderId = order, Type = 1, PaymentMethod = 1, Paid = 0, Total = 5 }));
         Assert.False(DB.Select<OrderPayments>().Where(p => p.OrderId == order).Any());
+        uint other = (uint)DB.Insert(new SettingStationLists { Name = "PaymentTests", Terminal = (uint)DB.Insert(new SettingTerminalLists { Name = "PaymentTestsOther", Ip = "127.0.0.1", Port = "10011", Manufacturer = "Other", CommunicationType = "tcp", TimeOut = "60000", MID = "880000000001" }).ExecuteIdentity() }).ExecuteIdentity();
+        Assert.Equal((HttpStatusCode.BadRequest, "Can Not Get Terminal!"), await Send("POST", "v1/payments/terminalpayment/" + other, new { OrderId = order, Type = 1, PaymentMethod = 1, Paid = 5, Total = 5 }, other));
     }
 
     [Fact]
@@ -145,6 +160,7 @@ public class PaymentTests
         var (code, body) = await Send("POST", "v1/payments/refundpayment", new { Id = id, OrderId = order, Total = 5 });
         Assert.Equal(HttpStatusCode.OK, code);
         Assert.Equal(5m, (decimal)JToken.Parse(body)["ApprovedAmount"]);
+        Assert.Equal((HttpStatusCode.BadRequest, "Refund Amount Exceeds Payment Total!"), await Send("POST", "v1/payments/refundpayment", new { Id = id, OrderId = order, Total = 16 }));
         var @void = new { Id = id, OrderId = order, Terminal = terminal };
         Assert.Equal(HttpStatusCode.OK, (await Send("PUT", "v1/payments/voidpayment", @void)).Item1);
         Assert.Equal((-1, 0), ((int)Payment(id).Status, Status(order)));
@@ -212,6 +228,15 @@ public class PaymentTests
         Assert.Equal((-1, 0m, (string)null, 12m), ((int)OnlinePayment(id).Status, Online(order).Tips, Online(order).Payid, Voided(id)));
         Assert.Equal((HttpStatusCode.OK, "1"), await Send("DELETE", "v1/orders/onlineorderpayment/" + id, null));
         Assert.Null(OnlinePayment(id));
+    }
+
+    [Fact]
+    public async Task OnlineCashPayments_AddTheirTipsToTheOrder()
+    {
+        uint order = OnlineOrder();
+        foreach (decimal tip in new[] { 2m, 3m })
+            Assert.Equal(HttpStatusCode.OK, (await Send("POST", "v1/payments/onlineorderpayment", new { OrderId = order, Type = 1, PaymentMethod = 2, Total = 5, Paid = 5 + tip, Tips = tip })).Item1);
+        Assert.Equal(5m, Online(order).Tips);
     }
 
     [Fact]

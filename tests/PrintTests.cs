@@ -183,6 +183,7 @@ public class PrintTests
         Assert.Equal(HttpStatusCode.OK, (await Send("POST", "v1/print/printertest/Receipt", "")).Item1);
         Pdf(since, t => t.Trim() == "Receipt");
         Assert.Equal((HttpStatusCode.OK, ""), await Send("POST", "v1/print/opencashdrawer", ""));
+        Assert.Equal(HttpStatusCode.BadRequest, (await Send("POST", "v1/print/opencashdrawer", "", bare)).Item1);
         uint id = Order("Rice", 2);
         Assert.Equal((HttpStatusCode.BadRequest, "No Printer!"), await Send("POST", "v1/print/printreceipt", new { PaymentMethod = 2, PaymentType = 1, SplitId = 0, OrderId = id, PaymentId = 0 }, bare));
     }
@@ -204,6 +205,7 @@ public class PrintTests
         await Printed("POST", $"v1/print/reprintkitchen/{id}", "", "Resend", "KITCHEN-" + M, "Tofu" + M);
         uint item = DB.Select<OrderItems>().Where(i => i.OrderId == id).First().Id;
         await Printed("POST", $"v1/print/printvoiditem/{id}", new[] { new { OrderItemId = item, Quantity = 2, Notes = "Burnt" + M } }, "VOIDITEM-" + M, "2x Tofu" + M, "Burnt" + M);
+        Assert.Equal((HttpStatusCode.BadRequest, "No Item need Send Now!"), await Send("POST", $"v1/print/reprintkitchen/{Order("Unsent", 1)}", ""));
     }
 
     [Fact]
@@ -256,6 +258,7 @@ public class PrintTests
             .Set(o => o.CreatedAt, day.AddHours(12)).Set(o => o.UpdatedAt, day.AddHours(12)).Where(o => o.Id == id).ExecuteAffrows();
         await Send("GET", "v1/common/initcache", null);
         await Printed("POST", "v1/print/printdriverreport", new { StartDate = $"{day:yyyy-MM-dd}", EndDate = $"{day:yyyy-MM-dd}", PaymentMethod = "2", OperatorId = driver.ToString() }, "Delivery Fee Report", "Operator:D" + M, "$4.50");
+        await Printed("POST", "v1/print/printdriverreport", new { StartDate = $"{day.AddDays(-1):yyyy-MM-dd} 00:00:00", EndDate = $"{day:yyyy-MM-dd} 23:59:59", PaymentMethod = "2", OperatorId = driver.ToString() }, $"Start Date:{day.AddDays(-1):MM/dd/yyyy}", "Operator:D" + M, "$4.50");
         await Printed("GET", $"v1/print/printplatformreport/filter?startDate={day:yyyy-MM-dd}&endDate={day:yyyy-MM-dd}", null, "Platform Report", "P" + M, "$30.00");
         uint batch = (uint)DB.Insert(new BatchHistories { OperatorId = 1 }).ExecuteIdentity();
         DB.Insert(new OrderPayments { OrderId = id, PaymentMethod = 1, Type = 1, Status = 1, Paid = 30, ApprovedAmount = 30, BatchId = batch }).ExecuteAffrows();

@@ -9,6 +9,7 @@ using ralnoTia.Common;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Entity.Order;
+using ralnoTia.Entity.Setting;
 using Xunit;
 
 [Collection("Server")]
@@ -81,15 +82,36 @@ public class SettingTests
         await Ok("PUT", "v1/table/cleartable/" + table["Id"], new[] { order.Id });
         Assert.Null(MySqlORM.DB.Select<OrderLists>().Where(o => o.Id == order.Id).ToOne().TableId);
         Assert.Equal(0, (int)(await Ok("GET", "v1/table/zonetable/" + table["Id"]))["Status"]);
+        Assert.Equal(1, (int)await Ok("POST", "v1/table/zonetable", new { Name = "P2", ZoneId = zone["Id"], Status = 1 }));
     }
 
     [Fact]
     public async Task Customer_FoundByPhone_ReservationListed()
     {
-        await Ok("POST", "v1/orders/customer", new { Name = "Bob", Phone = "555" + tag });
+        var bob = await Ok("POST", "v1/orders/customer", new { Name = "Bob", Phone = "555" + tag });
         Assert.Equal("Bob", (string)(await Ok("GET", "v1/orders/customer/1/10/filter?phone=555" + tag))["List"].Single()["Name"]);
+        await Ok("PUT", "v1/orders/customer/" + bob["Id"], new { Name = "Rob", Phone = "555" + tag });
+        Assert.Equal("Rob", (string)(await Ok("GET", "v1/orders/customer/1/10/filter?phone=555" + tag))["List"].Single()["Name"]);
         var reservation = await Ok("POST", "v1/common/customerreservation", new { Name = "Bob", Phone = "555" + tag, Adult = 4, ReserveTime = DateTime.Now });
         Assert.Contains(await Ok("GET", "v1/common/customerreservation/filter?phone=555" + tag), x => (int)x["Id"] == (int)reservation["Id"]);
+    }
+
+    [Fact]
+    public async Task Ticket_PutOfOnlyANumber_KeepsResetTime()
+    {
+        var ticket = MySqlORM.DB.Select<SettingTickets>().ToOne();
+        await Ok("PUT", "v1/setting/ticket", new { ticket.Id, ticket.InitNumber });
+        Assert.Equal(ticket.ResetTime, MySqlORM.DB.Select<SettingTickets>().ToOne().ResetTime);
+    }
+
+    [Fact]
+    public async Task Warehouse_RowPostedAgain_CountsItsQuantityOnce()
+    {
+        var item = MySqlORM.DB.GetRepository<MenuItems>().Insert(new MenuItems { Name = "Flour" + tag });
+        await Ok("POST", "v1/setting/warehouse", new[] { new { ItemId = item.Id, Quantity = 5, Type = 1 } });
+        var row = MySqlORM.DB.Select<SettingWarehouseLists>().Where(w => w.ItemId == item.Id).ToOne();
+        await Ok("POST", "v1/setting/warehouse", new[] { new { row.Id, ItemId = item.Id, Quantity = 7, Type = 1 } });
+        Assert.Equal(7, MySqlORM.DB.Select<MenuItems>().Where(m => m.Id == item.Id).ToOne().Quantity);
     }
 
     [Fact]
@@ -109,6 +131,9 @@ public class SettingTests
         await Ok("PUT", "v1/common/giftcard/" + card["Id"], new { GiftCard = new { Id = card["Id"], Card = "GC" + tag, Amount = 20 }, GiftCardHistory = new { Type = 2, CardId = card["Id"] } });
         Assert.Equal(70m, (decimal)(await Ok("GET", "v1/common/giftcard/" + card["Id"]))["Amount"]);
         Assert.Equal(new[] { 50m, 70m }, (await Ok("GET", "v1/common/giftcardhistory/filter?card=GC" + tag)).Select(h => (decimal)h["Balance"]).OrderBy(b => b));
+        await Ok("POST", "v1/common/giftcard", new { Card = "GC" + tag, Amount = 5 });
+        Assert.Equal((75m, 1L), ((decimal)(await Ok("GET", "v1/common/giftcard/" + card["Id"]))["Amount"], MySqlORM.DB.Select<GiftCards>().Where(c => c.Card == "GC" + tag).Count()));
+        Assert.All(MySqlORM.DB.Select<GiftCardHistories>().Where(h => h.Card == "GC" + tag).ToList(), h => Assert.Equal((uint)card["Id"], h.CardId ?? 0));
         var stock = await Ok("POST", "v1/common/giftcardlist", new { Title = "$25", Amount = 25, Price = 20 });
         Assert.Contains(await Ok("GET", "v1/common/giftcardlist"), s => (uint)s["Id"] == (uint)stock["Id"]);
     }
