@@ -117,8 +117,8 @@ namespace ralnoTia.Routes.V1.Common
                     {
                         GiftCardLists parameter = new GiftCardLists();
                         parameter.Id = uint.Parse(data["id"]);
-                        int IsSuccess = MySqlORM.DB.Delete<GiftCardLists>().Where(parameter).ExecuteAffrows();
-                        var Item = SerializeData(IsSuccess);
+                        int deletedCount = MySqlORM.DB.Delete<GiftCardLists>().Where(parameter).ExecuteAffrows();
+                        var Item = SerializeData(deletedCount);
                         myResponse.WithContentType("application/json");
                         myResponse.WithCORS();
                         myResponse.WithCode(HttpStatusCode.OK);

@@ -128,12 +128,12 @@ namespace ralnoTia.Routes.V1.Common
                         {
                             Languages entitie = new Languages();
                             entitie.Id = uint.Parse(data["id"]);
-                            var modelList = MySqlORM.DB.Delete<Languages>().Where(entitie).ExecuteAffrows();
+                            var deletedCount = MySqlORM.DB.Delete<Languages>().Where(entitie).ExecuteAffrows();
                             CommonCache.Rest();
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(System.Net.HttpStatusCode.OK);
-                            GZipResponse(SerializeData(modelList), myRequest, myResponse);
+                            GZipResponse(SerializeData(deletedCount), myRequest, myResponse);
                         }
                     }
                 }

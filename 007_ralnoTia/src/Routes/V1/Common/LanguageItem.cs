@@ -121,8 +121,8 @@ namespace ralnoTia.Routes.V1.Common
                     {
                         LanguageList parameter = new LanguageList();
                         parameter.Id = uint.Parse(data["id"]);
-                        int IsSuccess = MySqlORM.DB.Delete<LanguageList>().Where(parameter).ExecuteAffrows();
-                        var Item = SerializeData(IsSuccess);
+                        int deletedCount = MySqlORM.DB.Delete<LanguageList>().Where(parameter).ExecuteAffrows();
+                        var Item = SerializeData(deletedCount);
                         CommonCache.Rest();
                         myResponse.WithContentType("application/json");
                         myResponse.WithCORS();

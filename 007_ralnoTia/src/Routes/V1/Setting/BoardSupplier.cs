@@ -126,12 +126,12 @@ namespace ralnoTia.Routes.V1.Setting
                         {
                             BoardSuppliers entitie = new BoardSuppliers();
                             entitie.Id = uint.Parse(data["id"]);
-                            var modelList = MySqlORM.DB.Delete<BoardSuppliers>().Where(entitie).ExecuteAffrows();
+                            var deletedCount = MySqlORM.DB.Delete<BoardSuppliers>().Where(entitie).ExecuteAffrows();
                             InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(System.Net.HttpStatusCode.OK);
-                            GZipResponse(SerializeData(modelList), myRequest, myResponse);
+                            GZipResponse(SerializeData(deletedCount), myRequest, myResponse);
                         }
                     }
                 }

@@ -214,9 +214,9 @@ namespace ralnoTia.Routes.V1.Setting
                             SettingCashHistory model_delete = new SettingCashHistory();
                             model_delete.Id = uint.Parse(data["id"]);
 
-                            var filters = MySqlORM.DB.Delete<SettingCashHistory>().Where(model_delete).ExecuteAffrows();
+                            var deletedCount = MySqlORM.DB.Delete<SettingCashHistory>().Where(model_delete).ExecuteAffrows();
 
-                            string result = SerializeData(filters);
+                            string result = SerializeData(deletedCount);
 
                             //reset InitCacheList
                             InitCacheList.InitSetting();

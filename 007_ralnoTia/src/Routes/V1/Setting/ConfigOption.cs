@@ -113,8 +113,8 @@ namespace ralnoTia.Routes.V1.Setting
                         {
                             var id = new SettingConfigOptions();
                             id.Id = UInt32.Parse(data["id"]);
-                            var insertedrecord = DB.Delete<SettingConfigOptions>().Where(id).ExecuteAffrows();
-                            var response = SerializeData(insertedrecord);
+                            var deletedCount = DB.Delete<SettingConfigOptions>().Where(id).ExecuteAffrows();
+                            var response = SerializeData(deletedCount);
                             InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(response, myRequest, myResponse);

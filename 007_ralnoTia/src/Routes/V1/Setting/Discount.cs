@@ -106,8 +106,8 @@ namespace ralnoTia.Routes.V1.Setting
                         {
                             var where = new SettingDiscountLists();
                             where.Id = UInt32.Parse(data["id"]);
-                            var insertedrecord = DB.Delete<SettingDiscountLists>().Where(where).ExecuteAffrows();
-                            var response = SerializeData(insertedrecord);
+                            var deletedCount = DB.Delete<SettingDiscountLists>().Where(where).ExecuteAffrows();
+                            var response = SerializeData(deletedCount);
                             InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(response, myRequest, myResponse);

@@ -105,8 +105,8 @@ namespace ralnoTia.Routes.V1.Setting
                         {
                             var where = new SettingDistanceFee();
                             where.Id = Int32.Parse(data["id"]);
-                            var insertedrecord = DB.Delete<SettingDistanceFee>().Where(where).ExecuteAffrows();
-                            var response = SerializeData(insertedrecord);
+                            var deletedCount = DB.Delete<SettingDistanceFee>().Where(where).ExecuteAffrows();
+                            var response = SerializeData(deletedCount);
                             InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(response, myRequest, myResponse);

@@ -146,9 +146,9 @@ namespace ralnoTia.Routes.V1.Setting
                             SettingKioskImages model_delete = new SettingKioskImages();
                             model_delete.Id = uint.Parse(data["id"]);
 
-                            var filters = MySqlORM.DB.Delete<SettingKioskImages>().Where(model_delete).ExecuteAffrows();
+                            var deletedCount = MySqlORM.DB.Delete<SettingKioskImages>().Where(model_delete).ExecuteAffrows();
 
-                            string result = SerializeData(filters);
+                            string result = SerializeData(deletedCount);
 
                             //reset InitCacheList
                             InitCacheList.InitSetting();

@@ -138,9 +138,9 @@ namespace ralnoTia.Routes.V1.Setting
 
                             // Where(del) filters on the entity's primary key. The response is the
                             // affected row count, where 0 means no row had that id.
-                            var pramaterCount = MySqlORM.DB.Delete<SettingTickets>().Where(del).ExecuteAffrows();
+                            var deletedCount = MySqlORM.DB.Delete<SettingTickets>().Where(del).ExecuteAffrows();
 
-                            string returnData = SerializeData(pramaterCount);
+                            string returnData = SerializeData(deletedCount);
 
                             //重新加载 单据规则        
                             InitCacheList.InitSetting();

@@ -214,9 +214,9 @@ namespace ralnoTia.Routes.V1.Setting
                             del.Id = uint.Parse(data["id"].ToString());
                             // The response carries the number of deleted rows, where 0 means no
                             // tip option had this id.
-                            var pramaterCount = MySqlORM.DB.Delete<SettingTipsLists>().Where(del).ExecuteAffrows();
+                            var deletedCount = MySqlORM.DB.Delete<SettingTipsLists>().Where(del).ExecuteAffrows();
 
-                            string returnData = SerializeData(pramaterCount);
+                            string returnData = SerializeData(deletedCount);
 
                             //重新加载 设置信息        
                             InitCacheList.InitSetting();

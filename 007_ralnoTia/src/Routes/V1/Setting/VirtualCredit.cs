@@ -215,9 +215,9 @@ namespace ralnoTia.Routes.V1.Setting
                             del.Id = uint.Parse(data["id"].ToString());
                             // The affected row count is returned, where 0 means no virtual credit
                             // option matched. The cache is reloaded in either case.
-                            var pramaterCount = MySqlORM.DB.Delete<SettingVirtualCredit>().Where(del).ExecuteAffrows();
+                            var deletedCount = MySqlORM.DB.Delete<SettingVirtualCredit>().Where(del).ExecuteAffrows();
 
-                            string returnData = SerializeData(pramaterCount);
+                            string returnData = SerializeData(deletedCount);
 
                             //重新加载 设置信息        
                             InitCacheList.InitSetting();
