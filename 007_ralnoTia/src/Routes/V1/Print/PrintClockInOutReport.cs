@@ -42,9 +42,9 @@ namespace ralnoTia.Routes.V1.Print
                         throw new InvalidOperationException("No Station!");
                     }
                     
-                    var wwww = myRequest.Url.Query.Remove(0, 1).ToLower();
+                    var queryString = myRequest.Url.Query.Remove(0, 1).ToLower();
                     
-                    var dict = HttpUtility.ParseQueryString(wwww);
+                    var dict = HttpUtility.ParseQueryString(queryString);
 
                     var queryParams = dict.Cast<string>().ToDictionary<string,string,string>(k => k.Trim(), v => dict[v].Trim());
 
@@ -136,7 +136,7 @@ namespace ralnoTia.Routes.V1.Print
                             {
                                 if (n.Name.ToLower() == receiptPrinter.PrinterName.Trim().ToLower())
                                 {
-                                    var abc = new ClockInOutPrintTemplate(report,
+                                    new ClockInOutPrintTemplate(report,
                                         receiptPrinter, operatorId);
                                 }
                             }

@@ -126,7 +126,7 @@ namespace ralnoTia.Routes.V1.Print
                                     {
                                         if (n.Name.ToLower() == receiptPrinter.PrinterName.Trim().ToLower())
                                         {
-                                            var abc = new DriverReportPrintTemplate(ordersList, receiptPrinter,
+                                            new DriverReportPrintTemplate(ordersList, receiptPrinter,
                                                 operators,startDate,endDate);
                                         }
                                     }

@@ -154,7 +154,7 @@ namespace ralnoTia.Routes.V1.Print
                                     {
                                         if (n.Name.ToLower() == receiptPrinter.PrinterName.Trim().ToLower())
                                         {
-                                            var abc = new SummaryReportForShiftPrintTemplate(reportSummaryModel,
+                                            new SummaryReportForShiftPrintTemplate(reportSummaryModel,
                                                 receiptPrinter, operators);
                                         }
                                     }
