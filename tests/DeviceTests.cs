@@ -30,7 +30,7 @@ public class DeviceTests
     }
 
     [Fact]
-    public async Task WeightScale_PortMissing_AnswersNoWeight()
+    public async Task WeightScale_PortMissing_AnswersBadRequest()
     {
         var started = DateTime.Now;
         Assert.Equal(HttpStatusCode.BadRequest, (await server.Send("GET", "v1/common/itemweightscale", null, server.Token)).Item1);

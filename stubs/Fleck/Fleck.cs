@@ -1,5 +1,5 @@
 // Stands in for the Fleck websocket server library (not served): only the members
-// 002_WebSocketService/WSServer.cs calls, as a small websocket server on TcpListener
+// 002_WebSocketService/src/WSServer.cs calls, as a small websocket server on TcpListener
 // (handshake, text frames both ways, ping/pong, close).
 using System;
 using System.IO;

@@ -191,15 +191,15 @@ namespace ralnoTia.PrintTemplate
 
             decimal _cdp_total = 0;
             // A missing "CDP" option counts as off. The title match ignores case.
-            var cdpBool = GlobalCache.SettingListCache.SettingConfigOptions.Find((SettingConfigOptions o) => o.Title.ToLower() == "CDP".ToLower());
-            if (cdpBool != null && cdpBool.Option == "true")
+            var cdpOption = GlobalCache.SettingListCache.SettingConfigOptions.Find((SettingConfigOptions o) => o.Title.ToLower() == "CDP".ToLower());
+            if (cdpOption != null && cdpOption.Option == "true")
             {
                 _cdp_total = orderPaymentList.Where(o => o.PaymentMethod == (int)PaymentType.CreditCard).Where(o => o.Status == (byte)OrderStatus.Completed).Sum(t => t.Paid);
 
                 // Takes the surcharge portion back out of a surcharge-inclusive credit total. With
                 // 103 paid and a Value of 3: 103 - 103/1.03 = 3.00. Value must parse as a decimal;
                 // a Value of -100 divides by zero.
-                _cdp_total = _cdp_total - (_cdp_total / (1 + decimal.Parse(cdpBool.Value) / 100));
+                _cdp_total = _cdp_total - (_cdp_total / (1 + decimal.Parse(cdpOption.Value) / 100));
                 _cdp_total = Math.Round(_cdp_total, 2, MidpointRounding.AwayFromZero);
             }
             else

@@ -709,10 +709,10 @@ namespace ralnoTia.Service
                 }
 
                 // This runs outside the try and is reached only when printing did not fail.
-                var niesDt = MySqlORM.DB.Update<OrderItems>().Set(o => o.Status == 1);
-                niesDt.Where(o => o.OrderId == myOrder.Id);
-                niesDt.Where(item => item.Status == 0);
-                niesDt.ExecuteAffrows();
+                var markFired = MySqlORM.DB.Update<OrderItems>().Set(o => o.Status == 1);
+                markFired.Where(o => o.OrderId == myOrder.Id);
+                markFired.Where(item => item.Status == 0);
+                markFired.ExecuteAffrows();
 
                 var sItems = MySqlORM.DB.Select<OrderItems>()
                     .Where(item => item.OrderId == myOrder.Id)

@@ -78,7 +78,7 @@ namespace ralnoTia.Routes.V1.Menus
                             string strData = reader.ReadToEnd();
 
                             var section = JsonConvert.DeserializeObject<MenuSections>(strData);
-                            var seject = MySqlORM.DB.GetGuidRepository<MenuSections>().InsertOrUpdate(section);
+                            var savedSection = MySqlORM.DB.GetGuidRepository<MenuSections>().InsertOrUpdate(section);
                             List<LanguageList> languageLists = new List<LanguageList>();
 
                             if (section.Language != null)
@@ -87,19 +87,19 @@ namespace ralnoTia.Routes.V1.Menus
                                 {
                                     if (lan.RefId == 0)
                                     {
-                                        lan.RefId = seject.Id;
+                                        lan.RefId = savedSection.Id;
                                     }
                                     var lanItem = MySqlORM.DB.GetGuidRepository<LanguageList>().InsertOrUpdate(lan);
                                     languageLists.Add(lanItem);
                                 }
 
-                                seject.Language = languageLists;
+                                savedSection.Language = languageLists;
                             }
 
                             InitCacheList.InitMenus();
                             InitCacheList.InitSetting();
                             InitCacheList.InitCommon();
-                            string returnData = SerializeData(seject);
+                            string returnData = SerializeData(savedSection);
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(System.Net.HttpStatusCode.OK);
@@ -132,7 +132,7 @@ namespace ralnoTia.Routes.V1.Menus
                             var curentSelction = new MenuSections();
                             curentSelction.Name = section.Name;
                             curentSelction.Status = section.Status;
-                            var seject = MySqlORM.DB.GetGuidRepository<MenuSections>().InsertOrUpdate(curentSelction);
+                            var savedSection = MySqlORM.DB.GetGuidRepository<MenuSections>().InsertOrUpdate(curentSelction);
                             List<LanguageList> languageLists = new List<LanguageList>();
 
                             if (section.Language != null)
@@ -141,19 +141,19 @@ namespace ralnoTia.Routes.V1.Menus
                                 {
                                     if (lan.RefId == 0)
                                     {
-                                        lan.RefId = seject.Id;
+                                        lan.RefId = savedSection.Id;
                                     }
                                     var lanItem = MySqlORM.DB.GetGuidRepository<LanguageList>().InsertOrUpdate(lan);
                                     languageLists.Add(lanItem);
                                 }
 
-                                seject.Language = languageLists;
+                                savedSection.Language = languageLists;
                             }
 
                             InitCacheList.InitMenus();
                             InitCacheList.InitSetting();
                             InitCacheList.InitCommon();
-                            string returnData = SerializeData(seject);
+                            string returnData = SerializeData(savedSection);
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(System.Net.HttpStatusCode.OK);

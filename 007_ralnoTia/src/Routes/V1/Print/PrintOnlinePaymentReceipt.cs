@@ -59,7 +59,7 @@ namespace ralnoTia.Routes.V1.Print
         /// </summary>
         private void PaymentReceipt(HttpListenerRequest myRequest, HttpListenerResponse myResponse, Dictionary<string, string> data, JObject myParams)
         {
-             uint evl = uint.Parse(myParams.GetValue("PaymentMethod").ToString());
+             uint paymentMethod = uint.Parse(myParams.GetValue("PaymentMethod").ToString());
              uint PaymentType = uint.Parse(myParams.GetValue("PaymentType").ToString());
              uint splitId = uint.Parse(myParams.GetValue("SplitId").ToString());
              uint orderId = uint.Parse(myParams.GetValue("OrderId").ToString());
@@ -113,7 +113,7 @@ namespace ralnoTia.Routes.V1.Print
                     myOrder.Status = 1;
                 }
                 order.Order = myOrder;
-                if (evl == Convert.ToInt32(PayMethod.Cash) || evl == Convert.ToInt32(PayMethod.Manual))
+                if (paymentMethod == Convert.ToInt32(PayMethod.Cash) || paymentMethod == Convert.ToInt32(PayMethod.Manual))
                 {
                     var paymentsResult = MySqlORM.DB.Select<OnlineOrderPayments>()
                     .Where(b => b.Type == Convert.ToInt32(OrderType.OnlineOrder))
@@ -137,7 +137,7 @@ namespace ralnoTia.Routes.V1.Print
                     }
                     order.Payments = payments;
                 }
-                if (evl == Convert.ToInt32(PayMethod.EVLCard))
+                if (paymentMethod == Convert.ToInt32(PayMethod.EVLCard))
                 {
                     var paymentsResult = MySqlORM.DB.Select<OnlineOrderPayments>()
                     .Where(b => b.Type == Convert.ToInt32(OrderType.OnlineOrder))
@@ -167,7 +167,7 @@ namespace ralnoTia.Routes.V1.Print
             }
             // A terminal profile is required only for cash receipts; other methods pass null to
             // the template.
-            if (evl == Convert.ToInt32(PayMethod.Cash))
+            if (paymentMethod == Convert.ToInt32(PayMethod.Cash))
             {
                 myTerminalProfile = MySqlORM.DB.Select<SettingTerminalLists>()
                    .Where(t => t.Id == myStation.Terminal)

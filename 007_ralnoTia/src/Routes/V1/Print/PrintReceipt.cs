@@ -25,9 +25,9 @@ namespace ralnoTia.Routes.V1.Print
         public PrintReceipt()
         {
             route = GetRoutePath(this);
-            Route.Add(route, QueuePasa, ralnoTia.Enum.ApiMethods.Method.POST.ToString());
+            Route.Add(route, HandlePrintReceipt, ralnoTia.Enum.ApiMethods.Method.POST.ToString());
         }
-        private void QueuePasa(HttpListenerRequest myRequest, HttpListenerResponse myResponse, Dictionary<string, string> data)
+        private void HandlePrintReceipt(HttpListenerRequest myRequest, HttpListenerResponse myResponse, Dictionary<string, string> data)
         {
             try
             {

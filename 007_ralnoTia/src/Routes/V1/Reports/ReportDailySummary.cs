@@ -171,24 +171,24 @@ namespace ralnoTia.Routes.V1.Reports
 
                         var orderTypes = MySqlORM.DB.Select<SystemOrderType>().Where(t => t.Status == (int)SystemOrderType.StatusCode.Active).ToList();
 
-                        Dictionary<string, List<OrderLists>> groupts = new Dictionary<string, List<OrderLists>>();
+                        Dictionary<string, List<OrderLists>> ordersByType = new Dictionary<string, List<OrderLists>>();
 
                         foreach (var orderType in orderTypes)
                         {
-                            var ordersups = orders.Where(o => o.OrderType == orderType.Scope).ToList();
+                            var typeOrders = orders.Where(o => o.OrderType == orderType.Scope).ToList();
 
-                            groupts.Add(orderType.Slug, ordersups);
+                            ordersByType.Add(orderType.Slug, typeOrders);
                         }
 
-                        foreach (var item in groupts)
+                        foreach (var item in ordersByType)
                         {
-                            var ccc = 0.0M;
+                            var paidTotal = 0.0M;
                             foreach (var order in item.Value)
                             {
-                                ccc += payments.Where(p => p.OrderId == order.Id).Sum(gratuityForIndividual);
+                                paidTotal += payments.Where(p => p.OrderId == order.Id).Sum(gratuityForIndividual);
                             }
 
-                            ret.Add(item.Key, ccc);
+                            ret.Add(item.Key, paidTotal);
                         }
 
                         foreach (var order in orders)

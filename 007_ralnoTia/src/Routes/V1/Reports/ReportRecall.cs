@@ -26,13 +26,13 @@ namespace ralnoTia.Routes.V1.Reports
             route = GetRoutePath(this);
             // The route is registered once per instance; the {query} segment carries the filter
             // parameters.
-            SimpleHttp.Route.Add(route + "/filter?{query}", ans, ApiMethods.Method.GET.ToString());
+            SimpleHttp.Route.Add(route + "/filter?{query}", HandleRecall, ApiMethods.Method.GET.ToString());
         }
 
         /// <summary>
         /// Totals of the orders a recall filter finds: startDate/endDate (default today), any other key is field = value on order_lists.
         /// </summary>
-        private void ans(HttpListenerRequest myRequest, HttpListenerResponse myResponse, Dictionary<string, string> data)
+        private void HandleRecall(HttpListenerRequest myRequest, HttpListenerResponse myResponse, Dictionary<string, string> data)
         {
             try
             {

@@ -24,11 +24,11 @@ namespace ralnoTia.Routes.V1.SystemSetting
             {
                 try
                 {
-                    List<SystemOrderType> liszSalesType = MySqlORM.DB.Select<SystemOrderType>()
+                    List<SystemOrderType> orderTypes = MySqlORM.DB.Select<SystemOrderType>()
                         .IncludeMany(t => t.OrderTypeToMenuCategory)
                         .ToList();
 
-                    string Result = SerializeData(liszSalesType);
+                    string Result = SerializeData(orderTypes);
                     myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                     GZipResponse(Result, myRequest, myResponse);
                 }
@@ -43,10 +43,10 @@ namespace ralnoTia.Routes.V1.SystemSetting
                 try
                 {
 
-                    var customerata = MySqlORM.DB.Select<SystemOrderType>()
+                    var orderType = MySqlORM.DB.Select<SystemOrderType>()
                         .Where(ul => ul.Id == ulong.Parse(data["id"])).ToOne();
 
-                    string Result = SerializeData(customerata);
+                    string Result = SerializeData(orderType);
                     myResponse.WithCORS().WithCode(HttpStatusCode.OK);
                     GZipResponse(Result, myRequest, myResponse);
                 }
@@ -67,9 +67,9 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             var tt = readStream.ReadToEnd();
                             SystemOrderType request = JsonConvert.DeserializeObject<SystemOrderType>(tt);
-                            var tuck = MySqlORM.DB.GetGuidRepository<SystemOrderType>().InsertOrUpdate(request);
+                            var saved = MySqlORM.DB.GetGuidRepository<SystemOrderType>().InsertOrUpdate(request);
                             InitCacheList.InitSetting();
-                            string Result = SerializeData(tuck);
+                            string Result = SerializeData(saved);
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(Result, myRequest, myResponse);
                         }
@@ -92,9 +92,9 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             var tt = readStream.ReadToEnd();
                             SystemOrderType request = JsonConvert.DeserializeObject<SystemOrderType>(tt);
-                            var tuck = MySqlORM.DB.GetGuidRepository<SystemOrderType>().InsertOrUpdate(request);
+                            var saved = MySqlORM.DB.GetGuidRepository<SystemOrderType>().InsertOrUpdate(request);
                             InitCacheList.InitSetting();
-                            string Result = SerializeData(tuck);
+                            string Result = SerializeData(saved);
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(Result, myRequest, myResponse);
                         }
@@ -117,8 +117,8 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             SystemOrderType cat = new SystemOrderType();
                             cat.Id = uint.Parse(data["id"]);
-                            int tuck = MySqlORM.DB.Delete<SystemOrderType>().Where(cat).ExecuteAffrows();
-                            string Result = SerializeData(tuck);
+                            int deletedCount = MySqlORM.DB.Delete<SystemOrderType>().Where(cat).ExecuteAffrows();
+                            string Result = SerializeData(deletedCount);
                             InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(Result, myRequest, myResponse);

@@ -24,8 +24,8 @@ namespace ralnoTia.Routes.V1.SystemSetting
             {
                 try
                 {
-                    List<SystemOrderTypeToMenuCategory> liszSalesType = MySqlORM.DB.Select<SystemOrderTypeToMenuCategory>().ToList();
-                    string Result = SerializeData(liszSalesType);
+                    List<SystemOrderTypeToMenuCategory> links = MySqlORM.DB.Select<SystemOrderTypeToMenuCategory>().ToList();
+                    string Result = SerializeData(links);
                     myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                     GZipResponse(Result, myRequest, myResponse);
                 }
@@ -40,10 +40,10 @@ namespace ralnoTia.Routes.V1.SystemSetting
                 try
                 {
 
-                    List<SystemOrderTypeToMenuCategory> customerata = MySqlORM.DB.Select<SystemOrderTypeToMenuCategory>()
+                    List<SystemOrderTypeToMenuCategory> orderTypeLinks = MySqlORM.DB.Select<SystemOrderTypeToMenuCategory>()
                         .Where(ul => ul.OrderTypeId == int.Parse(data["id"])).ToList();
 
-                    string Result = SerializeData(customerata);
+                    string Result = SerializeData(orderTypeLinks);
                     myResponse.WithCORS().WithCode(HttpStatusCode.OK);
                     GZipResponse(Result, myRequest, myResponse);
                 }
@@ -68,18 +68,18 @@ namespace ralnoTia.Routes.V1.SystemSetting
                             OrderTypeToMenuCategoryModel items = JsonConvert.DeserializeObject<OrderTypeToMenuCategoryModel>(tt);
 
                             var Exist = MySqlORM.DB.Select<SystemOrderTypeToMenuCategory>().Where(m => m.OrderTypeId == items.OrderTypeId).ToList(e => e.Id);
-                            List<SystemOrderTypeToMenuCategory> suckers = new List<SystemOrderTypeToMenuCategory>();
+                            List<SystemOrderTypeToMenuCategory> savedLinks = new List<SystemOrderTypeToMenuCategory>();
                             List<uint> itemlist = new List<uint>();
                             foreach (var item in items.Category)
                             {
-                                var tuck = MySqlORM.DB.GetGuidRepository<SystemOrderTypeToMenuCategory>().InsertOrUpdate(item);
-                                suckers.Add(tuck);
-                                itemlist.Add(tuck.Id);
+                                var saved = MySqlORM.DB.GetGuidRepository<SystemOrderTypeToMenuCategory>().InsertOrUpdate(item);
+                                savedLinks.Add(saved);
+                                itemlist.Add(saved.Id);
                             }
                             var Exist2 = Exist.Except(itemlist).ToList();
                             MySqlORM.DB.Delete<SystemOrderTypeToMenuCategory>(Exist2).ExecuteAffrows();
 
-                            string Result = SerializeData(suckers);
+                            string Result = SerializeData(savedLinks);
                             InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(Result, myRequest, myResponse);
@@ -103,8 +103,8 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             var tt = readStream.ReadToEnd();
                             SystemOrderTypeToMenuCategory request = JsonConvert.DeserializeObject<SystemOrderTypeToMenuCategory>(tt);
-                            var tuck = MySqlORM.DB.GetGuidRepository<SystemOrderTypeToMenuCategory>().InsertOrUpdate(request);
-                            string Result = SerializeData(tuck);
+                            var saved = MySqlORM.DB.GetGuidRepository<SystemOrderTypeToMenuCategory>().InsertOrUpdate(request);
+                            string Result = SerializeData(saved);
                             InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(Result, myRequest, myResponse);
@@ -127,8 +127,8 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             SystemOrderTypeToMenuCategory cat = new SystemOrderTypeToMenuCategory();
                             cat.Id = uint.Parse(data["id"]);
-                            int tuck = MySqlORM.DB.Delete<SystemOrderTypeToMenuCategory>().Where(cat).ExecuteAffrows();
-                            string Result = SerializeData(tuck);
+                            int deletedCount = MySqlORM.DB.Delete<SystemOrderTypeToMenuCategory>().Where(cat).ExecuteAffrows();
+                            string Result = SerializeData(deletedCount);
                             InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(Result, myRequest, myResponse);

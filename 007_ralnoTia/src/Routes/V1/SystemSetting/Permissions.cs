@@ -23,10 +23,10 @@ namespace ralnoTia.Routes.V1.SystemSetting
             {
                 try
                 {
-                    List<SystemPermissions> customerata = MySqlORM.DB.Select<SystemPermissions>()
+                    List<SystemPermissions> permissions = MySqlORM.DB.Select<SystemPermissions>()
                         .OrderBy(s => s.Sort).ToList();
 
-                    string Result = SerializeData(customerata);
+                    string Result = SerializeData(permissions);
                     myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                     GZipResponse(Result, myRequest, myResponse);
                 }
@@ -41,10 +41,10 @@ namespace ralnoTia.Routes.V1.SystemSetting
                 try
                 {
 
-                    var customerata = MySqlORM.DB.Select<SystemPermissions>()
+                    var permission = MySqlORM.DB.Select<SystemPermissions>()
                         .Where(ul => ul.Id == (Int32.Parse(data["id"]))).ToOne();
 
-                    string Result = SerializeData(customerata);
+                    string Result = SerializeData(permission);
                     myResponse.WithCORS().WithCode(HttpStatusCode.OK);
                     GZipResponse(Result, myRequest, myResponse);
                 }
@@ -65,8 +65,8 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             var tt = readStream.ReadToEnd();
                             SystemPermissions request = JsonConvert.DeserializeObject<SystemPermissions>(tt);
-                            var tuck = MySqlORM.DB.GetGuidRepository<SystemPermissions>().InsertOrUpdate(request);
-                            string Result = SerializeData(tuck);
+                            var saved = MySqlORM.DB.GetGuidRepository<SystemPermissions>().InsertOrUpdate(request);
+                            string Result = SerializeData(saved);
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(Result, myRequest, myResponse);
                         }
@@ -89,8 +89,8 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             var tt = readStream.ReadToEnd();
                             SystemPermissions request = JsonConvert.DeserializeObject<SystemPermissions>(tt);
-                            var tuck = MySqlORM.DB.GetGuidRepository<SystemPermissions>().InsertOrUpdate(request);
-                            string Result = SerializeData(tuck);
+                            var saved = MySqlORM.DB.GetGuidRepository<SystemPermissions>().InsertOrUpdate(request);
+                            string Result = SerializeData(saved);
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(Result, myRequest, myResponse);
                         }
@@ -113,8 +113,8 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             SystemPermissions cat = new SystemPermissions();
                             cat.Id = Int32.Parse(data["id"]);
-                            int tuck = MySqlORM.DB.Delete<SystemPermissions>().Where(cat).ExecuteAffrows();
-                            string Result = SerializeData(tuck);
+                            int deletedCount = MySqlORM.DB.Delete<SystemPermissions>().Where(cat).ExecuteAffrows();
+                            string Result = SerializeData(deletedCount);
                             myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
                             GZipResponse(Result, myRequest, myResponse);
                         }
