@@ -189,7 +189,6 @@ public class GiftCard : BaseRoute
 
                     GiftCardHistories giftCardHistory = new GiftCardHistories();
                     giftCardHistory.Type = myModel.Type;
-                    giftCardHistory.CardId = myModel .Id ;
                     giftCardHistory.Card = myModel.Card;
                     giftCardHistory.Balance = balance;
                     giftCardHistory.Amount =myModel.Amount;
