@@ -21,13 +21,20 @@ public class StartTests
     public async Task Login_TokenOpensProtectedRoutes_LogoutClosesThem()
     {
         Assert.Equal((HttpStatusCode.BadRequest, "User Not Found"), await server.Send("POST", "v1/user/login", "{\"Pin\":\"no-such-pin\"}"));
-        var (code, body) = await server.Send("POST", "v1/user/login", "{\"Pin\":\"" + ServerFixture.Pin + "\"}");
+        string pin = "L" + DateTime.Now.Ticks;
+        await server.Call("POST", "v1/user/user", new { Name = "Lee", Pin = pin });
+        var (code, body) = await server.Send("POST", "v1/user/login", "{\"Pin\":\"" + pin + "\"}");
         Assert.Equal(HttpStatusCode.OK, code);
         string token = (string)JObject.Parse(body)["Token"]["Token"], id = (string)JObject.Parse(body)["User"]["Id"];
         Assert.Equal((HttpStatusCode.BadRequest, "No Token"), await server.Send("GET", "v1/user/user"));
         Assert.Equal(HttpStatusCode.OK, (await server.Send("GET", "v1/user/user", null, token)).Item1);
         Assert.Equal(HttpStatusCode.OK, (await server.Send("DELETE", "v1/user/login/" + id, null, token)).Item1);
         Assert.Equal((HttpStatusCode.BadRequest, "User Not Found"), await server.Send("GET", "v1/user/user", null, token));
+        Assert.Equal(HttpStatusCode.OK, (await server.Send("POST", "v1/user/login", "{\"Pin\":\"" + pin + "\"}")).Item1);
+        Assert.Equal((HttpStatusCode.BadRequest, "User Not Found"), await server.Send("GET", "v1/user/user", null, token));
+        await server.Call("POST", "v1/user/admin", new { Name = "Boss", Pin = pin, Password = "secret" });
+        Assert.Equal((HttpStatusCode.BadRequest, "User Not Found"), await server.Send("POST", "v1/user/adminlogin", "{\"Pin\":\"" + pin + "\"}", server.Token));
+        Assert.Equal(HttpStatusCode.OK, (await server.Send("POST", "v1/user/adminlogin", "{\"Pin\":\"" + pin + "\",\"Password\":\"secret\"}", server.Token)).Item1);
     }
 
     [Fact]

@@ -119,7 +119,7 @@ namespace ralnoTia.Routes.V1
 
 
                     string userid = JWT_Token.GetToken(bearer_token);
-                    if (MySqlORM.DB.Queryable<PersonalAccessToken>().Where(tk => tk.TokenableId == ulong.Parse(userid)).Any())
+                    if (MySqlORM.DB.Queryable<PersonalAccessToken>().Where(tk => tk.TokenableId == ulong.Parse(userid) && tk.Token == bearer_token.Replace("Bearer ", "").Trim()).Any())
                     {
                         return false;
                     }

@@ -34,7 +34,7 @@ namespace ralnoTia.Routes.V1.User
 
                             var userSelect = MySqlORM.DB.Queryable<AdminList>().Where(u => u.Pin == items.Pin.ToString()).First();
 
-                            if (userSelect != null)
+                            if (userSelect != null && userSelect.Password == Encrypt.EncryptPwd(items.Password, userSelect.Salt))
                             {
                                 //构建token
                                 TokenInfoModel jwtModel = new TokenInfoModel()
