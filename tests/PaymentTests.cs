@@ -129,6 +129,7 @@ public class PaymentTests
         Assert.Equal((50m, -1, -1), (DB.Select<GiftCards>().Where(c => c.Id == card.Id).ToOne().Amount, (int)DB.Select<GiftCardHistories>().Where(h => h.Id == history.Id).ToOne().Status, (int)Payment(id).Status));
         uint unloaded = (uint)JToken.Parse((await Send("POST", "v1/payments/orderpayment", new { OrderId = order, Type = 2, PaymentMethod = 2, Total = 20, Paid = 20 })).Item2)["Id"];
         Assert.Equal((HttpStatusCode.BadRequest, "No Gift Card History!"), await Send("PUT", "v1/payments/voidgiftcardpayment", new { PaymentId = unloaded }));
+        Assert.Equal((HttpStatusCode.BadRequest, "No Gift Card History!"), await Send("PUT", "v1/payments/voidgiftcardpayment", new { history.Id, PaymentId = unloaded }));
         Assert.Equal(1, (int)Payment(unloaded).Status);
     }
 
@@ -259,6 +260,12 @@ public class PaymentTests
         batch = JToken.Parse((await Send("GET", "v1/payments/batchstation/" + batchStation, null)).Item2);
         Assert.Equal((1, "300", (uint)batch["BatchId"]), ((int)batch["TotalCount"], (string)batch["TotalAmount"], Payment(second).BatchId));
         Assert.NotEqual(Payment(first).BatchId, Payment(second).BatchId);
+        uint online = (uint)JToken.Parse((await Send("POST", "v1/payments/onlineorderpayment", new { OrderId = OnlineOrder(), Type = 1, PaymentMethod = 2, Total = 10, Paid = 12, Tips = 2 })).Item2)["Id"];
+        DB.Update<OnlineOrderPayments>().Set(p => p.Status, (sbyte)1).Where(p => p.Id == online).ExecuteAffrows();
+        uint id = (uint)JToken.Parse((await Send("GET", "v1/payments/batchterminal/0", null)).Item2)["BatchId"];
+        var stamped = DB.Select<OrderPayments>().Where(p => p.BatchId == id).ToList();
+        Assert.Equal((stamped.Sum(p => p.ApprovedAmount) + 12, stamped.Count + 1), (DB.Select<BatchHistories>().Where(b => b.Id == id).ToOne().Total, DB.Select<BatchHistories>().Where(b => b.Id == id).ToOne().Transaction));
+        Assert.Equal(id, OnlinePayment(online).BatchId);
     }
 
     [Fact]

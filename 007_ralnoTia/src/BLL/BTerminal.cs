@@ -42,17 +42,23 @@ namespace ralnoTia.BLL
                                             .Where(o => o.Terminal == -1)
                                             .Where(o => o.Status == 1)
                                             .ToList();
+                var myOnlinePayments = MySqlORM.DB
+                                            .Select<OnlineOrderPayments>()
+                                            .Where(o => o.BatchId == 0)
+                                            .Where(o => o.Terminal == -1)
+                                            .Where(o => o.Status == 1)
+                                            .ToList();
 
                 // Throws a FormatException if userID is not numeric, before anything is written.
                 myBatchHistories.OperatorId = uint.Parse(userID);
                 myBatchHistories.StationId = 0;
                 myBatchHistories.TerminalId = 0;
-                myBatchHistories.Tips = myPayments.Sum(r => r.Tips);
-                myBatchHistories.CreditCard = myPayments.Sum(r => r.Paid);
-                myBatchHistories.Amount = myPayments.Sum(r => r.ApprovedAmount);
+                myBatchHistories.Tips = myPayments.Sum(r => r.Tips) + myOnlinePayments.Sum(r => r.Tips);
+                myBatchHistories.CreditCard = myPayments.Sum(r => r.Paid) + myOnlinePayments.Sum(r => r.Paid);
+                myBatchHistories.Amount = myPayments.Sum(r => r.ApprovedAmount) + myOnlinePayments.Sum(r => r.ApprovedAmount);
                 // Total and Amount both take the approved amount, so they are always equal here.
-                myBatchHistories.Total = myPayments.Sum(r => r.ApprovedAmount);
-                myBatchHistories.Transaction = myPayments.Count();
+                myBatchHistories.Total = myPayments.Sum(r => r.ApprovedAmount) + myOnlinePayments.Sum(r => r.ApprovedAmount);
+                myBatchHistories.Transaction = myPayments.Count() + myOnlinePayments.Count();
 
                 var myBatch = MySqlORM.DB.GetGuidRepository<BatchHistories>().InsertOrUpdate(myBatchHistories);
 
@@ -69,8 +75,7 @@ namespace ralnoTia.BLL
                        .Where(o => o.Status == 1)
                        .ExecuteAffrows();
 
-                // Online payments are stamped with the same batch ID but are never added to the
-                // totals above.
+                // Online payments are stamped with the same batch ID and counted in the totals above.
                 MySqlORM.DB
                       .Update<OnlineOrderPayments>()
                       .Set(o => o.BatchId == myBatch.Id)
@@ -134,6 +139,13 @@ namespace ralnoTia.BLL
                                             .Where(o => o.PaymentMethod == 1 || o.PaymentMethod == 8)
                                             .Where(o => o.Status == 1)
                                             .ToList();
+                    var myOnlinePayments = MySqlORM.DB
+                                            .Select<OnlineOrderPayments>()
+                                            .Where(o => o.BatchId == 0)
+                                            .Where(o => o.Terminal == myTerminalProfile.Id)
+                                            .Where(o => o.PaymentMethod == 1 || o.PaymentMethod == 8)
+                                            .Where(o => o.Status == 1)
+                                            .ToList();
 
                     // Unlike the no-terminal branch, no batch row is written when nothing is
                     // pending, and BatchId stays unset.
@@ -142,11 +154,11 @@ namespace ralnoTia.BLL
                         myBatchHistories.OperatorId = uint.Parse(userID);
                         myBatchHistories.StationId = 0;
                         myBatchHistories.TerminalId = myTerminalProfile.Id;
-                        myBatchHistories.Tips = myPayments.Sum(r => r.Tips);
-                        myBatchHistories.CreditCard = myPayments.Sum(r => r.Paid);
-                        myBatchHistories.Amount = myPayments.Sum(r => r.ApprovedAmount);
-                        myBatchHistories.Total = myPayments.Sum(r => r.ApprovedAmount);
-                        myBatchHistories.Transaction = myPayments.Count();
+                        myBatchHistories.Tips = myPayments.Sum(r => r.Tips) + myOnlinePayments.Sum(r => r.Tips);
+                        myBatchHistories.CreditCard = myPayments.Sum(r => r.Paid) + myOnlinePayments.Sum(r => r.Paid);
+                        myBatchHistories.Amount = myPayments.Sum(r => r.ApprovedAmount) + myOnlinePayments.Sum(r => r.ApprovedAmount);
+                        myBatchHistories.Total = myPayments.Sum(r => r.ApprovedAmount) + myOnlinePayments.Sum(r => r.ApprovedAmount);
+                        myBatchHistories.Transaction = myPayments.Count() + myOnlinePayments.Count();
 
                         var myBatch = MySqlORM.DB.GetGuidRepository<BatchHistories>().InsertOrUpdate(myBatchHistories);
                         batchResponseModel.BatchId = myBatch.Id;

@@ -73,7 +73,7 @@ namespace ralnoTia.Routes.V1.Payments
                                 throw new InvalidOperationException("Payment Already Voided!");
                             }
 
-                            if (myPayment.Type == (uint)ralnoTia.Enum.PaymentModes.PaymentType.Return && MySqlORM.DB.Select<GiftCardHistories>(myEntity.Id).ToOne() == null)
+                            if (myPayment.Type == (uint)ralnoTia.Enum.PaymentModes.PaymentType.Return && MySqlORM.DB.Select<GiftCardHistories>().Where(h => h.Id == myEntity.Id && h.PaymentId == myPayment.Id).ToOne() == null)
                             {
                                 throw new InvalidOperationException("No Gift Card History!");
                             }
