@@ -39,6 +39,9 @@ public class MenuTests
         Assert.Equal(i, (uint)items.Single()["Id"]);
         Assert.Equal(m1, (uint)items.Single()["Modifies"].Single()["Id"]);
         Assert.Equal(i, (uint)(await Call("GET", "v1/menus/category/" + c))["Items"].Single()["Id"]);
+        uint s = (uint)(await Call("POST", "v1/menus/section", new { Name = "Sides" + g, Status = 1 }))["Id"];
+        Assert.Equal(s, (uint)(await Call("PUT", "v1/menus/section/" + s, new { Name = "Extras" + g, Status = 1 }))["Id"]);
+        Assert.False(MySqlORM.DB.Select<MenuSections>().Where(x => x.Name == "Sides" + g).Any());
     }
 
     [Fact]
@@ -65,11 +68,15 @@ public class MenuTests
     public async Task CloneCategory_CopiesItemsAndModifierLinks()
     {
         var (g, c, i, m1, _) = await Menu();
+        var variant = MySqlORM.DB.GetRepository<MenuItemVariants>().Insert(new MenuItemVariants { ItemId = i, Name = "Large" });
+        MySqlORM.DB.Insert(new LanguageList { RefId = variant.Id, FormSlug = 4, Language = "zh", Value = "Large" + g }).ExecuteAffrows();
         Assert.Equal(1, (int)await Call("POST", "v1/menus/clone/clonecategory", new { Id = c, GroupId = g, Name = "Copy", Status = 1 }));
         var copy = (await Group(g))["CategoryLists"].Single(x => (string)x["Name"] == "Copy");
         Assert.NotEqual(c, (uint)copy["Id"]);
         Assert.NotEqual(i, (uint)copy["Items"].Single()["Id"]);
         Assert.Equal(m1, (uint)copy["Items"].Single()["Modifies"].Single()["Id"]);
+        uint copied = MySqlORM.DB.Select<MenuItemVariants>().Where(v => v.ItemId == (uint)copy["Items"].Single()["Id"]).ToOne().Id;
+        Assert.True(MySqlORM.DB.Select<LanguageList>().Where(l => l.RefId == copied && l.FormSlug == 4 && l.Value == "Large" + g).Any());
     }
 
     [Fact]

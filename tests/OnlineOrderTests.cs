@@ -7,6 +7,7 @@ using OrderPlatform;
 using ralnoTia.Common;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Entity.Order;
+using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Service;
 using Xunit;
@@ -83,7 +84,7 @@ public class OnlineOrderTests
         string tag = "P" + DateTime.Now.Ticks;
         var none = new object[0];
         await Call("PUT", "synconlineorder/syncmenu", new { success = true, data = new {
-            storeTaxList = none, MenuGroup = new[] { new { id = 1, name = tag, status = 1 } },
+            storeTaxList = new[] { new { id = 10, ref_id = 999999, name = tag, tax = "8" } }, MenuGroup = new[] { new { id = 1, name = tag, status = 1 } },
             MenuCategory = new[] { new { id = 2, group_id = 1, name = tag, status = 1 } },
             MenuItem = new[] { new { id = 3, name = tag, price = 4.5m, status = 1 } },
             MenuItemVariants = new[] { new { id = 5, item_id = 3, name = tag, price = 5.5m, sort = 1 } },
@@ -94,6 +95,7 @@ public class OnlineOrderTests
             MenuCategoryToModify = none, MenuItemToModify = none, MenuItemToSection = none,
             MenuSectionItem = new[] { new { id = 9, item_id = 3, section_id = 8 } }, MenuSectionModify = none } });
         var category = DB.Select<MenuCategories>().Where(c => c.Name == tag).ToOne();
+        Assert.True(DB.Select<SettingTaxLists>().Where(t => t.Name == tag).Any());
         var item = DB.Select<MenuItems>().Where(i => i.Name == tag).ToOne();
         Assert.Equal(DB.Select<MenuGroups>().Where(g => g.Name == tag).ToOne().Id, category.GroupId);
         Assert.True(DB.Select<MenuCategoriesToItems>().Where(l => l.CategoryId == category.Id && l.ItemId == item.Id).Any());

@@ -129,7 +129,7 @@ namespace ralnoTia.Routes.V1.Menus
                             string strData = reader.ReadToEnd();
 
                             var section = JsonConvert.DeserializeObject<MenuSections>(strData);
-                            var curentSelction = new MenuSections();
+                            var curentSelction = MySqlORM.DB.Select<MenuSections>().Where(m => m.Id == uint.Parse(data["id"])).ToOne() ?? new MenuSections();
                             curentSelction.Name = section.Name;
                             curentSelction.Status = section.Status;
                             var savedSection = MySqlORM.DB.GetGuidRepository<MenuSections>().InsertOrUpdate(curentSelction);

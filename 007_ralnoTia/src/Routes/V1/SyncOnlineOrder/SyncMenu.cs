@@ -98,7 +98,7 @@ namespace ralnoTia.Routes.V1.SyncOnlineOrder
                                 }
                                 else
                                 {
-                                    TaxLists = MySqlORM.DB.Select<SettingTaxLists>().Where(m => m.Id == item.ref_id).ToOne();
+                                    TaxLists = MySqlORM.DB.Select<SettingTaxLists>().Where(m => m.Id == item.ref_id).ToOne() ?? new SettingTaxLists();
                                 }
                                 TaxLists.Name = item.name;
                                 TaxLists.Rate = item.tax;

@@ -152,9 +152,18 @@ namespace ralnoTia.Routes.V1.Menus.Clone
                                     var menuItemVariants = DB.Select<MenuItemVariants>().Where(i => i.ItemId == tempItemId).ToList();
                                     foreach (var item in menuItemVariants)
                                     {
+                                        var tempVariantId = item.Id;
                                         item.Id = 0;
                                         item.ItemId = defaultMenuItem.Id;
-                                        DB.GetGuidRepository<MenuItemVariants>().Insert(item);
+                                        var defaultVariant = DB.GetGuidRepository<MenuItemVariants>().Insert(item);
+
+                                        languageList = DB.Select<LanguageList>().Where(c => c.RefId == tempVariantId).Where(c => c.FormSlug == 4).ToList();
+                                        foreach (var lang in languageList)
+                                        {
+                                            lang.Id = 0;
+                                            lang.RefId = defaultVariant.Id;
+                                            DB.GetGuidRepository<LanguageList>().Insert(lang);
+                                        }
                                     }
                                 }
 
