@@ -78,7 +78,7 @@ namespace ralnoTia.Entity.Menus
         /// Has One 关系。开启 IEntityGenerator.CodeFirst.IsGenerateNavigateOneToOne 功能时生成代码。
         /// </summary>
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(nameof(Id), TempPrimary = nameof(ModifyId))]
         public List<ModifyItems> ModifyLists { get; set; }
 
     }

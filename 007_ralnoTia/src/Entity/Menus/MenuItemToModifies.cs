@@ -45,7 +45,7 @@ namespace ralnoTia.Entity.Menus
         [Navigate(nameof(ModifyId))]
         public ModifyItems Modify { get; set; }
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(nameof(Id), TempPrimary = nameof(ModifyId))]
         public List<ModifyItems> ModifyLists { get; set; }
 
     }

@@ -112,13 +112,13 @@ namespace ralnoTia.Entity.Order
         public string? EBT { get; set; }
 
         /// <summary>
-        /// GiftCardHistory and GiftCardHistoryLists both navigate on this payment's own Id rather
-        /// than on a foreign key in the history table, so which histories they load depends on how
-        /// FreeSql resolves that key.
+        /// GiftCardHistory navigates on this payment's own Id rather than on a foreign key in the
+        /// history table, so which history it loads depends on how FreeSql resolves that key;
+        /// GiftCardHistoryLists joins on the history's PaymentId.
         /// </summary>
         [JsonProperty, Navigate(nameof(Id))]
         public GiftCardHistories GiftCardHistory { get; set; }
-        [JsonProperty, Navigate(nameof(Id))]
+        [JsonProperty, Navigate(nameof(GiftCardHistories.PaymentId))]
         public List<GiftCardHistories> GiftCardHistoryLists { get; set; }
         /// <summary>
         /// Refunds, third-party payments and voids each join back through their PaymentId, so a

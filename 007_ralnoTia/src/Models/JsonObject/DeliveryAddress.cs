@@ -22,8 +22,8 @@ namespace ralnoTia.Models.JsonObject
         /// A JSON null in any non-nullable value-type member here makes Json.NET throw during
         /// deserialization. A missing key leaves the default, zero.
         /// </summary>
-        public int lat { get; set; }
-        public int lng { get; set; }
+        public decimal lat { get; set; }
+        public decimal lng { get; set; }
         public decimal DeliveryFee { get; set; }
     }
 }
