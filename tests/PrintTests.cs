@@ -159,13 +159,17 @@ public class PrintTests
     {
         DateTime day = new DateTime(1990, 1, 1).AddDays(rnd.Next(9000));
         decimal amount = 1000 + rnd.Next(99999) / 100m;
-        uint id = Order("Report", amount, 1);
+        uint id = Order("Report", amount, 1), open = Order("Report", 7);
         DB.Insert(new OrderPayments { OrderId = id, OperatorId = 1, PaymentMethod = 2, Type = 1, Status = 1, Paid = amount, Tips = 1.25m }).ExecuteAffrows();
-        DB.Update<OrderLists>().Set(o => o.CreatedAt, day.AddHours(12)).Where(o => o.Id == id).ExecuteAffrows();
+        DB.Update<OrderLists>().Set(o => o.CreatedAt, day.AddHours(12)).Where(o => o.Id == id || o.Id == open).ExecuteAffrows();
+        uint type = (uint)JObject.Parse((await Send("POST", "v1/setting/menutype", new { Title = "Type" + M, Status = 1 })).Item2)["Id"];
+        DB.Update<OrderItems>().Set(i => i.MenuType, type).Where(i => i.OrderId == id || i.OrderId == open).ExecuteAffrows();
         DB.Update<OrderPayments>().Set(p => p.CreatedAt, day.AddHours(12)).Where(p => p.OrderId == id).ExecuteAffrows();
         var since = DateTime.UtcNow.AddSeconds(-2);
         Assert.Equal(HttpStatusCode.OK, (await Send("POST", "v1/print/printsummaryreport", new { PaymentMethod = "1,2", OperatorId = "1", StartDate = day, EndDate = day.AddDays(1).AddSeconds(-1), AmountFilter = 1, ItemFilter = 1, IsTimeFilter = false })).Item1);
-        Pdf(since, "Summary Report", "$" + amount.ToString("0.00"));
+        string summary = Pdf(since, "Summary Report", "$" + amount.ToString("0.00")).Replace(" ", "");
+        Assert.Contains("Type" + M, summary);
+        Assert.DoesNotContain("$" + (amount + 7).ToString("0.00"), summary);
         Assert.Equal(HttpStatusCode.OK, (await Send("GET", $"v1/print/printtipsreport/filter?payment_methods=2&operator=1&start_date={day:yyyy-MM-dd}&end_date={day:yyyy-MM-dd}&start_time=00:00:00&end_time=23:59:59", null)).Item1);
         Pdf(since, "Tips Report", id.ToString(), "$1.25");
         var (code, body) = await Send("GET", $"v1/print/printdetailreport/filter?startDate={day:yyyy-MM-dd}&endDate={day:yyyy-MM-dd}&paymentMethod=2,8&operatorId=1", null);

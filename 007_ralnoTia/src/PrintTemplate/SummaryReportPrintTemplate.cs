@@ -652,11 +652,9 @@ namespace ralnoTia.PrintTemplate
                 content.NewRow();
             }
 
-            // Keeps only items whose order is in orderList, whatever the order's status. Because
-            // of this, the product type table can include items from orders that are not
-            // completed.
+            // Keeps only items of the completed orders in orderList, as the totals above.
             var itemLists = new List<OrderItems>();
-            foreach (var order in orderList)
+            foreach (var order in orderList.Where(o => o.Status == (byte)OrderStatus.Completed))
             {
                 var items = orderItems.Where(o => o.OrderId == order.Id).ToList();
                 if (items.Any())
