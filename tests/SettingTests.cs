@@ -102,6 +102,10 @@ public class SettingTests
         var ticket = MySqlORM.DB.Select<SettingTickets>().ToOne();
         await Ok("PUT", "v1/setting/ticket", new { ticket.Id, ticket.InitNumber });
         Assert.Equal(ticket.ResetTime, MySqlORM.DB.Select<SettingTickets>().ToOne().ResetTime);
+        await Ok("GET", "v1/setting/ticket");
+        var rule = await Ok("GET", "v1/setting/ticketreset");
+        await Ok("PUT", "v1/setting/ticketreset", rule);
+        Assert.Equal((DateTime)rule["ResetTime"], MySqlORM.DB.Select<SettingTickets>().OrderByDescending(t => t.Id).ToOne().ResetTime);
     }
 
     [Fact]

@@ -76,10 +76,11 @@ namespace ralnoTia.Routes.V1.Setting
                             // A JSON "null" body deserializes to null, so the next line throws and
                             // the request ends as a 400.
                             SettingTickets settingTickets = JsonConvert.DeserializeObject<SettingTickets>(jsonString);
-                            // ResetTime is moved one day forward before saving, so a value sent as
-                            // 2024-05-01 is stored as 2024-05-02. A client that reads the value
-                            // back and PUTs it again moves it by another day each time.
-                            settingTickets.ResetTime = settingTickets.ResetTime.AddDays(1);
+                            // A ResetTime that has already passed is moved one day forward before
+                            // saving, so a value sent as 2024-05-01 is stored as 2024-05-02; a later
+                            // one, such as the value read back, is stored as sent.
+                            if (DateTime.Compare(DateTime.Now, settingTickets.ResetTime) > 0)
+                                settingTickets.ResetTime = settingTickets.ResetTime.AddDays(1);
                             // CurrentNumber is left out of the update, so editing the rules never
                             // changes the running receipt counter. The update keys on the Id in
                             // the body, and an unknown Id changes no rows without raising an
