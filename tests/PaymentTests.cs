@@ -264,7 +264,8 @@ public class PaymentTests
         DB.Update<OnlineOrderPayments>().Set(p => p.Status, (sbyte)1).Where(p => p.Id == online).ExecuteAffrows();
         uint id = (uint)JToken.Parse((await Send("GET", "v1/payments/batchterminal/0", null)).Item2)["BatchId"];
         var stamped = DB.Select<OrderPayments>().Where(p => p.BatchId == id).ToList();
-        Assert.Equal((stamped.Sum(p => p.ApprovedAmount) + 12, stamped.Count + 1), (DB.Select<BatchHistories>().Where(b => b.Id == id).ToOne().Total, DB.Select<BatchHistories>().Where(b => b.Id == id).ToOne().Transaction));
+        var written = DB.Select<BatchHistories>().Where(b => b.Id == id).ToOne();
+        Assert.Equal((stamped.Sum(p => p.ApprovedAmount) + 12, stamped.Count + 1), (written.Total, written.Transaction));
         Assert.Equal(id, OnlinePayment(online).BatchId);
     }
 
