@@ -83,7 +83,7 @@ public class OnlineOrderTests
     {
         string tag = "P" + DateTime.Now.Ticks;
         var none = new object[0];
-        await Call("PUT", "synconlineorder/syncmenu", new { success = true, data = new {
+        var map = await Call("PUT", "synconlineorder/syncmenu", new { success = true, data = new {
             storeTaxList = new[] { new { id = 10, ref_id = 999999, name = tag, tax = "8" } }, MenuGroup = new[] { new { id = 1, name = tag, status = 1 } },
             MenuCategory = new[] { new { id = 2, group_id = 1, name = tag, status = 1 } },
             MenuItem = new[] { new { id = 3, name = tag, price = 4.5m, status = 1 } },
@@ -105,6 +105,7 @@ public class OnlineOrderTests
         Assert.Equal(modifyCategory.Id, DB.Select<ModifyItems>().Where(m => m.Name == tag).ToOne().CategoryId);
         var section = DB.Select<MenuSections>().Where(s => s.Name == tag).ToList().Single();
         Assert.True(DB.Select<MenuSectionItems>().Where(l => l.SectionId == section.Id && l.ItemId == item.Id).Any());
+        Assert.Equal((category.Id, section.Id), ((uint)map[2]["2"], (uint)map[8]["8"]));
         Assert.Contains((await Call("GET", "synconlineorder/syncmenu"))["menuCategories"], c => (string)c["Name"] == tag);
     }
 }

@@ -250,6 +250,7 @@ namespace ralnoTia.Routes.V1.SyncOnlineOrder
                             }
                             dictionaryList.Add(MenuModifyItem);
                             Dictionary<uint, uint> SectionMenu = MenuSection;
+                            dictionaryList.Add(SectionMenu);
 
                             Dictionary<uint, uint> CategoryItem = new Dictionary<uint, uint>();
                             foreach (Models.JsonObject.MenuList.MenuCategoryToItem item in onlineMenuModel.data.MenuCategoryToItem)
@@ -341,7 +342,7 @@ namespace ralnoTia.Routes.V1.SyncOnlineOrder
                                 SectionModify.Add((uint)item.id, myItem_model.Id);
                             }
                             dictionaryList.Add(SectionModify);
-                            var json = SerializeData(onlineMenuModel);
+                            var json = SerializeData(dictionaryList);
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(HttpStatusCode.OK);
