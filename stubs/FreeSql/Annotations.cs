@@ -22,11 +22,14 @@ namespace FreeSql.DataAnnotations
 
     // List<TChild>: TChild.Bind == this.PK; single TOther: this.Bind == TOther.PK.
     // TempPrimary names the key to use in place of that PK (this's for a list, TOther's for a single).
+    // ManyToMany names a link table whose single navigations to both sides give the two keys.
     [AttributeUsage(AttributeTargets.Property)]
     public class NavigateAttribute : Attribute
     {
         public string Bind { get; }
         public string TempPrimary { get; set; }
+        public Type ManyToMany { get; set; }
+        public NavigateAttribute() { }
         public NavigateAttribute(string bind) { Bind = bind; }
     }
 }

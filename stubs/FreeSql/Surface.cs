@@ -119,6 +119,7 @@ namespace FreeSql
             if (childProp == null)
             {
                 var na = nav.GetCustomAttributes(typeof(NavigateAttribute), true).Cast<NavigateAttribute>().Single();
+                if (na.ManyToMany != null) return IncludeManyToMany(nav, na.ManyToMany, child, then);
                 childProp = na.Bind;
                 parentProp = na.TempPrimary ?? Table.Keys[0].Prop.Name;
             }
@@ -131,6 +132,28 @@ namespace FreeSql
                 var rows = keys.Count == 0 ? new List<TNavigate>() : child.Fetch(child.S.In(child.S.Column(cc, "a"), keys));
                 var groups = rows.ToLookup(x => Key(cc.Prop.GetValue(x)));
                 foreach (var x in list) nav.SetValue(x, new List<TNavigate>(groups[Key(pp.GetValue(x))]));
+            });
+            return this;
+        }
+
+        // List<TNavigate> through the link table: link.Fk(T) == this.Key and link.Fk(TNavigate) == TNavigate.Key.
+        ISelect<T> IncludeManyToMany<TNavigate>(System.Reflection.PropertyInfo nav, Type middle, ISelect<TNavigate> child, Action<ISelect<TNavigate>> then) where TNavigate : class
+        {
+            var mid = TableInfo.Get(middle);
+            Func<Type, ColumnInfo> fk = t => mid.Col(middle.GetProperties().Where(p => p.PropertyType == t)
+                .Select(p => p.GetCustomAttributes(typeof(NavigateAttribute), true).Cast<NavigateAttribute>().Single().Bind).Single());
+            ColumnInfo left = fk(typeof(T)), right = fk(typeof(TNavigate)), pk = Table.Keys[0], ck = child.Table.Keys[0];
+            then?.Invoke(child);
+            includes.Add(list =>
+            {
+                var keys = list.Select(x => pk.Prop.GetValue(x)).ToList();
+                var s = new Sql();
+                var links = keys.Count == 0 ? new List<(string, object)>() : db.Rows("SELECT " + s.Column(left, null) + ", " + s.Column(right, null)
+                    + " FROM `" + mid.Name + "` WHERE " + s.In(s.Column(left, null), keys), s, r => (Key(r.GetValue(0)), r.GetValue(1)));
+                var rows = links.Count == 0 ? new List<TNavigate>() : child.Fetch(child.S.In(child.S.Column(ck, "a"), links.Select(l => l.Item2).ToList()));
+                var byKey = rows.ToDictionary(x => Key(ck.Prop.GetValue(x)));
+                var groups = links.Where(l => byKey.ContainsKey(Key(l.Item2))).ToLookup(l => l.Item1, l => byKey[Key(l.Item2)]);
+                foreach (var x in list) nav.SetValue(x, new List<TNavigate>(groups[Key(pk.Prop.GetValue(x))]));
             });
             return this;
         }

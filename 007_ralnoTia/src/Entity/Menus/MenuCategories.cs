@@ -12,7 +12,8 @@ namespace ralnoTia.Entity.Menus
     /// database, but it is still written to JSON, so callers fill it by hand. Status and IsOnline
     /// are not nullable, so unset values are saved as zero, which the IsOnline comment reads as
     /// offline. The timestamps have no ServerTime and are never updated by the mapper. IFC returns
-    /// the category-to-item link rows through their CategoryId. Language is matched by RefId alone.
+    /// the category-to-item link rows through their CategoryId; Items and Modifies go through the link
+    /// tables. Language is matched by RefId alone.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
     [Table(Name = "menu_categories")]
@@ -119,14 +120,14 @@ namespace ralnoTia.Entity.Menus
         /// Has Many 关系。
         /// </summary>
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(ManyToMany = typeof(MenuCategoriesToItems))]
         public List<MenuItems> Items { get; set; }
 
         /// <summary>
         /// Has Many 关系。
         /// </summary>
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(ManyToMany = typeof(MenuCategoryToModifies))]
         public List<ModifyItems> Modifies { get; set; }
 
         /// <summary>

@@ -9,8 +9,8 @@ namespace ralnoTia.Entity.Menus
     /// Link row placing a menu item in a category, ordered by Sort within that category. Only
     /// JsonProperty members are serialized. Both timestamps lack ServerTime and have CanUpdate
     /// false, so they are written only when the row is inserted and only if the caller sets them.
-    /// The category and Categories navigations are keyed on CategoryId, while Items is keyed on
-    /// ItemId. The lowercase name "category" is also the serialized
+    /// The category and Categories navigations are keyed on CategoryId, while Item and Items are
+    /// keyed on ItemId. The lowercase name "category" is also the serialized
     /// JSON key.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
@@ -66,6 +66,11 @@ namespace ralnoTia.Entity.Menus
         [Navigate(nameof(CategoryId))]
         public MenuCategories category { get; set; }
 
+        /// <summary>
+        /// Belongs To 关系。
+        /// </summary>
+        [Navigate(nameof(ItemId))]
+        public MenuItems Item { get; set; }
 
         /// <summary>
         /// Has One 关系。开启 IEntityGenerator.CodeFirst.IsGenerateNavigateOneToOne 功能时生成代码。

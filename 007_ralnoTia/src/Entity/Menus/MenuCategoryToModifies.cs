@@ -10,8 +10,8 @@ namespace ralnoTia.Entity.Menus
     /// JsonProperty are serialized, so a new property stays out of exported JSON until it is marked
     /// too. The database column is spelled "seleted" while the property is Selected, so keep the
     /// Column name when renaming. CreatedAt is set from local server time on insert and is never
-    /// written on update, while UpdatedAt is refreshed on each write. Modify is keyed on ModifyId,
-    /// while ModifyLists is keyed on Id.
+    /// written on update, while UpdatedAt is refreshed on each write. Modify and ModifyLists are keyed
+    /// on ModifyId, Category on CategoryId.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
     [Table(Name = "menu_category_to_modifies")]
@@ -72,6 +72,12 @@ namespace ralnoTia.Entity.Menus
         [JsonProperty]
         [Navigate(nameof(ModifyId))]
         public ModifyItems Modify { get; set; }
+
+        /// <summary>
+        /// Belongs To 关系。
+        /// </summary>
+        [Navigate(nameof(CategoryId))]
+        public MenuCategories Category { get; set; }
 
 
         /// <summary>
