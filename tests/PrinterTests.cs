@@ -27,7 +27,7 @@ public class PrinterTests
     public void PrintsTextLineQrAndBarcodeToCupsQueue()
     {
         var start = DateTime.UtcNow.AddSeconds(-1);
-        string mark = "Receipt-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        string mark = "Receipt-" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
         var printer = PrinterFactory.GetPrinter(Queue, PaperWidth.Paper80mm);
         printer.PrintText(mark, FontSize.X14, StringAlignment.Center);
         printer.NewRow();
